@@ -1,0 +1,25 @@
+namespace Pocketsphinx {
+
+using System;
+using System.Runtime.InteropServices;
+
+/// <summary>
+/// This class never frees the pointer; it has no finalizer or Dispose.
+/// </summary>
+public class SWIGTYPE_p_void {
+  internal SWIGTYPE_p_void(IntPtr cPtr, bool futureUse) {
+    swigCPtr = new HandleRef(this, cPtr);
+  }
+
+  protected SWIGTYPE_p_void() {
+    swigCPtr = new HandleRef(null, IntPtr.Zero);
+  }
+
+  internal static HandleRef getCPtr(SWIGTYPE_p_void obj) {
+    return (obj == null) ? new HandleRef(null, IntPtr.Zero) : obj.swigCPtr;
+  }
+
+  private HandleRef swigCPtr;
+}
+
+}
