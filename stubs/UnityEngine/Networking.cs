@@ -1,0 +1,154 @@
+// Stand-in for the Unity engine's WWW and UnityWebRequest: real I/O, file:// from the disk and
+// http(s):// through HttpClient, on a worker; the result is read on the main thread once isDone.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Net.Http;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    /// <summary>One transfer: status 0 for a file, the HTTP status otherwise; error for a failure.</summary>
+    internal sealed class Transfer
+    {
+        static readonly HttpClient s_Http = new HttpClient { Timeout = Timeout.InfiniteTimeSpan };
+
+        public long status;
+        public byte[] data = new byte[0];
+        public string error;
+        public bool networkError;
+        public Task task;
+
+        public Transfer(string method, string url, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
+        {
+            task = Task.Run(() => Run(method, url, body, headers, timeoutSeconds));
+        }
+
+        async Task Run(string method, string url, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
+        {
+            try
+            {
+                Uri uri;
+                if (!Uri.TryCreate(url, UriKind.Absolute, out uri))
+                    throw new IOException("Cannot resolve destination host: " + url);
+                if (uri.IsFile)
+                {
+                    if (!File.Exists(uri.LocalPath)) throw new IOException("Couldn't open file " + uri.LocalPath);
+                    data = File.ReadAllBytes(uri.LocalPath);
+                    return;
+                }
+                if (uri.Scheme != "http" && uri.Scheme != "https") throw new IOException("Unsupported protocol: " + url);
+                using (var cts = new CancellationTokenSource(timeoutSeconds > 0 ? TimeSpan.FromSeconds(timeoutSeconds) : Timeout.InfiniteTimeSpan))
+                using (var request = new HttpRequestMessage(new HttpMethod(method), uri))
+                {
+                    if (body != null) request.Content = new ByteArrayContent(body);
+                    if (headers != null)
+                        foreach (var h in headers)
+                            if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
+                                request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                    using (HttpResponseMessage response = await s_Http.SendAsync(request, cts.Token))
+                    {
+                        status = (long)response.StatusCode;
+                        data = await response.Content.ReadAsByteArrayAsync(cts.Token);
+                        if (!response.IsSuccessStatusCode) error = string.Format("{0} {1}", status, response.ReasonPhrase);
+                    }
+                }
+            }
+            catch (Exception e)
+            {
+                networkError = true;
+                error = e is OperationCanceledException ? "Request timeout" : e.Message;
+            }
+        }
+
+        public bool done { get { return task.IsCompleted; } }
+
+        public string text
+        {
+            get
+            {
+                int skip = data.Length >= 3 && data[0] == 0xEF && data[1] == 0xBB && data[2] == 0xBF ? 3 : 0;
+                return Encoding.UTF8.GetString(data, skip, data.Length - skip);
+            }
+        }
+    }
+
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        readonly Transfer m_Transfer;
+
+        public WWW(string url)
+        {
+            this.url = url;
+            m_Transfer = new Transfer("GET", url, null, null, 0);
+        }
+
+        public string url { get; private set; }
+        public bool isDone { get { return m_Transfer.done; } }
+        public override bool keepWaiting { get { return !isDone; } }
+        public float progress { get { return isDone ? 1f : 0f; } }
+        public string error { get { return isDone ? m_Transfer.error : null; } }
+        public byte[] bytes { get { return isDone ? m_Transfer.data : new byte[0]; } }
+        public string text { get { return isDone ? m_Transfer.text : string.Empty; } }
+        public void Dispose() { }
+    }
+}
+
+namespace UnityEngine.Networking
+{
+    public class DownloadHandler
+    {
+        internal Transfer m_Transfer;
+        public byte[] data { get { return m_Transfer?.data; } }
+        public string text { get { return m_Transfer == null ? null : m_Transfer.text; } }
+    }
+
+    public sealed class DownloadHandlerBuffer : DownloadHandler { }
+
+    public sealed class UnityWebRequestAsyncOperation : AsyncOperation
+    {
+        internal UnityWebRequest m_Request;
+        public override bool isDone { get { return m_Request.isDone; } }
+        public override float progress { get { return isDone ? 1f : 0f; } }
+    }
+
+    public class UnityWebRequest : IDisposable
+    {
+        readonly Dictionary<string, string> m_Headers = new Dictionary<string, string>();
+        Transfer m_Transfer;
+
+        public UnityWebRequest(string url, string method)
+        {
+            this.url = url;
+            this.method = method;
+        }
+
+        public static UnityWebRequest Get(string uri)
+        {
+            return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
+        }
+
+        public string url { get; set; }
+        public string method { get; set; }
+        public int timeout { get; set; }
+        public DownloadHandler downloadHandler { get; set; }
+        public bool isDone { get { return m_Transfer != null && m_Transfer.done; } }
+        public bool isNetworkError { get { return isDone && m_Transfer.networkError; } }
+        public bool isHttpError { get { return isDone && m_Transfer.status >= 400; } }
+        public string error { get { return isDone ? m_Transfer.error : null; } }
+        public long responseCode { get { return isDone ? m_Transfer.status : 0; } }
+
+        public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
+
+        public UnityWebRequestAsyncOperation SendWebRequest()
+        {
+            m_Transfer = new Transfer(method, url, null, m_Headers, timeout);
+            if (downloadHandler != null) downloadHandler.m_Transfer = m_Transfer;
+            return new UnityWebRequestAsyncOperation { m_Request = this };
+        }
+
+        public void Dispose() { }
+    }
+}
