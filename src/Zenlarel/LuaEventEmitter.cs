@@ -174,6 +174,10 @@ namespace Zenlarel {
             for (var i = 0; i < _tempList.Count; i++) {
                 var luaFunc = _tempList[i].luaFunc;
                 var luaTable = _tempList[i].luaTable;
+                // A listener removed by key or cleared during this dispatch has its fields nulled.
+                if (luaFunc == null) {
+                    continue;
+                }
                 luaFunc.BeginPCall();
                 // 如果存在表格，则将表格压栈
                 if (luaTable != null) {

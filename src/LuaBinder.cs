@@ -1,0 +1,20 @@
+using LuaInterface;
+
+/// <summary>
+/// Registers every wrap with the Lua state, base classes before the classes that derive from them,
+/// each in the module of its namespace.
+/// </summary>
+public static class LuaBinder
+{
+	public static void Bind(LuaState L)
+	{
+		L.BeginModule(null);
+		DynamicDictionaryWrap.Register(L);
+		DynamicListWrap.Register(L);
+		LuaBehaviourWrap.Register(L);
+		L.BeginModule("CameraTransitions");
+		CameraTransitions_CameraTransitionEffectsWrap.Register(L);
+		L.EndModule();
+		L.EndModule();
+	}
+}
