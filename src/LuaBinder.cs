@@ -15,6 +15,11 @@ public static class LuaBinder
 		L.BeginModule("CameraTransitions");
 		CameraTransitions_CameraTransitionEffectsWrap.Register(L);
 		L.EndModule();
+		L.BeginModule("Vectrosity");
+		Vectrosity_LineTypeWrap.Register(L);
+		Vectrosity_JoinsWrap.Register(L);
+		Vectrosity_EndCapWrap.Register(L);
+		L.EndModule();
 		L.EndModule();
 	}
 }
