@@ -119,7 +119,7 @@ public static class GameSettings
 
     public static string GetOS2()
     {
-        if (GameMain.Instance.tvVersion)
+        if (SettingManager.Instance.CHANNEL_VERSION.StartsWith("tv_"))
             return "TV";
         else
             return "Android";

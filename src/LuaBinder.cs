@@ -15,6 +15,9 @@ public static class LuaBinder
 		L.BeginModule("CameraTransitions");
 		CameraTransitions_CameraTransitionEffectsWrap.Register(L);
 		L.EndModule();
+		L.BeginModule("Zenlarel");
+		Zenlarel_PathUtilWrap.Register(L);
+		L.EndModule();
 		L.BeginModule("Vectrosity");
 		Vectrosity_LineTypeWrap.Register(L);
 		Vectrosity_JoinsWrap.Register(L);

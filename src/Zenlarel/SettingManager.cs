@@ -37,12 +37,12 @@ namespace Zenlarel
 
         public bool USE_BLUETOOTH
         {
-            get { return GetValue<bool>("USE_BLUETOOTH"); }
+            get { return GetValue<bool>("USE_BLUETOOTH", false); }
         }
 
         public bool USE_ASSET_BUNDLE
         {
-            get { return GetValue<bool>("USE_ASSET_BUNDLE"); }
+            get { return GetValue<bool>("USE_ASSET_BUNDLE", false); }
         }
         
         public string CHANNEL_VERSION

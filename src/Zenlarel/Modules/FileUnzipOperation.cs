@@ -158,7 +158,7 @@ namespace Zenlarel.Modules
                             int size = streamZip.Read(bufferFile, 0, bufferFile.Length);
                             if (lengthCompressedFile > 0)
                             {
-                                m_Progress = index / (zipFile.Count * 1f) + Mathf.Clamp01(size / lengthCompressedFile * 1f);
+                                m_Progress = (index + Mathf.Clamp01(size * 1f / lengthCompressedFile)) / (zipFile.Count * 1f);
                             }
                             if (size > 0)
                             {

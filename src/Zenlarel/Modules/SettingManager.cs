@@ -349,7 +349,7 @@ namespace Zenlarel.Modules
                     {
                         for (int i = 0; i < jArray.Count; i++)
                         {
-                            result.Add(jArray.GetItem(i).Value<string>());
+                            result.Add(jArray[i].Value<string>());
                         }
                     }
                 }

@@ -522,7 +522,7 @@ namespace Zenlarel.Old
         protected void MoveFile(string fileName, string fromPath, string toPath)
         {
             string toFile = toPath + fileName;
-            Zenlarel.Utilities.PathUtil.CreateDirectoryIfNotExists(toFile);
+            Zenlarel.PathUtil.CreateDirectoryIfNotExists(toFile);
             string fromFile = fromPath + fileName;
             if (File.Exists(fromFile))
             {

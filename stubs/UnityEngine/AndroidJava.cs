@@ -1,0 +1,43 @@
+// Stand-in for the Unity engine's AndroidJavaObject and AndroidJavaClass, the bridge to Java on
+// Android: there is no Java here, so a call is logged and answers a default (an empty string for a
+// String, a new object for an object).
+using System;
+
+namespace UnityEngine
+{
+    public class AndroidJavaObject : IDisposable
+    {
+        readonly string m_ClassName;
+
+        public AndroidJavaObject(string className, params object[] args)
+        {
+            m_ClassName = className;
+        }
+
+        public T Call<T>(string methodName, params object[] args)
+        {
+            Debug.Log(string.Format("[Java] {0}.{1}", m_ClassName, methodName));
+            return Default<T>(methodName);
+        }
+
+        public T GetStatic<T>(string fieldName)
+        {
+            Debug.Log(string.Format("[Java] {0}.{1}", m_ClassName, fieldName));
+            return Default<T>(fieldName);
+        }
+
+        static T Default<T>(string name)
+        {
+            if (typeof(T) == typeof(string)) return (T)(object)string.Empty;
+            if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(name);
+            return default(T);
+        }
+
+        public void Dispose() { }
+    }
+
+    public class AndroidJavaClass : AndroidJavaObject
+    {
+        public AndroidJavaClass(string className) : base(className) { }
+    }
+}
