@@ -244,7 +244,7 @@ namespace Zenlarel.Modules
 
                             for (int i = 0; i < datafiles.Count; ++i)
                             {
-                                var filename = datafiles.GetItem(i).Value<string>();
+                                var filename = datafiles[i].Value<string>();
 
                                 db.Execute(filename);
                             }
