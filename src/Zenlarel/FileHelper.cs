@@ -8,7 +8,7 @@ using Zenlarel.Modules;
 namespace Zenlarel
 {
     /// <summary>
-    /// Module for file loads and writes, remote text files, unzipping and audio clips, the twin of
+    /// Module for file loads and writes, remote text files, downloads, unzipping and audio clips, the twin of
     /// OldEnglish.FileHelper with the operation types the newer code reads. Every operation it
     /// starts is ticked from Update until its Update returns false.
     /// </summary>
@@ -41,6 +41,22 @@ namespace Zenlarel
         public AssetLoadRemoteFileOperation LoadRemoteFile(string url, float timeout = -1)
         {
             AssetLoadRemoteFileOperation operation = new AssetLoadRemoteFileOperation(url, timeout);
+            operation.Start();
+            m_InProgressOperations.Add(operation.Update);
+            return operation;
+        }
+
+        /// <summary>
+        /// Downloads the files from url into the temporary folder, then into the install folder.
+        /// </summary>
+        public OldEnglish.AssetMultiHttpDownloadOperation MultiDownloadFile(OldEnglish.AssetMultiHttpDownloadOperation.FileItem[] fileList, string temporaryPath, string installPath, string url, bool isOverride, int timeout = 5000)
+        {
+            OldEnglish.AssetMultiHttpDownloadOperation operation = new OldEnglish.AssetMultiHttpDownloadOperation(temporaryPath, string.Empty, installPath, string.Empty, url, isOverride, true);
+            operation.Timeout = timeout;
+            for (int i = 0; i < fileList.Length; i++)
+            {
+                operation.AddFile(fileList[i]);
+            }
             operation.Start();
             m_InProgressOperations.Add(operation.Update);
             return operation;

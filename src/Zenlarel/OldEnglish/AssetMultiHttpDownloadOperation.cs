@@ -1,5 +1,3 @@
-using MFGameAssets;
-using MFHttpDownload;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
