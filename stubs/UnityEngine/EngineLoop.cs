@@ -25,6 +25,7 @@ namespace UnityEngine
         public static void Frame(float deltaTime)
         {
             Time.Advance(deltaTime);
+            Transfer.Poll();
             Input.BeginFrame();
             foreach (MonoBehaviour b in Behaviours())
             {

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine's WWW and UnityWebRequest: real I/O, file:// from the disk and
 // http(s):// through HttpClient, on a worker; the result is read on the main thread once isDone.
+// WWW decodes images with StbImageSharp and reads WAV files.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -7,6 +8,7 @@ using System.Net.Http;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
+using StbImageSharp;
 
 namespace UnityEngine
 {
@@ -21,9 +23,24 @@ namespace UnityEngine
         public bool networkError;
         public Task task;
 
+        static readonly List<Transfer> s_Active = new List<Transfer>();
+        bool m_Done;
+
         public Transfer(string method, string url, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
         {
             task = Task.Run(() => Run(method, url, body, headers, timeoutSeconds));
+            s_Active.Add(this);
+        }
+
+        /// <summary>Transfers whose work has ended turn done here, at the start of a frame, as in the player.</summary>
+        internal static void Poll()
+        {
+            foreach (Transfer t in s_Active.ToArray())
+            {
+                if (!t.task.IsCompleted) continue;
+                t.m_Done = true;
+                s_Active.Remove(t);
+            }
         }
 
         async Task Run(string method, string url, byte[] body, Dictionary<string, string> headers, int timeoutSeconds)
@@ -63,7 +80,7 @@ namespace UnityEngine
             }
         }
 
-        public bool done { get { return task.IsCompleted; } }
+        public bool done { get { return m_Done; } }
 
         public string text
         {
@@ -93,6 +110,40 @@ namespace UnityEngine
         public byte[] bytes { get { return isDone ? m_Transfer.data : new byte[0]; } }
         public string text { get { return isDone ? m_Transfer.text : string.Empty; } }
         public void Dispose() { }
+
+        /// <summary>A new texture of the downloaded PNG or JPG image (StbImageSharp); null when it is not one.</summary>
+        public Texture2D texture
+        {
+            get
+            {
+                ImageResult image;
+                try
+                {
+                    image = ImageResult.FromMemory(bytes, ColorComponents.RedGreenBlueAlpha);
+                }
+                catch (Exception)
+                {
+                    return null;
+                }
+                var tex = new Texture2D(image.Width, image.Height) { name = Path.GetFileNameWithoutExtension(url) };
+                for (int y = 0; y < image.Height; y++)
+                {
+                    for (int x = 0; x < image.Width; x++)
+                    {
+                        // Image rows run top down; (0, 0) is the bottom-left pixel, as in Unity.
+                        int i = ((image.Height - 1 - y) * image.Width + x) * 4;
+                        tex.SetPixel(x, y, new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]));
+                    }
+                }
+                return tex;
+            }
+        }
+
+        /// <summary>A clip of the downloaded WAV file; null when it is not one.</summary>
+        public AudioClip GetAudioClip()
+        {
+            return AudioClip.FromWav(bytes, Path.GetFileNameWithoutExtension(url));
+        }
     }
 }
 

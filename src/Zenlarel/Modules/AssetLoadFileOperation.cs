@@ -31,7 +31,7 @@ namespace Zenlarel.Modules
 
         public override string Error
         {
-            get { return string.IsNullOrEmpty(m_Error) && m_WWW != null ? m_WWW.error : m_Error; }
+            get { return m_Error; }
         }
 
         public override float Progress
