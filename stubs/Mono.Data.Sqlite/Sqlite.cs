@@ -15,7 +15,10 @@ namespace Mono.Data.Sqlite
     {
         internal readonly Ms.SqliteConnection m_Connection;
 
-        /// <summary>Takes "data source=PATH" or "URI=file:PATH", as Mono does.</summary>
+        /// <summary>
+        /// Takes "data source=PATH" or "URI=file:PATH", as Mono does. As in Mono, a closed connection
+        /// lets go of its file (no pooling), so the file can be deleted and made anew.
+        /// </summary>
         public SqliteConnection(string connectionString)
         {
             string path = null;
@@ -28,7 +31,7 @@ namespace Mono.Data.Sqlite
                 if (key == "data source") path = value;
                 else if (key == "uri") path = value.StartsWith("file:") ? value.Substring(5) : value;
             }
-            m_Connection = new Ms.SqliteConnection(new Ms.SqliteConnectionStringBuilder { DataSource = path }.ToString());
+            m_Connection = new Ms.SqliteConnection(new Ms.SqliteConnectionStringBuilder { DataSource = path, Pooling = false }.ToString());
         }
 
         public void Open() { Run(() => { m_Connection.Open(); return 0; }); }
