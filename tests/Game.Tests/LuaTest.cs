@@ -163,6 +163,17 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnObjectOfAnUnboundClassUsesItsNearestBoundBase()
+        {
+            var op = new Zenlarel.Modules.AssetLoadFileOperation("x.txt", TempDir + "/");
+            State.DoString("function progress(op) result = op.Progress; ok, err = pcall(function() return op.Missing end) end");
+            State.GetFunction("progress").Call(op);
+
+            Assert.Equal(0.0, Eval("return result"));
+            Assert.Contains("field or property Missing does not exist", (string)Eval("return err"));
+        }
+
+        [Fact]
         public void EnumsConvertAndWrongArgumentCountsRaiseLuaErrors()
         {
             Assert.Equal(true, Eval("local E = CameraTransitions.CameraTransitionEffects; return E.IntToEnum(2) == E.Fade and E.Fade ~= E.Doom"));
