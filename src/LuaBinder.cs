@@ -17,6 +17,9 @@ public static class LuaBinder
 		L.EndModule();
 		L.BeginModule("Zenlarel");
 		Zenlarel_PathUtilWrap.Register(L);
+		L.BeginModule("OldEnglish");
+		Zenlarel_OldEnglish_AssetUpdateModuleOperationWrap.Register(L);
+		L.EndModule();
 		L.EndModule();
 		L.BeginModule("Vectrosity");
 		Vectrosity_LineTypeWrap.Register(L);

@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's WWW and UnityWebRequest: real I/O, file:// from the disk and
 // http(s):// through HttpClient, on a worker; the result is read on the main thread once isDone.
-// WWW decodes images with StbImageSharp and reads WAV files.
+// WWW decodes images with StbImageSharp and reads WAV files. WWWForm is a url-encoded form body
+// for UnityWebRequest.Post.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -147,6 +148,24 @@ namespace UnityEngine
     }
 }
 
+namespace UnityEngine
+{
+    public class WWWForm
+    {
+        readonly StringBuilder m_Data = new StringBuilder();
+
+        public void AddField(string fieldName, string value)
+        {
+            if (m_Data.Length > 0) m_Data.Append('&');
+            m_Data.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value));
+        }
+
+        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
+
+        public byte[] data { get { return Encoding.UTF8.GetBytes(m_Data.ToString()); } }
+    }
+}
+
 namespace UnityEngine.Networking
 {
     public class DownloadHandler
@@ -181,6 +200,29 @@ namespace UnityEngine.Networking
             return new UnityWebRequest(uri, "GET") { downloadHandler = new DownloadHandlerBuffer() };
         }
 
+        public static UnityWebRequest Post(string uri, WWWForm formData)
+        {
+            var request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_UploadData = formData.data };
+            request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+            return request;
+        }
+
+        public static UnityWebRequest Put(string uri, string bodyData)
+        {
+            return new UnityWebRequest(uri, "PUT") { downloadHandler = new DownloadHandlerBuffer(), m_UploadData = Encoding.UTF8.GetBytes(bodyData) };
+        }
+
+        /// <summary>As in Unity, a DELETE request has no download handler.</summary>
+        public static UnityWebRequest Delete(string uri)
+        {
+            return new UnityWebRequest(uri, "DELETE");
+        }
+
+        internal byte[] m_UploadData;
+
+        /// <summary>With a body, asks the server to accept it first (Expect: 100-continue).</summary>
+        public bool useHttpContinue { get; set; } = true;
+
         public string url { get; set; }
         public string method { get; set; }
         public int timeout { get; set; }
@@ -195,10 +237,14 @@ namespace UnityEngine.Networking
 
         public UnityWebRequestAsyncOperation SendWebRequest()
         {
-            m_Transfer = new Transfer(method, url, null, m_Headers, timeout);
+            if (useHttpContinue && m_UploadData != null) m_Headers["Expect"] = "100-continue";
+            m_Transfer = new Transfer(method, url, m_UploadData, m_Headers, timeout);
             if (downloadHandler != null) downloadHandler.m_Transfer = m_Transfer;
             return new UnityWebRequestAsyncOperation { m_Request = this };
         }
+
+        /// <summary>The older name of SendWebRequest.</summary>
+        public UnityWebRequestAsyncOperation Send() { return SendWebRequest(); }
 
         public void Dispose() { }
     }

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Zenlarel.LuaRuntime;
 using System.IO;
-using ZenlarelFramework;
 using System;
 
 namespace Zenlarel.Modules

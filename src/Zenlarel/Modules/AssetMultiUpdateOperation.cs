@@ -1,5 +1,4 @@
 using LuaInterface;
-using Zenlarel.LuaRuntime;
 using System;
 using System.Collections.Generic;
 

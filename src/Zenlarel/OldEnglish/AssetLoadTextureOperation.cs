@@ -1,4 +1,3 @@
-using MFToolkit;
 using UnityEngine;
 using Object = UnityEngine.Object;
 

@@ -1,4 +1,3 @@
-using MFGameAssets;
 using System;
 using System.Collections.Generic;
 using System.IO;

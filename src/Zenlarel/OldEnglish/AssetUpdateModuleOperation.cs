@@ -1,7 +1,4 @@
 using UnityEngine;
-using MFToolkit;
-using MFGameAssets;
-using MFHttpDownload;
 
 namespace Zenlarel.OldEnglish
 {

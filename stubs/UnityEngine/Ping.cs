@@ -1,0 +1,33 @@
+// Stand-in for the Unity engine's Ping: one real ICMP echo to an IP address
+// (System.Net.NetworkInformation.Ping) on a worker thread. As in Unity, isDone turns true only
+// when a reply comes; a host name (Unity takes an IP address only) or no reply leaves it false.
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Threading.Tasks;
+
+namespace UnityEngine
+{
+    public sealed class Ping
+    {
+        volatile bool m_IsDone;
+
+        public Ping(string address)
+        {
+            IPAddress ip;
+            if (!IPAddress.TryParse(address, out ip)) return;
+            Task.Run(() =>
+            {
+                try
+                {
+                    using (var ping = new System.Net.NetworkInformation.Ping())
+                        m_IsDone = ping.Send(ip, 4000).Status == IPStatus.Success;
+                }
+                catch (PingException)
+                {
+                }
+            });
+        }
+
+        public bool isDone { get { return m_IsDone; } }
+    }
+}
