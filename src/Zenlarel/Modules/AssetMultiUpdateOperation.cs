@@ -5,8 +5,8 @@ using System.Collections.Generic;
 namespace Zenlarel.Modules
 {
     /// <summary>
-    /// Runs one content update for each manifest name, by default one at a time, using its own
-    /// typed queues instead of the ones inherited from the base class.
+    /// Runs one content update for each manifest name, by default one at a time, in the queues of
+    /// the base class.
     /// </summary>
     public class AssetMultiUpdateOperation : QueueOperation
     {
@@ -33,7 +33,8 @@ namespace Zenlarel.Modules
             {
                 m_ManifestNames.Add(manifestName);
             }
-            m_EarlyStop = earlyStop;
+            m_EarlyStop = mEarlyStop = earlyStop;
+            MaxIntercurrentCount = m_MaxIntercurrentCount;
             m_Url = url;
             m_TemporaryPath = temporaryPath;
             m_InstallPath = installPath;
@@ -41,17 +42,17 @@ namespace Zenlarel.Modules
         }
         public override string Error
         {
-            get { return m_Error; }
+            get { return m_Error ?? mError; }
         }
         public int MaxIntercurrentCount
         {
             get
             {
-                return m_MaxIntercurrentCount;
+                return mMaxIntercurrentCount;
             }
             set
             {
-                m_MaxIntercurrentCount = value;
+                mMaxIntercurrentCount = value;
             }
         }
 
@@ -87,7 +88,7 @@ namespace Zenlarel.Modules
                 // KeepAlive must be set before Start, because each operation copies the value only
                 // when it is created.
                 operation.KeepAlive=m_KeepAlive;
-                m_PendingList.AddLast(operation);
+                mPendingList.AddLast(operation);
             }
         }
 
@@ -106,7 +107,7 @@ namespace Zenlarel.Modules
         {
             // Done when a stop was requested, when early stop is on and any update has failed, or
             // when no updates are pending or running.
-            return (m_ShouldStop) || ((m_EarlyStop && m_FailedList.Count > 0) || (m_PendingList.Count <= 0 && m_RunningList.Count <= 0));
+            return (m_ShouldStop) || base.IsDone();
         }
 
         public void RequestStop()
@@ -121,12 +122,12 @@ namespace Zenlarel.Modules
         void RequestStopInternal()
         {
             AssetUpdateOperation operation = null;
-            LinkedListNode<AssetUpdateOperation> current = m_RunningList.First;
-            LinkedListNode<AssetUpdateOperation> next;
+            LinkedListNode<Operation> current = mRunningList.First;
+            LinkedListNode<Operation> next;
             while (current != null)
             {
                 next = current.Next;
-                operation = current.Value;
+                operation = current.Value as AssetUpdateOperation;
                 if (operation != null)
                 {
                     operation.RequestStop();

@@ -139,7 +139,7 @@ namespace Zenlarel.Modules
 
 
 
-        public void Start()
+        public override void Start()
         {
             m_Progress = 0f;
             if (!NetworkManager.Instance.IsNetworkReachable())

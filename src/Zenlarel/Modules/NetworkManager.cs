@@ -17,7 +17,7 @@ namespace Zenlarel.Modules
         /// </summary>
         public const string kOnRequestCompleted = "kOnRequestCompleted";
 
-        public static NetworkManager Instance { get { return AppFacade.Instance.GetModule<NetworkManager>(); } }
+        public static NetworkManager Instance { get { return AppFacade.Instance.GetModule<NetworkManager>() ?? AppFacade.Instance.GetModule<Old.NetworkManager>(); } }
 
         #region Public Methods
 

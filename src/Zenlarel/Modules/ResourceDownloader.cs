@@ -78,7 +78,7 @@ namespace Zenlarel.Modules
         }
 
         public PingOperation Ping(string url = null, float timeout = 2) {
-            url = url != null ? url : "cdn.example";
+            url = url != null ? url : SettingManager.Instance.GetValue<string>("pingHost", string.Empty);
             var operation = new PingOperation(url, timeout);
             operation.Start();
             m_InProgressOperations.Add(operation);
