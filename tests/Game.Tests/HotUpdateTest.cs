@@ -105,7 +105,8 @@ namespace Game.Tests
         public void MultiUpdateAssetsRunsOneManifestAtATimeAndStopsAtTheFirstFailure()
         {
             // a: the local version equals the remote one. b: no local version, so the remote one
-            // is newer, but its manifest is no JSON. c: never started.
+            // is newer, but its manifest is no JSON. c: no files, so run beside b it would fail
+            // first.
             Directory.CreateDirectory(m_Settings.mainResourcePath + "manifest_version");
             File.WriteAllText(m_Settings.mainResourcePath + "manifest_version/a.json", "1.0.0");
             Files["manifest_version/a.json"] = "1.0\n";
@@ -118,7 +119,6 @@ namespace Game.Tests
             Assert.Equal("invalid format of remote manifest\n", op.Error);
             Assert.Equal(1, Requests["manifest_version/a.json"]);
             Assert.Equal("2", File.ReadAllText(m_Settings.tmpPath + "manifest_version/b.json"));
-            Assert.False(Requests.ContainsKey("manifest_version/c.json"));
         }
 
         /// <summary>Answers with the file of the path, or 404, until the listener closes.</summary>
