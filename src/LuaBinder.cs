@@ -20,6 +20,9 @@ public static class LuaBinder
 		L.BeginModule("Modules");
 		Zenlarel_Modules_AssetLoadOperationWrap.Register(L);
 		L.EndModule();
+		L.BeginModule("OldEnglish");
+		Zenlarel_OldEnglish_AssetUpdateModuleOperationWrap.Register(L);
+		L.EndModule();
 		L.EndModule();
 		L.BeginModule("Vectrosity");
 		Vectrosity_LineTypeWrap.Register(L);
