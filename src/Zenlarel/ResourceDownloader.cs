@@ -107,7 +107,7 @@ namespace Zenlarel
 
         public PingOperation Ping(string url = null, float timeout = 2f)
         {
-            url = url != null ? url : "cdn.example";
+            url = url != null ? url : SettingManager.Instance.GetValue<string>("pingHost", string.Empty);
             PingOperation operation = new PingOperation(url, timeout);
             operation.Start();
             m_InProgressOperations.Add(operation);

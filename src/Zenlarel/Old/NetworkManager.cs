@@ -407,7 +407,7 @@ namespace Zenlarel.Old {
         }
         IEnumerator PingConnect() {
             m_PingState = PingState.PingIng;
-            Ping ping = new Ping("cdn.example");
+            Ping ping = new Ping(SettingManager.Instance.GetValue<string>("pingHost", string.Empty));
             int frame = 0;
             int requestCount = m_Timeout * 10;
             while (!ping.isDone) {
