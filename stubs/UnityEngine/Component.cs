@@ -113,8 +113,6 @@ namespace UnityEngine
 
         public void StopCoroutine(IEnumerator routine) { EngineLoop.StopCoroutine(this, routine); }
 
-        public void StopAllCoroutines() { EngineLoop.StopCoroutines(this); }
-
         public static void print(object message) { Debug.Log(message); }
     }
 

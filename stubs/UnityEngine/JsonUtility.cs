@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's JsonUtility: the public fields of a plain object to and from
-// JSON through Newtonsoft.Json (properties are left out, as in Unity). Text that is not valid
+// Stand-in for the Unity engine's JsonUtility: a plain object's public fields from JSON
+// through Newtonsoft.Json (properties are left out, as in Unity). Text that is not valid
 // JSON for the type throws ArgumentException, and empty text gives null, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -24,11 +24,6 @@ namespace UnityEngine
             {
                 throw new ArgumentException("JSON parse error: " + e.Message, e);
             }
-        }
-
-        public static string ToJson(object obj)
-        {
-            return obj == null ? string.Empty : JsonConvert.SerializeObject(obj, s_Settings);
         }
 
         sealed class PublicFields : DefaultContractResolver

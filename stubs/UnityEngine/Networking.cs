@@ -229,7 +229,6 @@ namespace UnityEngine.Networking
         public DownloadHandler downloadHandler { get; set; }
         public bool isDone { get { return m_Transfer != null && m_Transfer.done; } }
         public bool isNetworkError { get { return isDone && m_Transfer.networkError; } }
-        public bool isHttpError { get { return isDone && m_Transfer.status >= 400; } }
         public string error { get { return isDone ? m_Transfer.error : null; } }
         public long responseCode { get { return isDone ? m_Transfer.status : 0; } }
 
