@@ -62,16 +62,12 @@ namespace Zenlarel
             return operation;
         }
 
+        /// <summary>
+        /// The unzipping is FileManager's.
+        /// </summary>
         public FileMultiUnzipOperation MultiUnzipFile(FileMultiUnzipOperation.ZipFileItem[] fileList)
         {
-            FileMultiUnzipOperation operation = new FileMultiUnzipOperation();
-            for (int i = 0; i < fileList.Length; i++)
-            {
-                operation.AddFile(fileList[i]);
-            }
-            operation.Start();
-            m_InProgressOperations.Add(operation.Update);
-            return operation;
+            return FileManager.Instance.MultiUnzipFile(fileList);
         }
 
         /// <summary>
