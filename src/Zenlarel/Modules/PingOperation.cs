@@ -1,62 +1,41 @@
-using UnityEngine;
-
 namespace Zenlarel.Modules
 {
     /// <summary>
-    /// Pings a host address; Error is "fail" when no reply came within the timeout in seconds.
+    /// The ping of the older update code, as an Operation: Error is "fail" when no reply came
+    /// within the timeout in seconds.
     /// </summary>
     public class PingOperation : Operation
     {
-        private string m_Url;
-        private float m_Timer;
-        private float m_Timeout;
-        private Ping m_Ping;
-        private bool m_IsDone;
-        private string m_Error;
+        private OldEnglish.PingOperation m_Ping;
 
         public PingOperation(string url, float timeout = 2f)
         {
-            m_Url = url;
-            m_Timeout = timeout;
+            m_Ping = new OldEnglish.PingOperation(url, timeout);
         }
 
         public override string Error
         {
-            get { return m_Error; }
+            get { return m_Ping.Error; }
         }
 
         public override float Progress
         {
-            get { return m_IsDone ? 1f : 0f; }
+            get { return m_Ping.IsDone() && string.IsNullOrEmpty(m_Ping.Error) ? 1f : 0f; }
         }
 
         public override void Start()
         {
-            m_Timer = 0;
-            m_Ping = new Ping(m_Url);
+            m_Ping.Start();
         }
 
         public override bool Update()
         {
-            if (m_Ping.isDone)
-            {
-                m_IsDone = true;
-                return false;
-            }
-
-            m_Timer += Time.deltaTime;
-            if (m_Timer > m_Timeout)
-            {
-                m_Error = "fail";
-                return false;
-            }
-
-            return true;
+            return m_Ping.Update();
         }
 
         public override bool IsDone()
         {
-            return !string.IsNullOrEmpty(m_Error) || m_IsDone;
+            return m_Ping.IsDone();
         }
     }
 }
