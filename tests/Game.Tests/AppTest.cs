@@ -2,7 +2,9 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Text;
 using System.Threading;
+using StbImageWriteSharp;
 using LuaInterface;
 using UnityEngine;
 using Xunit;
@@ -99,6 +101,34 @@ namespace Game.Tests
             object o = ToLua.ToObject(State.Handle, -1);
             l.Pop(1);
             return o;
+        }
+
+        /// <summary>A mono 16-bit PCM WAV file.</summary>
+        protected static byte[] Wav(int frequency, params short[] samples)
+        {
+            var stream = new MemoryStream();
+            var w = new BinaryWriter(stream);
+            w.Write(Encoding.ASCII.GetBytes("RIFF"));
+            w.Write(36 + samples.Length * 2);
+            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+            w.Write(16);
+            w.Write((short)1);
+            w.Write((short)1);
+            w.Write(frequency);
+            w.Write(frequency * 2);
+            w.Write((short)2);
+            w.Write((short)16);
+            w.Write(Encoding.ASCII.GetBytes("data"));
+            w.Write(samples.Length * 2);
+            foreach (short s in samples) w.Write(s);
+            return stream.ToArray();
+        }
+
+        /// <summary>A 2x1 PNG: a red pixel, then a blue one.</summary>
+        protected static void Png(string path)
+        {
+            using (var stream = File.Create(path))
+                new ImageWriter().WritePng(new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 }, 2, 1, ColorComponents.RedGreenBlueAlpha, stream);
         }
     }
 }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Text;
-using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
 using Zenlarel;
@@ -61,8 +60,7 @@ namespace Game.Tests
             InitSettings();
             var loader = Add<ResourceLoader>();
             string png = TempDir + "/pic.png", bad = TempDir + "/bad.png";
-            using (var stream = File.Create(png))
-                new ImageWriter().WritePng(new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 }, 2, 1, ColorComponents.RedGreenBlueAlpha, stream);
+            Png(png);
             File.WriteAllText(bad, "not an image");
 
             var ok = loader.LoadTextureAsync(png);
@@ -166,27 +164,6 @@ namespace Game.Tests
                         writer.Write(name.EndsWith(".bin") ? new string('\0', 4 << 20) : name);
                 }
             }
-        }
-
-        /// <summary>A mono 16-bit PCM WAV file.</summary>
-        static byte[] Wav(int frequency, params short[] samples)
-        {
-            var stream = new MemoryStream();
-            var w = new BinaryWriter(stream);
-            w.Write(Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(36 + samples.Length * 2);
-            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16);
-            w.Write((short)1);
-            w.Write((short)1);
-            w.Write(frequency);
-            w.Write(frequency * 2);
-            w.Write((short)2);
-            w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data"));
-            w.Write(samples.Length * 2);
-            foreach (short s in samples) w.Write(s);
-            return stream.ToArray();
         }
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
-using StbImageWriteSharp;
 using UnityEngine;
 using Xunit;
 using Zenlarel.OldEnglish;
@@ -42,8 +41,7 @@ namespace Game.Tests
         public void APngLoadsIntoTheTextureCacheUntilUnloaded()
         {
             string png = TempDir + "/pic.png";
-            using (var stream = File.Create(png))
-                new ImageWriter().WritePng(new byte[] { 255, 0, 0, 255, 0, 0, 255, 255 }, 2, 1, ColorComponents.RedGreenBlueAlpha, stream);
+            Png(png);
 
             AssetLoadTextureOperation op = m_Helper.LoadTextureAsync(png);
             AssetLoadTextureOperation missing = m_Helper.LoadTextureAsync(TempDir + "/none.png");
@@ -61,22 +59,7 @@ namespace Game.Tests
         [Fact]
         public void AWavLoadsAsAClipAndAMissingFileGivesNull()
         {
-            var wav = new MemoryStream();
-            var w = new BinaryWriter(wav);
-            w.Write(Encoding.ASCII.GetBytes("RIFF"));
-            w.Write(38);
-            w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
-            w.Write(16);
-            w.Write((short)1);
-            w.Write((short)1);
-            w.Write(8000);
-            w.Write(16000);
-            w.Write((short)2);
-            w.Write((short)16);
-            w.Write(Encoding.ASCII.GetBytes("data"));
-            w.Write(2);
-            w.Write((short)16384);
-            File.WriteAllBytes(TempDir + "/tone.wav", wav.ToArray());
+            File.WriteAllBytes(TempDir + "/tone.wav", Wav(8000, 16384));
 
             var clips = new List<AudioClip>();
             m_Helper.LoadAudioClip(TempDir + "/tone.wav", clips.Add);
