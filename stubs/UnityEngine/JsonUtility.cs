@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's JsonUtility: a plain object's public fields from JSON
-// through Newtonsoft.Json (properties are left out, as in Unity). Text that is not valid
+// and back through Newtonsoft.Json (properties are left out, as in Unity). Text that is not valid
 // JSON for the type throws ArgumentException, and empty text gives null, as in Unity.
 using System;
 using System.Collections.Generic;
@@ -24,6 +24,11 @@ namespace UnityEngine
             {
                 throw new ArgumentException("JSON parse error: " + e.Message, e);
             }
+        }
+
+        public static string ToJson(object obj)
+        {
+            return JsonConvert.SerializeObject(obj, s_Settings);
         }
 
         sealed class PublicFields : DefaultContractResolver

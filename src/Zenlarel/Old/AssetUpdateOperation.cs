@@ -1,4 +1,5 @@
 using Zenlarel.Utilities;
+using Zenlarel.OldEnglish;
 using System;
 using System.Collections.Generic;
 using System.IO;
