@@ -124,6 +124,132 @@ namespace Game.Tests
             Assert.Equal("stop", stopped.Error);
         }
 
+        [Fact]
+        public void OldUpdatesInstallTheChangedFilesAfterTheAppThenTheAssetVersion()
+        {
+            Put(m_Res + "a.txt", "alpha");
+            Files[m_Res + "z.zip"] = Zip("y.txt", "yankee");
+            Put(m_Res + "b.txt", "bravo");
+            Put(m_Res + "app.txt", "1.1");
+            Put(m_Res + "assets.json", Manifest("1.1", "a.txt", "h1", "z.zip", "h2"));
+            Put(m_Res + "m1.json", Manifest("1", "b.txt", "hb"));
+            string tmp = m_Settings.tmpPath, install = m_Settings.installPath;
+            string main = GameSettings.MainResourcePath, module = GameSettings.ModuleResourcePath;
+
+            var op = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl, tmp, install, main);
+            op.Start();
+            Settle(() => !op.Update());
+            var moduleOp = new Zenlarel.Old.AssetUpdateModuleOperation("m1.json", m_Settings.resourceUrl, tmp, install, module);
+            moduleOp.Start();
+            Settle(() => !moduleOp.Update());
+
+            Assert.Null(op.Error);
+            Assert.Equal("alpha", File.ReadAllText(main + "a.txt"));
+            Assert.Equal("yankee", File.ReadAllText(main + "z/y.txt"));
+            Assert.Equal("1.1", File.ReadAllText(main + "app.txt"));
+            var saved = JsonUtility.FromJson<AssetVersionList>(File.ReadAllText(main + "assetDownloadedVersions.json"));
+            Assert.Equal(new[] { "a.txt", "z.zip" }, saved.items.ConvertAll(i => i.name));
+            Assert.Null(moduleOp.Error);
+            Assert.Equal("bravo", File.ReadAllText(module + "b.txt"));
+            Assert.True(File.Exists(module + "m1.json"));
+        }
+
+        [Fact]
+        public void OldEnglishUpdatesThroughTheDownloaderAndTheFileHelper()
+        {
+            Put(m_Res + "a.txt", "alpha");
+            Files[m_Res + "z.zip"] = Zip("y.txt", "yankee");
+            Put(m_Res + "b.txt", "bravo");
+            Put(m_Res + "manifest_version/main.json", "2");
+            Put(m_Res + "manifest/main.json", Manifest("2", "a.txt", "h1", "z.zip", "h2"));
+            Put(m_Res + "c.txt", "charlie");
+            Put(m_Res + "m1.json", Manifest("1", "c.txt", "hc"));
+            string main = GameSettings.MainResourcePath;
+
+            Zenlarel.OldEnglish.AssetUpdateOperation op = Zenlarel.ResourceDownloader.Instance.UpdateAssets("main.json");
+            Settle(op.IsDone);
+            Assert.Null(op.Error);
+            Assert.Equal("alpha", File.ReadAllText(main + "a.txt"));
+            Assert.Equal("yankee", File.ReadAllText(main + "z/y.txt"));
+
+            // A newer manifest adding b.txt: only b.txt is fetched.
+            Put(m_Res + "manifest_version/main.json", "3");
+            Put(m_Res + "manifest/main.json", Manifest("3", "a.txt", "h1", "b.txt", "hb"));
+            var helper = Zenlarel.OldEnglish.FileHelper.Instance;
+            op = helper.UpdateAsset("manifest_version/main.json", "manifest/main.json", m_Settings.resourceUrl);
+            Zenlarel.OldEnglish.AssetUpdateModuleOperation moduleOp = helper.UpdateModuleAsset("m1.json", m_Settings.resourceUrl, false);
+            Settle(() => op.IsDone() && moduleOp.IsDone());
+
+            Assert.Null(op.Error);
+            Assert.Null(moduleOp.Error);
+            Assert.Equal("bravo", File.ReadAllText(main + "b.txt"));
+            Assert.Equal("charlie", File.ReadAllText(GameSettings.ModuleResourcePath + "c.txt"));
+            Assert.Equal(1, Count("GET " + m_Res + "a.txt"));
+        }
+
+        [Fact]
+        public void LuaMakesAnOldEnglishModuleUpdate()
+        {
+            Put(m_Res + "c.txt", "charlie");
+            Put(m_Res + "m2.json", Manifest("1", "c.txt", "hc"));
+            string module = GameSettings.ModuleResourcePath;
+            StartLua();
+
+            State.DoString(string.Format("op = Zenlarel.OldEnglish.AssetUpdateModuleOperation.New('m2.json', '{0}', '{1}', '{2}', '{3}', true)",
+                m_Settings.resourceUrl, m_Settings.tmpPath, m_Settings.installPath, module));
+            var op = (Zenlarel.OldEnglish.AssetUpdateModuleOperation)Global("op");
+            op.Start();
+            Settle(() => !op.Update());
+
+            Assert.Null(op.Error);
+            Assert.Equal("charlie", File.ReadAllText(module + "c.txt"));
+            Assert.True(File.Exists(module + "m2.json"));
+        }
+
+        [Fact]
+        public void AHttpDownloadResumesAPartialFileWithARangeRequest()
+        {
+            Put(m_Res + "hello.txt", "hello world");
+            File.WriteAllText(TempDir + "/part", "hello");
+
+            var op = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "hello.txt", TempDir + "/part", TempDir + "/hello.txt");
+            op.Start();
+            Settle(op.IsDone);
+
+            Assert.Empty(op.Error);
+            Assert.Equal("hello world", File.ReadAllText(TempDir + "/hello.txt"));
+            Assert.Equal(new[] { "HEAD " + m_Res + "hello.txt", "GET " + m_Res + "hello.txt bytes=5-" }, Requests);
+        }
+
+        [Fact]
+        public void AMultiFileDownloadStartsOneAtATimeAfterSixSlowSeconds()
+        {
+            var downloader = Zenlarel.ResourceDownloader.Instance;
+            var items = new List<AssetFileItem>();
+            foreach (string name in new[] { "a", "b", "c", "d" })
+            {
+                Put(m_Res + name, name);
+                lock (Holds) Holds[m_Res + name] = new ManualResetEventSlim(false);
+                items.Add(new AssetFileItem { name = name, hash = "h", size = 1 });
+            }
+            var op = downloader.MultiDownloadFile(items, m_Settings.tmpPath, m_Settings.installPath, m_Settings.resourceUrl);
+            op.MaxIntercurrentCount = 2;
+            Frames(7, 1f);
+            Assert.NotNull(downloader.GetDownloadOperation("b"));
+
+            Holds[m_Res + "a"].Set();
+            Holds[m_Res + "b"].Set();
+            Settle(() => downloader.GetDownloadOperation("c") != null);
+            Frames(3);
+            Assert.Null(downloader.GetDownloadOperation("d"));
+
+            Holds[m_Res + "c"].Set();
+            Holds[m_Res + "d"].Set();
+            Settle(op.IsDone);
+            Assert.Null(op.Error);
+            Assert.True(File.Exists(m_Settings.installPath + "d-h"));
+        }
+
         int Count(string request)
         {
             lock (Requests) return Requests.FindAll(r => r == request).Count;
@@ -168,7 +294,7 @@ namespace Game.Tests
                 while (true)
                 {
                     HttpListenerContext context = m_Server.GetContext();
-                    new Thread(() => Answer(context)) { IsBackground = true }.Start();
+                    new Thread(() => { try { Answer(context); } catch (System.Exception) { } }) { IsBackground = true }.Start();
                 }
             }
             catch (HttpListenerException)
@@ -213,7 +339,7 @@ namespace Game.Tests
                 context.Response.ContentLength64 = data.Length - offset;
                 if (request.HttpMethod != "HEAD") context.Response.OutputStream.Write(data, offset, data.Length - offset);
             }
-            try { context.Response.Close(); } catch (HttpListenerException) { }
+            context.Response.Close();
         }
     }
 }

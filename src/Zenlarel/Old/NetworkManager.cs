@@ -52,7 +52,7 @@ namespace Zenlarel.Old {
         /// </summary>
         private PingState m_PingState = PingState.PingOk;
 
-        public NetworkManager() { }
+        public NetworkManager() { m_Emitter = emitter; }
         public static NetworkManager Instance {
             get {
                 // Resolved through AppFacade on every access, not cached here.
