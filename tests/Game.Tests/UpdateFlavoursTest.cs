@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
+using LuaInterface;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
@@ -250,6 +251,109 @@ namespace Game.Tests
             Assert.True(File.Exists(m_Settings.installPath + "d-h"));
         }
 
+        [Fact]
+        public void NetworkManagerVerbsNotifyRequestCompletedToLua()
+        {
+            Listen(Zenlarel.Modules.NetworkManager.kOnRequestCompleted);
+            var headers = (LuaTable)Eval("return { ['X-Test'] = 'h', useHttpContinue = false }");
+            Zenlarel.Modules.NetworkManager network = Zenlarel.Modules.NetworkManager.Instance;
+            network.Get("/a", headers, 1);
+            network.Post("/b", (LuaTable)Eval("return { k = 'v' }"), headers, 2);
+            network.Put("/c", "put", headers, 3);
+            network.Delete("/d", headers, 4);
+            network.Get(m_Url + "none", headers, 5);
+            Settle(() => Got("kOnRequestCompleted5") != null);
+
+            Assert.Equal("requestId=1 isError=false responseCode=200 responseBody=GET api/a h ", Got("kOnRequestCompleted1"));
+            Assert.Equal("requestId=2 isError=false responseCode=200 responseBody=POST api/b h k=v", Got("kOnRequestCompleted2"));
+            Assert.Equal("requestId=3 isError=false responseCode=200 responseBody=PUT api/c h put", Got("kOnRequestCompleted3"));
+            Assert.Equal("requestId=4 isError=false responseCode=200 responseBody=", Got("kOnRequestCompleted4"));
+            Assert.StartsWith("requestId=5 error=", Got("kOnRequestCompleted5"));
+            Assert.EndsWith("isError=false responseCode=404 responseBody=", Got("kOnRequestCompleted5"));
+        }
+
+        [Fact]
+        public void OldNetworkManagerReachesItsEndpointsAndNotifiesTheirKeys()
+        {
+            Put("version.txt", "1.2.3");
+            Listen("On_Send_Sms", "On_Validate_Code", "On_Submit_User_Info", "OnSync_", "OnSync", "On_Request_Completed", "On_Check_Version");
+            var network = Zenlarel.Old.NetworkManager.Instance;
+            var headers = (LuaTable)Eval("return { ['X-Test'] = 'h' }");
+            var user = new DynamicDictionary();
+            user.set("name", "ann");
+            network.SendSms("123");
+            network.ValidateCode("123", "9");
+            network.SubmitUserInfo(user);
+            network.Sync(7, "Learner", 5, "d");
+            network.Sync_v1(7, "d", 3);
+            network.Get("a", headers, network.NewRequestId());
+            network.Post("/b", (LuaTable)Eval("return { k = 'v' }"), headers, network.NewRequestId());
+            network.CheckVersion();
+            network.TestConnection();
+            Assert.Equal(PingState.PingIng, network.PingState);
+            Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
+                && Got("On_Submit_User_Info") != null && Got("On_Validate_Code") != null && Got("On_Send_Sms") != null && network.PingState == PingState.PingOk);
+
+            Assert.Equal("state=0 data=POST api/sms  mobile=123", Got("On_Send_Sms"));
+            Assert.Equal("state=0 error= data=POST api/sms/validateCode  mobile=123&code=9", Got("On_Validate_Code"));
+            Assert.Equal("state=0 error= data=POST api/weChat  name=ann", Got("On_Submit_User_Info"));
+            Assert.Equal("table_name=Learner state=0 data=POST api/sync/learner  account_id=7&last_updated_at=5&data=d", Got("OnSync_"));
+            Assert.Equal("requestId=3 state=0 data=POST api/api/v1/update/7  data=d", Got("OnSync3"));
+            Assert.Equal("requestId=1 isError=false responseCode=200 responseBody=GET api/a h ", Got("On_Request_Completed1"));
+            Assert.Equal("requestId=2 isError=false responseCode=200 responseBody=POST api/b h k=v", Got("On_Request_Completed2"));
+            Assert.Equal("state=0 data=1.2.3", Got("On_Check_Version"));
+        }
+
+        [Fact]
+        public void WithoutNetworkTheRequestsAndUpdatesEndWithTheUnreachableState()
+        {
+            Listen("On_Send_Sms", "OnSync_", "OnSync");
+            Application.internetReachability = NetworkReachability.NotReachable;
+            var network = Zenlarel.Old.NetworkManager.Instance;
+            network.SendSms("123");
+            network.Sync(7, "Learner", 5, "d");
+            network.Sync_v1(7, "d", 3);
+            var op = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl);
+            op.Start();
+
+            Assert.Equal("state=100500", Got("On_Send_Sms"));
+            Assert.Equal("table_name=Learner state=100500", Got("OnSync_"));
+            Assert.Equal("requestId=3 state=100500", Got("OnSync3"));
+            Assert.Equal(Zenlarel.Old.AssetUpdateOperation.NetworkUnreachable, op.Error);
+            Assert.Equal("network unreachable", Zenlarel.ResourceDownloader.Instance.UpdateAssets("main.json").Error);
+            Assert.Empty(Requests);
+        }
+
+        /// <summary>Lua records each notification of the key in got[key .. requestId].</summary>
+        void Listen(params string[] keys)
+        {
+            StartLua();
+            State.DoString(@"
+                got = {}
+                function on(key)
+                    return function(r)
+                        local parts = {}
+                        for _, f in ipairs({ 'table_name', 'requestId', 'state', 'error', 'isError', 'responseCode', 'data', 'responseBody' }) do
+                            if r:get(f) ~= nil then parts[#parts + 1] = f .. '=' .. tostring(r:get(f)) end
+                        end
+                        got[key .. (r:get('requestId') or '')] = table.concat(parts, ' ')
+                    end
+                end");
+            foreach (string key in keys)
+                Zenlarel.Old.NetworkManager.Instance.AddListener(key, (LuaFunction)Eval("return on('" + key + "')"), null);
+        }
+
+        string Got(string key)
+        {
+            return (string)Eval("return got['" + key + "']");
+        }
+
+        static object Eval(string chunk)
+        {
+            State.DoString("__result = (function() " + chunk + " end)()");
+            return Global("__result");
+        }
+
         int Count(string request)
         {
             lock (Requests) return Requests.FindAll(r => r == request).Count;
@@ -306,7 +410,8 @@ namespace Game.Tests
         }
 
         /// <summary>
-        /// A file of Files, from a Range's start on; under api/ the method, path and body echoed;
+        /// A file of Files, from a Range's start on; under api/ the method, path, X-Test header and
+        /// body echoed;
         /// else 404.
         /// </summary>
         void Answer(HttpListenerContext context)
@@ -322,7 +427,7 @@ namespace Game.Tests
             lock (Files) Files.TryGetValue(path, out data);
             if (data == null && path.StartsWith("api/"))
             {
-                data = Encoding.UTF8.GetBytes(request.HttpMethod + " " + path + " " + body);
+                data = Encoding.UTF8.GetBytes(request.HttpMethod + " " + path + " " + request.Headers["X-Test"] + " " + body);
             }
             if (data == null)
             {
