@@ -129,7 +129,7 @@ namespace Game.Tests
         public void OldUpdatesInstallTheChangedFilesAfterTheAppThenTheAssetVersion()
         {
             Put(m_Res + "a.txt", "alpha");
-            Files[m_Res + "z.zip"] = Zip("y.txt", "yankee");
+            Files[m_Res + "z.zip"] = Zip("y.txt", "yankee", "w/x.txt", "xray");
             Put(m_Res + "b.txt", "bravo");
             Put(m_Res + "app.txt", "1.1");
             Put(m_Res + "assets.json", Manifest("1.1", "a.txt", "h1", "z.zip", "h2"));
@@ -147,6 +147,7 @@ namespace Game.Tests
             Assert.Null(op.Error);
             Assert.Equal("alpha", File.ReadAllText(main + "a.txt"));
             Assert.Equal("yankee", File.ReadAllText(main + "z/y.txt"));
+            Assert.Equal("xray", File.ReadAllText(main + "z/w/x.txt"));
             Assert.Equal("1.1", File.ReadAllText(main + "app.txt"));
             var saved = JsonUtility.FromJson<AssetVersionList>(File.ReadAllText(main + "assetDownloadedVersions.json"));
             Assert.Equal(new[] { "a.txt", "z.zip" }, saved.items.ConvertAll(i => i.name));
@@ -373,12 +374,14 @@ namespace Game.Tests
             return new JObject { ["version"] = version, ["items"] = items }.ToString();
         }
 
-        static byte[] Zip(string entry, string text)
+        /// <summary>A zip of the entry, text pairs.</summary>
+        static byte[] Zip(params string[] entryText)
         {
             var stream = new MemoryStream();
             using (var zip = new ZipArchive(stream, ZipArchiveMode.Create, true))
-            using (var writer = new StreamWriter(zip.CreateEntry(entry).Open()))
-                writer.Write(text);
+                for (int i = 0; i < entryText.Length; i += 2)
+                    using (var writer = new StreamWriter(zip.CreateEntry(entryText[i]).Open()))
+                        writer.Write(entryText[i + 1]);
             return stream.ToArray();
         }
 

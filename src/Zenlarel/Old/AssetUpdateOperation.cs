@@ -554,6 +554,10 @@ namespace Zenlarel.Old
                 file.CopyTo(Path.Combine(destPath, file.Name), true);
                 file.Delete();
             }
+            foreach (DirectoryInfo subdir in sourcedir.GetDirectories())
+            {
+                MoveDirectory(Path.Combine(dir, subdir.Name), fromPath, toPath);
+            }
         }
 
         protected bool CheckNetwork()
