@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -263,7 +264,7 @@ namespace Game.Tests
             network.Put("/c", "put", headers, 3);
             network.Delete("/d", headers, 4);
             network.Get(m_Url + "none", headers, 5);
-            Settle(() => Got("kOnRequestCompleted5") != null);
+            Settle(() => new[] { 1, 2, 3, 4, 5 }.All(id => Got("kOnRequestCompleted" + id) != null));
 
             Assert.Equal("requestId=1 isError=false responseCode=200 responseBody=GET api/a h ", Got("kOnRequestCompleted1"));
             Assert.Equal("requestId=2 isError=false responseCode=200 responseBody=POST api/b h k=v", Got("kOnRequestCompleted2"));
@@ -292,7 +293,7 @@ namespace Game.Tests
             network.CheckVersion();
             network.TestConnection();
             Assert.Equal(PingState.PingIng, network.PingState);
-            Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
+            Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed1") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
                 && Got("On_Submit_User_Info") != null && Got("On_Validate_Code") != null && Got("On_Send_Sms") != null && network.PingState == PingState.PingOk);
 
             Assert.Equal("state=0 data=POST api/sms  mobile=123", Got("On_Send_Sms"));
