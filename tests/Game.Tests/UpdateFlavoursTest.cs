@@ -140,10 +140,10 @@ namespace Game.Tests
 
             var op = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl, tmp, install, main);
             op.Start();
-            Settle(() => !op.Update());
+            Drive(op.Update);
             var moduleOp = new Zenlarel.Old.AssetUpdateModuleOperation("m1.json", m_Settings.resourceUrl, tmp, install, module);
             moduleOp.Start();
-            Settle(() => !moduleOp.Update());
+            Drive(moduleOp.Update);
 
             Assert.Null(op.Error);
             Assert.Equal("alpha", File.ReadAllText(main + "a.txt"));
@@ -202,7 +202,7 @@ namespace Game.Tests
                 m_Settings.resourceUrl, m_Settings.tmpPath, m_Settings.installPath, module));
             var op = (Zenlarel.OldEnglish.AssetUpdateModuleOperation)Global("op");
             op.Start();
-            Settle(() => !op.Update());
+            Drive(op.Update);
 
             Assert.Null(op.Error);
             Assert.Equal("charlie", File.ReadAllText(module + "c.txt"));
@@ -354,6 +354,20 @@ namespace Game.Tests
         {
             State.DoString("__result = (function() " + chunk + " end)()");
             return Global("__result");
+        }
+
+        /// <summary>
+        /// Calls update each frame until it returns false; frames take as long as they last, so the
+        /// frame-timed waits of the Old code (ping, remote files) match the real time.
+        /// </summary>
+        static void Drive(System.Func<bool> update)
+        {
+            for (int i = 0; i < 1000 && update(); i++)
+            {
+                Thread.Sleep(10);
+                Frames(1, 0.01f);
+            }
+            Assert.False(update(), "timed out");
         }
 
         int Count(string request)
