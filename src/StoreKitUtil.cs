@@ -34,14 +34,23 @@ public class StoreKitUtil : Zenlarel.Module
 
     public static void Purchase(string productId)
     {
+#if UNITY_IPHONE && !UNITY_EDITOR
+        _iap_purchase(productId);
+#endif
     }
 
     public static void RestorePurchases()
     {
+#if UNITY_IPHONE && !UNITY_EDITOR
+        _iap_restorePurchases();
+#endif
     }
 
     public static void VerifyPurchase(string productId)
     {
+#if UNITY_IPHONE && !UNITY_EDITOR
+        _iap_verifyPurchase(productId);
+#endif
     }
 
     /// <summary>

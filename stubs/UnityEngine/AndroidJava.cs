@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's AndroidJavaObject and AndroidJavaClass, the bridge to Java on
-// Android: there is no Java here, so a call is logged and answers a default (an empty string for a
-// String, a new object for an object).
+// Android: there is no Java here, so each call is recorded in the log with its arguments
+// ("[Java] class.method(arg, ...)") and answers a default (an empty string for a String, a new
+// object for an object, false or 0 otherwise).
 using System;
 
 namespace UnityEngine
@@ -14,9 +15,14 @@ namespace UnityEngine
             m_ClassName = className;
         }
 
+        public void Call(string methodName, params object[] args)
+        {
+            Call<object>(methodName, args);
+        }
+
         public T Call<T>(string methodName, params object[] args)
         {
-            Debug.Log(string.Format("[Java] {0}.{1}", m_ClassName, methodName));
+            Debug.Log(string.Format("[Java] {0}.{1}({2})", m_ClassName, methodName, string.Join(", ", args)));
             return Default<T>(methodName);
         }
 
@@ -32,6 +38,8 @@ namespace UnityEngine
             if (typeof(T) == typeof(AndroidJavaObject)) return (T)(object)new AndroidJavaObject(name);
             return default(T);
         }
+
+        public override string ToString() { return m_ClassName; }
 
         public void Dispose() { }
     }

@@ -1,6 +1,7 @@
 // Stand-in for the Unity player's frame loop (no such class in Unity): each frame runs Start,
 // Update, the coroutines, LateUpdate, OnGUI, the end-of-frame coroutines, then the pending
-// destroys and scene loads. The host part (stubs/UnityPlayer) and the tests drive it.
+// destroys and scene loads, and after Application.Quit OnApplicationQuit. The host part
+// (stubs/UnityPlayer) and the tests drive it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -20,6 +21,7 @@ namespace UnityEngine
 
         /// <summary>Set by Application.Quit; the host stops at the end of the frame.</summary>
         public static bool QuitRequested { get; internal set; }
+        static bool s_QuitSent;
 
         /// <summary>Runs one frame that lasts deltaTime seconds.</summary>
         public static void Frame(float deltaTime)
@@ -50,6 +52,17 @@ namespace UnityEngine
                 s_EndOfFrame.Remove(a);
                 a();
             }
+            if (QuitRequested && !s_QuitSent)
+            {
+                s_QuitSent = true;
+                Broadcast("OnApplicationQuit");
+            }
+        }
+
+        /// <summary>The system pausing (true) or resuming (false) the app: OnApplicationPause to every script.</summary>
+        public static void Pause(bool paused)
+        {
+            foreach (MonoBehaviour b in Behaviours()) Send(b, "OnApplicationPause", paused);
         }
 
         /// <summary>
@@ -85,7 +98,7 @@ namespace UnityEngine
             s_Coroutines.Clear();
             s_Destroys.Clear();
             s_EndOfFrame.Clear();
-            QuitRequested = false;
+            QuitRequested = s_QuitSent = false;
             Time.Reset();
             Input.Reset();
             GUI.Reset();
@@ -114,24 +127,25 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Calls a message method (public or not, declared on the script or a base script) with no
-        /// arguments; an exception in it is logged, as the player does.
+        /// Calls a message method (public or not, declared on the script or a base script) that takes
+        /// these arguments; an exception in it is logged, as the player does.
         /// </summary>
-        internal static object Send(Component c, string message)
+        internal static object Send(Component c, string message, params object[] args)
         {
             if (!(c is MonoBehaviour)) return null;
             Type type = c.GetType();
-            string key = type.FullName + ":" + message;
+            Type[] types = Type.GetTypeArray(args);
+            string key = type.FullName + ":" + message + string.Join<Type>(",", types);
             if (!s_Messages.TryGetValue(key, out MethodInfo method))
             {
                 for (Type t = type; method == null && t != typeof(MonoBehaviour); t = t.BaseType)
-                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
+                    method = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, types, null);
                 s_Messages[key] = method;
             }
             if (method == null) return null;
             try
             {
-                return method.Invoke(c, null);
+                return method.Invoke(c, args);
             }
             catch (TargetInvocationException e)
             {

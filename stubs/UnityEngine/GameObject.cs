@@ -100,6 +100,12 @@ namespace UnityEngine
             return default(T);
         }
 
+        /// <summary>Calls the method of that name taking value on each script of this object, as native code's UnitySendMessage does.</summary>
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in m_Components.ToArray()) EngineLoop.Send(c, methodName, value);
+        }
+
         /// <summary>An active object by name, or by a path of names; a leading '/' starts at a root.</summary>
         public static GameObject Find(string name)
         {

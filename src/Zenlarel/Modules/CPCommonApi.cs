@@ -48,7 +48,7 @@ namespace Zenlarel.Modules
 
         public static void GetTextToClipboard(LuaFunction luaFunc)
         {
-            Instance.AddListener(kOnGetTextToClipboard, luaFunc);
+            Instance.AddListener(kOnGetTextToClipboard, luaFunc, null);
 #if UNITY_IPHONE && !UNITY_EDITOR
             _getTextFromClipboard();
 #endif

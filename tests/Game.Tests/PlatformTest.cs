@@ -1,0 +1,136 @@
+using System.Collections.Generic;
+using LuaInterface;
+using UnityEngine;
+using Xunit;
+using Zenlarel;
+using Zenlarel.Modules;
+
+namespace Game.Tests
+{
+    public class PlatformTest : AppTest
+    {
+        public static readonly List<string> Hooks = new List<string>();
+
+        public class StateA : GameStateBase
+        {
+            public override void PrepareEnter() { Hooks.Add("A.PrepareEnter"); }
+            public override void PrepareExit() { Hooks.Add("A.PrepareExit"); }
+            public override void Exit() { Hooks.Add("A.Exit"); }
+            public override void DoneExit() { Hooks.Add("A.DoneExit"); }
+        }
+
+        public class StateB : GameStateBase
+        {
+            public override void PrepareEnter() { Hooks.Add("B.PrepareEnter"); }
+            public override void Enter() { Hooks.Add("B.Enter"); }
+            public override void DoneEnter() { Hooks.Add("B.DoneEnter"); }
+        }
+
+        [Fact]
+        public void StateMachineInterleavesTheHooksAndDropsTheOldState()
+        {
+            var machine = Add<GameStateMachine>();
+            StateA a = machine.StateTransition<StateA>();
+            Hooks.Clear();
+            machine.StateTransition<StateB>();
+            Frames(1);
+
+            Assert.Equal(new[] { "A.PrepareExit", "B.PrepareEnter", "A.Exit", "B.Enter", "A.DoneExit", "B.DoneEnter" }, Hooks);
+            Assert.True(a == null);
+            Assert.NotNull(machine.GetComponent<StateB>());
+        }
+
+        /// <summary>A Lua function that records the given field of its argument in "got".</summary>
+        static LuaFunction Recorder(string field)
+        {
+            State.DoString("got = got or {} function recorder(d) got[#got + 1] = d:get('" + field + "') end");
+            return State.GetFunction("recorder");
+        }
+
+        static string Got()
+        {
+            State.DoString("got_text = table.concat(got, ',')");
+            return (string)Global("got_text");
+        }
+
+        [Fact]
+        public void WeixinCallsReachTheActivityAndItsCallbacksReachLua()
+        {
+            StartLua();
+            var wx = Add<WeixinManager>();
+            Assert.False(WeixinManager.IsAppInstalled());
+            WeixinManager.SendMessageToWX("t", "d", "th", "http://x");
+            WeixinManager.LaunchMiniProgram("user", "path");
+            Assert.Contains("[Java] currentActivity.WX_IsAppInstalled()", Log);
+            Assert.Contains("[Java] currentActivity.sendReq(t, d, th, http://x)", Log);
+            Assert.Contains("[Java] currentActivity.WX_LaunchMiniProgram(user, path)", Log);
+
+            wx.AddListener(WeixinManager.ON_WX_AUTHORIZED, Recorder("code"), null);
+            wx.gameObject.SendMessage("WX_OnAuthorized", "CODE");
+            Assert.Equal("CODE", Got());
+        }
+
+        [Fact]
+        public void StoreKitCallbacksReachLua()
+        {
+            StartLua();
+            Add<StoreKitUtil>();
+            StoreKitUtil store = StoreKitUtil.Instance;
+            store.AddListener(StoreKitUtil.ON_PURCHASED, Recorder("jsonData"), null);
+            store.AddListener(StoreKitUtil.ON_RESTORE_PURCHASES, Recorder("state"), null);
+
+            store.gameObject.SendMessage("_Iap_OnPurchased", "{}");
+            store.gameObject.SendMessage("_Iap_OnRestorePurchases", "restored");
+
+            Assert.Equal("{},restored", Got());
+        }
+
+        [Fact]
+        public void ClipboardTextGoesToTheActivityAndComesBackToTheLuaFunctionOnce()
+        {
+            StartLua();
+            Application.platform = RuntimePlatform.Android;
+            var api = Add<CPCommonApi>();
+            CPCommonApi.CopyTextToClipboard("hello");
+            Assert.Contains("[Java] currentActivity.clipBoard(hello)", Log);
+
+            State.DoString("got = {} function paste(text) got[#got + 1] = text end");
+            CPCommonApi.GetTextToClipboard(State.GetFunction("paste"));
+            api.gameObject.SendMessage("OnGetTextFromClipboard", "hello");
+            api.gameObject.SendMessage("OnGetTextFromClipboard", "again");
+            Assert.Equal("hello", Got());
+        }
+
+        [Fact]
+        public void UmengStartsWithTheChannelAndHearsPauseResumeAndQuit()
+        {
+            InitSettings();
+            Add<UMengUtil>();
+            new GameObject("Umeng").AddComponent<UmengManager>();
+            Frames(1);
+            EngineLoop.Pause(true);
+            EngineLoop.Pause(false);
+            Application.Quit();
+            Frames(1);
+
+            Assert.Contains("[Umeng] Analytics.StartWithAppKeyAndChannelId(YOUR_UMENG_APP_KEY, local)", Log);
+            int start = Log.IndexOf("[Umeng] Analytics.onPause()");
+            Assert.Equal(new[] { "[Umeng] Analytics.onPause()", "[Umeng] Analytics.onResume()", "Application.Quit", "[Umeng] Analytics.onKillProcess()" }, Log.GetRange(start, 4));
+        }
+
+        [Fact]
+        public void ExampleButtonsStartAndFinishALevel()
+        {
+            new GameObject("Example").AddComponent<Example>();
+            Frames(1);
+            GUI.Click("StartLevel");
+            Frames(1);
+            GUI.Click("FinishLevel");
+            Frames(1);
+
+            Assert.Contains("[Umeng] Analytics.StartWithAppKeyAndChannelId(app key, App Store)", Log);
+            int start = Log.IndexOf("[Umeng] GA.StartLevel(your level name)");
+            Assert.Equal("[Umeng] GA.FinishLevel(your level name)", Log[start + 1]);
+        }
+    }
+}
