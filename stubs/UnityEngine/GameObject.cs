@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_DontDestroyOnLoad;
-        bool m_ActiveSelf = true;
+        internal bool m_ActiveSelf = true;
         readonly Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
@@ -22,7 +22,7 @@ namespace UnityEngine
             foreach (Type t in components) AddComponent(t);
         }
 
-        GameObject(string name, bool root)
+        internal GameObject(string name, bool root)
         {
             this.name = name;
             m_Transform = new Transform();
