@@ -71,7 +71,7 @@ namespace Zenlarel
         {
             // Removes the module by its string name, so that name must match the one AppFacade
             // registered it under.
-            AppFacade.Instance.RemoveModule("ReceptorManager");
+            AppFacade.Instance.RemoveModule(typeof(ReceptorManager).ToString());
         }
     }
 

@@ -11,7 +11,7 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_DontDestroyOnLoad;
         bool m_ActiveSelf = true;
-        readonly Transform m_Transform;
+        Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
 
@@ -61,6 +61,13 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is Transform t)
+            {
+                // A RectTransform takes the place of a new object's Transform.
+                t.m_GameObject = this;
+                m_Components[0] = m_Transform = t;
+                return t;
+            }
             Attach(c);
             if (activeInHierarchy) c.Awaken();
             return c;
