@@ -199,6 +199,7 @@ public class GameState_Upgrading : GameStateBase {
     yield return assetBundleManager.Initialize();
     AppFacade.Instance.AddModule<ResourceManager>();
     AppFacade.Instance.AddModule<ResourceLoader>();
+    AppFacade.Instance.AddModule<ResourceCache>();
 
     // 加载Lua Framework
     m_State = State.LoadingLuaBundles;

@@ -17,6 +17,7 @@ public static class LuaBinder
 		L.EndModule();
 		L.BeginModule("Zenlarel");
 		Zenlarel_PathUtilWrap.Register(L);
+		Zenlarel_GameResFactoryWrap.Register(L);
 		L.BeginModule("Modules");
 		Zenlarel_Modules_AssetLoadOperationWrap.Register(L);
 		L.EndModule();

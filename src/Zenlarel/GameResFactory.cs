@@ -135,7 +135,7 @@ namespace Zenlarel
 
 		public void PrintLoadedAssetBundles()
 		{
-			AssetBundleManager.Instance.PrintLoadedAssetBundles();
+			Debug.Log(AssetBundleManager.Instance.PrintLoadedAssetBundles());
 		}
 
 		public void LoadTextureAsync(string path, LuaFunction luaCallback)

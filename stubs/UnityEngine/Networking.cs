@@ -115,30 +115,11 @@ namespace UnityEngine
         /// <summary>A new texture of the downloaded PNG or JPG image (StbImageSharp); null when it is not one.</summary>
         public Texture2D texture
         {
-            get
-            {
-                ImageResult image;
-                try
-                {
-                    image = ImageResult.FromMemory(bytes, ColorComponents.RedGreenBlueAlpha);
-                }
-                catch (Exception)
-                {
-                    return null;
-                }
-                var tex = new Texture2D(image.Width, image.Height) { name = Path.GetFileNameWithoutExtension(url) };
-                for (int y = 0; y < image.Height; y++)
-                {
-                    for (int x = 0; x < image.Width; x++)
-                    {
-                        // Image rows run top down; (0, 0) is the bottom-left pixel, as in Unity.
-                        int i = ((image.Height - 1 - y) * image.Width + x) * 4;
-                        tex.SetPixel(x, y, new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]));
-                    }
-                }
-                return tex;
-            }
+            get { return Texture2D.Decode(bytes, Path.GetFileNameWithoutExtension(url)); }
         }
+
+        /// <summary>The downloaded bundle (a zip archive); null when it is not one.</summary>
+        public AssetBundle assetBundle { get { return AssetBundle.FromBytes(bytes, Path.GetFileName(url)); } }
 
         /// <summary>A clip of the downloaded WAV file; null when it is not one.</summary>
         public AudioClip GetAudioClip()

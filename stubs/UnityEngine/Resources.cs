@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's Resources: assets under Assets/Resources, found by their path
-// without extension. Only files load (text and .bytes as TextAsset); there are no prefab files,
-// so a GameObject path loads as null.
+// without extension and read as a bundle's entries are (text as TextAsset, .png/.jpg as Texture2D,
+// .wav as AudioClip). There are no prefab files, so a GameObject path loads as null. LoadAsync
+// loads at once; its request is done when made.
 using System.IO;
 
 namespace UnityEngine
@@ -12,11 +13,16 @@ namespace UnityEngine
             string dir = Path.GetDirectoryName(Path.Combine(Application.dataPath, "Resources", path));
             if (!Directory.Exists(dir)) return null;
             foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*"))
-                return new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+                return AssetBundle.Decode(File.ReadAllBytes(file), file);
             return null;
         }
 
         public static T Load<T>(string path) where T : Object { return Load(path) as T; }
+
+        public static ResourceRequest LoadAsync(string path)
+        {
+            return new ResourceRequest { asset = Load(path), isDone = true, progress = 1f };
+        }
 
         /// <summary>Nothing is held beyond its users, so this is done at once.</summary>
         public static AsyncOperation UnloadUnusedAssets()

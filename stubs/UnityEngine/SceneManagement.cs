@@ -1,6 +1,7 @@
 // Stand-in for the Unity engine's SceneManager and AsyncOperation. There are no scene files: a
 // load unloads every root object not kept by DontDestroyOnLoad and makes the named scene active,
-// at the end of the frame as the player does.
+// at the end of the frame as the player does; an additive load unloads nothing and keeps the
+// active scene.
 using System;
 
 namespace UnityEngine
@@ -15,6 +16,8 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
+    public enum LoadSceneMode { Single, Additive }
+
     public struct Scene
     {
         public string name { get; internal set; }
@@ -35,7 +38,7 @@ namespace UnityEngine.SceneManagement
         /// progress reaches 0.9 in the next frame and holds there while allowSceneActivation is
         /// false; then the scene loads at the end of a frame and the operation is done.
         /// </summary>
-        public static AsyncOperation LoadSceneAsync(string sceneName)
+        public static AsyncOperation LoadSceneAsync(string sceneName, LoadSceneMode mode = LoadSceneMode.Single)
         {
             var op = new AsyncOperation();
             Action poll = null;
@@ -47,7 +50,8 @@ namespace UnityEngine.SceneManagement
                     EngineLoop.s_EndOfFrame.Add(poll);
                     return;
                 }
-                Activate(sceneName);
+                if (mode == LoadSceneMode.Additive) Debug.Log("Scene loaded: " + sceneName);
+                else Activate(sceneName);
                 op.progress = 1f;
                 op.isDone = true;
             };

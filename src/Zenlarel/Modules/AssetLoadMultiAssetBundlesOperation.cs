@@ -75,6 +75,7 @@ namespace Zenlarel.Modules
             // Dictionary.Add throws when a name is already present, so duplicate bundle names in
             // the list cause an exception when their results are recorded.
             m_LoadingErrors.Add(o.AssetBundleName, o.Error);
+            m_Error = FindError();
         }
 
         protected override void OnOperationFinished(Operation operation)

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using LuaInterface;
-using Zenlarel.Encrypt;
 
 namespace Zenlarel.Modules {
     /// <summary>
@@ -126,7 +125,7 @@ namespace Zenlarel.Modules {
         public void LoadLuaBundle(string abName, LuaFunction luaFunc) {
             // A name already in jj calls back at once with no argument. Otherwise the callback
             // receives the error, or null on success.
-            if (jj.Contains(abName)) {
+            if (jj.Contains(("lua/" + abName).ToLower())) {
                 luaFunc.Call();
                 return;
             }

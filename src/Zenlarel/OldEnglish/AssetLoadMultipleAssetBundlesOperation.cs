@@ -1,4 +1,3 @@
-using MFGameAssets;
 using System.Collections.Generic;
 using UnityEngine;
 
