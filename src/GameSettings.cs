@@ -119,7 +119,7 @@ public static class GameSettings
 
     public static string GetOS2()
     {
-        if (SettingManager.Instance.CHANNEL_VERSION.StartsWith("tv_"))
+        if (GameMain.Instance.tvVersion)
             return "TV";
         else
             return "Android";

@@ -19,6 +19,7 @@ public class GameStateMachine : Module
   // Transition to the state 'T'.
   public T StateTransition<T>() where T : GameStateBase
   {
+    Debug.Log("[GameStateMachine] StateTransition: " + typeof(T).Name);
     GameStateBase _oldState = this.currentState;
     // Added before any hook runs; both states share this GameObject until the old one is
     // destroyed.

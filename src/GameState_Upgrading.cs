@@ -39,7 +39,7 @@ public class GameState_Upgrading : GameStateBase {
       };
   }
 
-  private LuaManager m_LuaManager;
+  private Zenlarel.LuaManager m_LuaManager;
   private bool m_WasUpgradeOrUnzip = false;
   private LowSpeedDetector m_LowSpeedDetector;
 
@@ -137,11 +137,11 @@ public class GameState_Upgrading : GameStateBase {
 
   private IEnumerator LoadProcess()
   {
-    var settingManager = SettingManager.Instance;
+    var settingManager = Zenlarel.SettingManager.Instance;
 
     // 如果本地发包版本号与当前运行包版本号不一致，清理本地缓存资源
     string localVersion = PlayerPrefs.GetString("AppVersion", string.Empty);
-    if(MiscUtil.CompareVersion(SettingManager.Instance.appVersion, localVersion) > 0)
+    if(MiscUtil.CompareVersion(Zenlarel.SettingManager.Instance.appVersion, localVersion) > 0)
     {
       // 清理更新资源目录
       if (Directory.Exists(GameSettings.MainResourcePath))
@@ -150,7 +150,7 @@ public class GameState_Upgrading : GameStateBase {
       }
 
       // 更新运行包版本号
-      PlayerPrefs.SetString("AppVersion", SettingManager.Instance.appVersion);
+      PlayerPrefs.SetString("AppVersion", Zenlarel.SettingManager.Instance.appVersion);
     }
 
     m_State = State.UpdatingDatabase;
@@ -162,13 +162,13 @@ public class GameState_Upgrading : GameStateBase {
     }
 
     // 更新资源
-    bool updateMode = SettingManager.Instance.updateMode;
+    bool updateMode = Zenlarel.SettingManager.Instance.updateMode;
     if(updateMode)
     {
       Debug.Log("Update Mode Start!!!!");
       // 更新main.json
       m_State = State.UpdatingAssets;
-      m_AssetUpdateOp = ResourceDownloader.Instance.UpdateAssets("main.json", settingManager.resourceUrl, false, false, true);
+      m_AssetUpdateOp = Zenlarel.Modules.ResourceDownloader.Instance.UpdateAssets("main.json", settingManager.resourceUrl, false, false, true);
       yield return m_AssetUpdateOp;
       if(!string.IsNullOrEmpty(m_AssetUpdateOp.Error))
       {
@@ -182,7 +182,7 @@ public class GameState_Upgrading : GameStateBase {
 
       // 更新其他资源
       m_State = State.UpdatingAssets;
-      m_AssetUpdateOp = ResourceDownloader.Instance.UpdateAssets("update.json", settingManager.resourceUrl, false, false, true);
+      m_AssetUpdateOp = Zenlarel.Modules.ResourceDownloader.Instance.UpdateAssets("update.json", settingManager.resourceUrl, false, false, true);
       yield return m_AssetUpdateOp;
       if(!string.IsNullOrEmpty(m_AssetUpdateOp.Error))
       {
@@ -203,7 +203,7 @@ public class GameState_Upgrading : GameStateBase {
 
     // 加载Lua Framework
     m_State = State.LoadingLuaBundles;
-    m_LuaManager = AppFacade.Instance.GetModule<LuaManager>();
+    m_LuaManager = AppFacade.Instance.GetModule<Zenlarel.LuaManager>();
     yield return m_LuaManager.Initialize();
 
     // 运行Lua Framework

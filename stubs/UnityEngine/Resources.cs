@@ -1,6 +1,6 @@
 // Stand-in for the Unity engine's Resources: assets under Assets/Resources, found by their path
 // without extension and read as a bundle's entries are (text as TextAsset, .png/.jpg as Texture2D,
-// .wav as AudioClip). There are no prefab files, so a GameObject path loads as null. LoadAsync
+// .wav as AudioClip); a .prefab file loads as a GameObject (Prefab.cs). LoadAsync
 // loads at once; its request is done when made.
 using System.IO;
 
@@ -13,7 +13,7 @@ namespace UnityEngine
             string dir = Path.GetDirectoryName(Path.Combine(Application.dataPath, "Resources", path));
             if (!Directory.Exists(dir)) return null;
             foreach (string file in Directory.GetFiles(dir, Path.GetFileName(path) + ".*"))
-                return AssetBundle.Decode(File.ReadAllBytes(file), file);
+                return file.EndsWith(".prefab") ? Prefab.Load(file) : AssetBundle.Decode(File.ReadAllBytes(file), file);
             return null;
         }
 

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
+using System.IO;
 using LuaInterface;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 using Zenlarel;
 using Zenlarel.Modules;
@@ -131,6 +133,80 @@ namespace Game.Tests
             Assert.Contains("[Umeng] Analytics.StartWithAppKeyAndChannelId(app key, App Store)", Log);
             int start = Log.IndexOf("[Umeng] GA.StartLevel(your level name)");
             Assert.Equal("[Umeng] GA.FinishLevel(your level name)", Log[start + 1]);
+        }
+    
+        /// <summary>The startup object's GameMain, awake but not started, so nothing boots.</summary>
+        static GameMain Unstarted(bool tv)
+        {
+            var main = new GameObject("GameMain").AddComponent<GameMain>();
+            main.enabled = false;
+            main.tvVersion = tv;
+            return main;
+        }
+
+        [Theory]
+        [InlineData(true, "tv_up,tv_ok,tv_back")]
+        [InlineData(false, "tv_back")]
+        public void TvKeysReachLuaListenersAndArrowsOnlyInTheTvEdition(bool tv, string events)
+        {
+            Unstarted(tv);
+            StartLua();
+            var util = Add<TvUtil>();
+            State.DoString("got = {} function on(name) return function() got[#got + 1] = name end end");
+            foreach (string key in new[] { TvUtil.EVENT_TV_UP, TvUtil.EVENT_TV_OK, TvUtil.EVENT_TV_BACK })
+            {
+                State.DoString("f = on('" + key + "')");
+                util.AddListener(key, State.GetFunction("f"), null);
+            }
+            foreach (KeyCode key in new[] { KeyCode.UpArrow, KeyCode.Return, KeyCode.Escape })
+            {
+                Input.PressKey(key);
+                Frames(2);
+            }
+
+            Assert.Equal(events, Got());
+        }
+
+        [Fact]
+        public void BoardCallsReachTheAndroidBridgeWithTheirArguments()
+        {
+            Unstarted(false);
+            Application.platform = RuntimePlatform.Android;
+            IOSToUnity.connected = IOSToUnity.connecting = false;
+            IOSToUnity.connectPad("pad-1");
+            IOSToUnity.connectPad("pad-1");
+            IOSToUnity.showInfo("hi");
+            IOSToUnity.WXPay("p1");
+            IOSToUnity.closeApp();
+
+            Assert.True(IOSToUnity.connecting);
+            Assert.Single(Log.FindAll(m => m.StartsWith("[Java] ") && m.EndsWith(".connectPad(pad-1)")));
+            Assert.Contains("[Java] currentActivity.showToast(hi)", Log);
+            Assert.Contains("[Java] currentActivity.WXPayDetail(p1)", Log);
+            Assert.Contains("[Java] currentActivity.CloseAll()", Log);
+        }
+
+        [Fact]
+        public void TheBadNetPopupOpensOnlyInTheTvEditionAndEnterQuits()
+        {
+            Application.dataPath = null;
+            string prefab = Application.dataPath + "/Resources/Prefab/Popup_net.prefab";
+            Application.dataPath = TempDir + "/Assets";
+            Directory.CreateDirectory(Application.dataPath + "/Resources/Prefab");
+            File.Copy(prefab, Application.dataPath + "/Resources/Prefab/Popup_net.prefab");
+
+            Unstarted(false).ShowBadNetPopup();
+            Frames(1);
+            Assert.Null(GameObject.Find("Popup_Net(Clone)"));
+
+            GameMain.Instance.tvVersion = true;
+            GameMain.Instance.ShowBadNetPopup();
+            Frames(1);
+            Assert.NotNull(GameObject.Find("Popup_Net(Clone)/Button").GetComponent<Button>());
+            Assert.False(EngineLoop.QuitRequested);
+            Input.PressKey(KeyCode.Return);
+            Frames(1);
+            Assert.True(EngineLoop.QuitRequested);
         }
     }
 }

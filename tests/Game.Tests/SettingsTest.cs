@@ -12,6 +12,8 @@ namespace Game.Tests
         public void ShippedConfigGivesThePathsUrlsAndFlagsOfThePlatform()
         {
             var settings = InitSettings();
+            // GetOS2, under versionUrl, asks the startup object whether this is the TV edition.
+            new GameObject("GameMain").AddComponent<GameMain>().enabled = false;
 
             string data = TempDir + "/zenlarel/";
             Assert.Equal(data, settings.dataPath);

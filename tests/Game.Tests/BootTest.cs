@@ -1,0 +1,231 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+using Zenlarel;
+
+namespace Game.Tests
+{
+    /// <summary>
+    /// The boot through the real GameMain, as the player starts it, on the shipped config, database
+    /// list and Lua entry file copied to a temp folder.
+    /// </summary>
+    public class BootTest : AppTest
+    {
+        /// <summary>The module registry, to drop every module a boot adds.</summary>
+        class Registry : Facade
+        {
+            public static List<string> Names { get { return new List<string>(m_Modules.Keys); } }
+        }
+
+        public BootTest()
+        {
+            Application.dataPath = null;
+            string shipped = Application.dataPath;
+            Application.dataPath = TempDir + "/Assets";
+            foreach (string file in new[] { "StreamingAssets/Configs/database.json", "Lua/Main.lua", "Resources/Prefab/Popup_net.prefab" })
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Application.dataPath + "/" + file));
+                File.Copy(shipped + "/" + file, Application.dataPath + "/" + file);
+            }
+        }
+
+        public override void Dispose()
+        {
+            foreach (string name in Registry.Names) AppFacade.Instance.RemoveModule(name);
+            base.Dispose();
+        }
+
+        void Config(string key, JToken value)
+        {
+            var config = JObject.Parse(File.ReadAllText(ConfigPath));
+            config[key] = value;
+            File.WriteAllText(ConfigPath, config.ToString());
+        }
+
+        static GameMain Boot()
+        {
+            var main = new GameObject("GameMain").AddComponent<GameMain>();
+            Settle(() => main.GetComponent<GameState_Ready>() != null);
+            return main;
+        }
+
+        class ProgressBar : Receptor
+        {
+            public readonly List<float> Values = new List<float>();
+            public override void OnNotification(string p_event, params object[] p_data) { Values.Add((float)p_data[0]); }
+        }
+
+        [Fact]
+        public void StartReachesReadyWithModulesDatabasesAndLuaAndStartsAgainOnItsData()
+        {
+            for (int run = 0; run < 2; run++)
+            {
+                var main = new GameObject("GameMain").AddComponent<GameMain>();
+                Settle(() => ReceptorManager.Instance != null);
+                var bar = new GameObject("Bar").AddComponent<ProgressBar>();
+                GameObject.DontDestroyOnLoad(bar);
+                ReceptorManager.Instance.AddReceptor("game.load", bar);
+                Settle(() => main.GetComponent<GameState_Ready>() != null);
+
+                Assert.Equal(1f, bar.Values[bar.Values.Count - 1]);
+                Assert.NotNull(AppFacade.Instance.GetModule<StoreKitUtil>());
+                Assert.NotNull(AppFacade.Instance.GetModule<Zenlarel.Modules.AssetBundleManager>());
+                Assert.True(File.Exists(Zenlarel.SettingManager.Instance.databasePath + "zenlarel-download.db"));
+                Assert.Contains("Lua Main started", Log);
+                var states = Log.FindAll(m => m.StartsWith("[GameStateMachine]"));
+                Assert.Equal(new[] { "GameState_Initializing", "GameState_Upgrading", "GameState_Ready" }, states.ConvertAll(m => m.Substring(m.LastIndexOf(' ') + 1)));
+
+                Log.Clear();
+                foreach (string name in Registry.Names) AppFacade.Instance.RemoveModule(name);
+                EngineLoop.Reset();
+            }
+        }
+
+        [Fact]
+        public void ANewerAppVersionClearsTheMainResourcesAndIsSaved()
+        {
+            PlayerPrefs.SetString("AppVersion", "0.9.0");
+            Directory.CreateDirectory(GameSettings.MainResourcePath);
+            Boot();
+
+            Assert.False(Directory.Exists(GameSettings.MainResourcePath));
+            Assert.Equal("1.0.0", PlayerPrefs.GetString("AppVersion"));
+        }
+
+        [Fact]
+        public void TvEditionJoinsTheSplashStartsBleAndQuitsOnTheThirdEscape()
+        {
+            Config("CHANNEL_VERSION", "tv_test");
+            Application.platform = RuntimePlatform.Android;
+            var ui = new GameObject("UI");
+            var main = new GameObject("GameMain").AddComponent<GameMain>();
+            Settle(() => main.tvVersion);
+            Assert.NotNull(ui.GetComponent<LoadSplash>());
+            Assert.Contains(Log, m => m.StartsWith("[Java] ") && m.EndsWith(".onInit(currentActivity)"));
+            Settle(() => main.GetComponent<GameState_Ready>() != null);
+
+            Frames(1, 3.1f);    // the Escape window runs out and a new one opens
+            for (int press = 1; press <= 3; press++)
+            {
+                Assert.Equal(press == 3, Log.Exists(m => m.Contains(".showToast(")));
+                Assert.False(EngineLoop.QuitRequested);
+                Input.PressKey(KeyCode.Escape);
+                Frames(2);
+            }
+            Assert.True(EngineLoop.QuitRequested);
+        }
+
+        [Fact]
+        public void TheBleBatteryIsAskedEvery180Seconds()
+        {
+            Application.platform = RuntimePlatform.Android;
+            Boot();
+            Assert.DoesNotContain(Log, m => m.EndsWith(".getBattery()"));
+            Frames(1, 180f);
+            Frames(1, 100f);
+            Assert.Single(Log.FindAll(m => m.EndsWith(".getBattery()")));
+            Frames(1, 81f);
+            Assert.Equal(2, Log.FindAll(m => m.EndsWith(".getBattery()")).Count);
+        }
+
+        [Theory]
+        [InlineData(RuntimePlatform.IPhonePlayer, true, true)]
+        [InlineData(RuntimePlatform.IPhonePlayer, false, false)]
+        [InlineData(RuntimePlatform.Android, true, false)]
+        public void TheBluetoothParentPageShowsOnlyOnIPhoneWithAFetchedPage(RuntimePlatform platform, bool served, bool shown)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/bluetooth_parent.php";
+            probe.Stop();
+            Config("bluetooth_parent", url);
+            var server = new HttpListener();
+            if (served)
+            {
+                server.Prefixes.Add(url.Substring(0, url.LastIndexOf('/') + 1));
+                server.Start();
+                new Thread(() => { try { server.GetContext().Response.Close(); } catch (HttpListenerException) { } }) { IsBackground = true }.Start();
+            }
+            Application.platform = platform;
+            GameMain main = Boot();
+            Frames(2);
+            server.Close();
+
+            Assert.Equal(shown, main.showBlueTooth);
+        }
+    
+        /// <summary>
+        /// Turns update mode on against a local server answering each path with its text in files,
+        /// keyed under the app version; a null text holds the request until the server closes.
+        /// </summary>
+        HttpListener Serve(Dictionary<string, string> files)
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
+            probe.Stop();
+            var config = JObject.Parse(File.ReadAllText(ConfigPath));
+            config["updateMode"] = true;
+            config["resourceUrl"]["Win"] = url;
+            File.WriteAllText(ConfigPath, config.ToString());
+            var server = new HttpListener();
+            var closed = new ManualResetEventSlim();
+            server.Prefixes.Add(url);
+            server.Start();
+            new Thread(() =>
+            {
+                try
+                {
+                    while (true)
+                    {
+                        HttpListenerContext context = server.GetContext();
+                        string path = context.Request.Url.AbsolutePath.Substring("/1.0.0/".Length);
+                        new Thread(() =>
+                        {
+                            string text;
+                            if (!files.TryGetValue(path, out text)) context.Response.StatusCode = 404;
+                            else if (text == null) closed.Wait();
+                            else context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(text));
+                            try { context.Response.Close(); } catch (System.Exception) { }
+                        }) { IsBackground = true }.Start();
+                    }
+                }
+                catch (HttpListenerException) { closed.Set(); }
+                catch (System.ObjectDisposedException) { closed.Set(); }
+            }) { IsBackground = true }.Start();
+            return server;
+        }
+
+        [Fact]
+        public void InUpdateModeTheBootInstallsTheUpdateBeforeStartingLua()
+        {
+            var files = new Dictionary<string, string>
+            {
+                ["a.txt"] = "alpha",
+                ["manifest_version/main.json"] = "2",
+                ["manifest/main.json"] = "{\"version\": \"2\", \"items\": [{\"name\": \"a.txt\", \"hash\": \"h1\", \"size\": 5}]}",
+            };
+            using (Serve(files))
+                Boot();
+
+            Assert.Equal("alpha", File.ReadAllText(Zenlarel.SettingManager.Instance.mainResourcePath + "a.txt"));
+            int installed = Log.FindIndex(m => m.StartsWith("[GameState_Upgrading] LoadProcess: finish update asset"));
+            Assert.InRange(installed, 0, Log.IndexOf("Lua Main started"));
+        }
+
+        [Fact]
+        public void AStalledUpdateIsStoppedAndTheBootGoesOn()
+        {
+            using (Serve(new Dictionary<string, string> { ["manifest_version/main.json"] = null }))
+                Boot();
+
+            int detected = Log.IndexOf("low speed detected");
+            Assert.InRange(detected, 0, Log.IndexOf("[GameState_Upgrading] LoadProcess: stop"));
+        }
+    }
+}
