@@ -24,9 +24,10 @@ namespace UnityEngine
             return new ResourceRequest { asset = Load(path), isDone = true, progress = 1f };
         }
 
-        /// <summary>Nothing is held beyond its users, so this is done at once.</summary>
+        /// <summary>Nothing is held beyond its users, so this is done at once; the call is logged.</summary>
         public static AsyncOperation UnloadUnusedAssets()
         {
+            Debug.Log("Resources.UnloadUnusedAssets");
             return new AsyncOperation { isDone = true, progress = 1f };
         }
     }

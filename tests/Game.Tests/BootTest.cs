@@ -27,16 +27,18 @@ namespace Game.Tests
             Application.dataPath = null;
             string shipped = Application.dataPath;
             Application.dataPath = TempDir + "/Assets";
-            foreach (string file in new[] { "StreamingAssets/Configs/database.json", "Lua/Main.lua", "Resources/Prefab/Popup_net.prefab" })
+            foreach (string file in new[] { "StreamingAssets/Configs/database.json", "StreamingAssets/Win/assetbundle/assetbundle", "Lua/Main.lua", "Resources/Prefab/Popup_net.prefab" })
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(Application.dataPath + "/" + file));
                 File.Copy(shipped + "/" + file, Application.dataPath + "/" + file);
             }
+            LuaFileUtils.Instance = null;    // made again on this test's Assets, and after it
         }
 
         public override void Dispose()
         {
             foreach (string name in Registry.Names) AppFacade.Instance.RemoveModule(name);
+            LuaFileUtils.Instance = null;
             base.Dispose();
         }
 
@@ -74,7 +76,7 @@ namespace Game.Tests
 
                 Assert.Equal(1f, bar.Values[bar.Values.Count - 1]);
                 Assert.NotNull(AppFacade.Instance.GetModule<StoreKitUtil>());
-                Assert.NotNull(AppFacade.Instance.GetModule<Zenlarel.Modules.AssetBundleManager>());
+                Assert.NotNull(AppFacade.Instance.GetModule<Zenlarel.Modules.AssetBundleManager>().AssetBundleManifestObject);
                 Assert.True(File.Exists(Zenlarel.SettingManager.Instance.databasePath + "zenlarel-download.db"));
                 Assert.Contains("Lua Main started", Log);
                 var states = Log.FindAll(m => m.StartsWith("[GameStateMachine]"));

@@ -208,5 +208,32 @@ namespace Game.Tests
             Frames(1);
             Assert.True(EngineLoop.QuitRequested);
         }
+    
+        [Fact]
+        public void LuaManagerUnloadsUnusedAssetsEachPeriodAndCtrlEnterReloadsTheLuaFiles()
+        {
+            var config = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(ConfigPath));
+            config["assetsCollectEveryMinutes"] = 1;
+            File.WriteAllText(ConfigPath, config.ToString());
+            Directory.CreateDirectory(PathUtil.luaPath + "ui");
+            File.WriteAllText(PathUtil.luaPath + "Main.lua", "");
+            File.WriteAllText(PathUtil.luaPath + "ui/main.lua", "");
+            Unstarted(false);
+            InitSettings();
+            Add<ResourceManager>();
+            StartLua();
+            State.DoString("function Reload(d) reloaded = d end");
+            Add<Zenlarel.LuaManager>();
+
+            Frames(1, 59f);
+            Assert.DoesNotContain("Resources.UnloadUnusedAssets", Log);
+            Frames(1, 1f);
+            Assert.Contains("Resources.UnloadUnusedAssets", Log);
+
+            Input.SetKey(KeyCode.LeftControl, true);
+            Input.PressKey(KeyCode.Return);
+            Frames(2);
+            Assert.Equal(new[] { "Main", "ui.main" }, ((DynamicDictionary)Global("reloaded")).get("files"));
+        }
     }
 }
