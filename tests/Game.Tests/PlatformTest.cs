@@ -186,8 +186,10 @@ namespace Game.Tests
             Assert.Contains("[Java] currentActivity.CloseAll()", Log);
         }
 
-        [Fact]
-        public void TheBadNetPopupOpensOnlyInTheTvEditionAndEnterQuits()
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void TheBadNetPopupOpensOnlyInTheTvEditionAndEnterOrItsButtonQuits(bool button)
         {
             Application.dataPath = null;
             string prefab = Application.dataPath + "/Resources/Prefab/Popup_net.prefab";
@@ -202,9 +204,10 @@ namespace Game.Tests
             GameMain.Instance.tvVersion = true;
             GameMain.Instance.ShowBadNetPopup();
             Frames(1);
-            Assert.NotNull(GameObject.Find("Popup_Net(Clone)/Button").GetComponent<Button>());
+            Button ok = GameObject.Find("Popup_Net(Clone)/Button").GetComponent<Button>();
             Assert.False(EngineLoop.QuitRequested);
-            Input.PressKey(KeyCode.Return);
+            if (button) ok.onClick.Invoke();
+            else Input.PressKey(KeyCode.Return);
             Frames(1);
             Assert.True(EngineLoop.QuitRequested);
         }
