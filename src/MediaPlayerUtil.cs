@@ -3,9 +3,7 @@ using UnityEngine;
 using UnityEngine.Events;
 using RenderHeads.Media.AVProVideo;
 using LuaInterface;
-using LibA;
 using System.IO;
-using LibCommon;
 using Zenlarel;
 
 /// <summary>
