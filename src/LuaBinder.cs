@@ -24,6 +24,11 @@ public static class LuaBinder
 		Zenlarel_OldEnglish_AssetUpdateModuleOperationWrap.Register(L);
 		L.EndModule();
 		L.EndModule();
+		L.BeginModule("UnityEngine");
+		L.BeginModule("Timeline");
+		UnityEngine_Timeline_TimelineClipWrap.Register(L);
+		L.EndModule();
+		L.EndModule();
 		L.BeginModule("Vectrosity");
 		Vectrosity_LineTypeWrap.Register(L);
 		Vectrosity_JoinsWrap.Register(L);

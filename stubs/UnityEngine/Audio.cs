@@ -58,3 +58,20 @@ namespace UnityEngine
         }
     }
 }
+
+namespace UnityEngine
+{
+    /// <summary>Stand-in for the Unity engine's AudioSource: plays for the clip's length of frame time; nothing is heard.</summary>
+    public sealed class AudioSource : Behaviour
+    {
+        float m_PlayingUntil = -1f;
+
+        public bool isPlaying { get { return Time.time < m_PlayingUntil; } }
+
+        /// <summary>One-shots overlap: the source plays until the last of them ends.</summary>
+        public void PlayOneShot(AudioClip clip)
+        {
+            if (clip != null) m_PlayingUntil = Mathf.Max(m_PlayingUntil, Time.time + clip.length);
+        }
+    }
+}

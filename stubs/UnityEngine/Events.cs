@@ -1,5 +1,38 @@
-// Stand-in for the Unity engine's UnityEngine.Events (UnityEvent); members join with their callers.
+// Stand-in for the Unity engine's UnityEngine.Events (UnityEvent, UnityEvent<T0>): listeners added
+// in code (no inspector) are called in order.
+using System.Collections.Generic;
+
 namespace UnityEngine.Events
 {
-    public class UnityEvent { }
+    public delegate void UnityAction();
+
+    public delegate void UnityAction<T0>(T0 arg0);
+
+    public class UnityEvent
+    {
+        readonly List<UnityAction> m_Listeners = new List<UnityAction>();
+
+        public void AddListener(UnityAction call) { m_Listeners.Add(call); }
+
+        public void RemoveListener(UnityAction call) { m_Listeners.Remove(call); }
+
+        public void Invoke()
+        {
+            foreach (UnityAction call in m_Listeners.ToArray()) call();
+        }
+    }
+
+    public abstract class UnityEvent<T0>
+    {
+        readonly List<UnityAction<T0>> m_Listeners = new List<UnityAction<T0>>();
+
+        public void AddListener(UnityAction<T0> call) { m_Listeners.Add(call); }
+
+        public void RemoveListener(UnityAction<T0> call) { m_Listeners.Remove(call); }
+
+        public void Invoke(T0 arg0)
+        {
+            foreach (UnityAction<T0> call in m_Listeners.ToArray()) call(arg0);
+        }
+    }
 }

@@ -11,7 +11,7 @@ namespace UnityEngine
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_DontDestroyOnLoad;
         bool m_ActiveSelf = true;
-        readonly Transform m_Transform;
+        Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
 
@@ -62,8 +62,21 @@ namespace UnityEngine
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
             Attach(c);
+            if (c is Transform t) ReplaceTransform(t);
             if (activeInHierarchy) c.Awaken();
             return c;
+        }
+
+        /// <summary>A RectTransform takes the Transform's place, values and hierarchy, as in Unity.</summary>
+        void ReplaceTransform(Transform t)
+        {
+            Transform old = m_Transform, parent = old.parent;
+            foreach (Transform child in old.Children()) child.SetParent(t, false);
+            old.SetParent(null, false);
+            t.CopyLocal(old);
+            m_Components.Remove(old);
+            m_Transform = t;
+            t.SetParent(parent, false);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

@@ -1,0 +1,9 @@
+// Stand-in for the Unity engine's UI image (UnityEngine.UI.Image): holds its sprite; nothing is
+// drawn.
+namespace UnityEngine.UI
+{
+    public class Image : Graphic
+    {
+        public Sprite sprite { get; set; }
+    }
+}
