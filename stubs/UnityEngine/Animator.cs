@@ -15,7 +15,6 @@ namespace UnityEngine
         public int shortNameHash { get; internal set; }
         /// <summary>Time in the state over its length; past 1 once the state has run through.</summary>
         public float normalizedTime { get; internal set; }
-        public float length { get; internal set; }
     }
 
     public abstract class StateMachineBehaviour : Object
@@ -160,7 +159,7 @@ namespace UnityEngine
         AnimatorStateInfo Info(int layer)
         {
             RuntimeAnimatorController.State s = m_Current[layer];
-            return new AnimatorStateInfo { shortNameHash = StringToHash(s.m_Name), length = s.m_Length, normalizedTime = s.m_Length > 0 ? m_Times[layer] / s.m_Length : 1 };
+            return new AnimatorStateInfo { shortNameHash = StringToHash(s.m_Name), normalizedTime = s.m_Length > 0 ? m_Times[layer] / s.m_Length : 1 };
         }
     }
 }

@@ -61,22 +61,16 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is Transform t)
+            {
+                // A RectTransform takes the place of a new object's Transform.
+                t.m_GameObject = this;
+                m_Components[0] = m_Transform = t;
+                return t;
+            }
             Attach(c);
-            if (c is Transform t) ReplaceTransform(t);
             if (activeInHierarchy) c.Awaken();
             return c;
-        }
-
-        /// <summary>A RectTransform takes the Transform's place, values and hierarchy, as in Unity.</summary>
-        void ReplaceTransform(Transform t)
-        {
-            Transform old = m_Transform, parent = old.parent;
-            foreach (Transform child in old.Children()) child.SetParent(t, false);
-            old.SetParent(null, false);
-            t.CopyLocal(old);
-            m_Components.Remove(old);
-            m_Transform = t;
-            t.SetParent(parent, false);
         }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }

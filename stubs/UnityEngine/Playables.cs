@@ -43,10 +43,7 @@ namespace UnityEngine
 
 namespace UnityEngine.Playables
 {
-    public struct FrameData
-    {
-        public float deltaTime { get; internal set; }
-    }
+    public struct FrameData { }
 
     public interface IPlayableAsset
     {
@@ -136,7 +133,7 @@ namespace UnityEngine.Playables
         public void Evaluate(float deltaTime)
         {
             time += deltaTime;
-            var info = new FrameData { deltaTime = deltaTime };
+            var info = new FrameData();
             Node[] nodes = m_Nodes.ToArray();
             if (!m_Started)
             {

@@ -1,6 +1,6 @@
 // Stand-in for the Vectrosity line-drawing library: its enums, and VectorLine with the members the
 // project calls. A line keeps its points (MakeSpline computes a Catmull-Rom spline through the given
-// points), the drawn range and its look, and a UI object (rectTransform) on a Canvas; nothing is drawn.
+// points), the drawn range, its end cap and a UI object (rectTransform) on a Canvas; nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -22,20 +22,11 @@ namespace Vectrosity
         public VectorLine(string name, List<Vector2> points, Texture2D texture, float width, LineType lineType, Joins joins)
         {
             points2 = points;
-            this.texture = texture;
-            lineWidth = width;
-            this.lineType = lineType;
-            this.joins = joins;
             rectTransform = new GameObject(name, typeof(RectTransform)).GetComponent<RectTransform>();
         }
 
         public List<Vector2> points2 { get; private set; }
-        public Texture2D texture { get; private set; }
-        public float lineWidth { get; private set; }
-        public LineType lineType { get; private set; }
-        public Joins joins { get; private set; }
         public RectTransform rectTransform { get; private set; }
-        public Color32 color { get; private set; }
         public float textureScale { get; set; }
 
         /// <summary>The first and last points drawn, kept within the points.</summary>
@@ -72,7 +63,7 @@ namespace Vectrosity
 
         public void SetCanvas(Canvas canvas) { rectTransform.SetParent(canvas.transform, false); }
 
-        public void SetColor(Color32 color) { this.color = color; }
+        public void SetColor(Color32 color) { }
 
         public void Draw() { }
 

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using Spine;
+using Spine.Unity;
 using UnityEngine;
 using UnityEngine.Playables;
 using UnityEngine.Timeline;
@@ -227,6 +229,79 @@ namespace Game.Tests
             Assert.Equal("Wave:1 Wave:0", Lua("table.concat(entered, ' ')"));
         }
 
+        /// <summary>A skeleton with the animations walk and jump, on a renderer in the Default layer.</summary>
+        static SkeletonAnimation Skeleton(string name)
+        {
+            var data = new SkeletonData();
+            data.Animations.Add(new Spine.Animation("walk", 1));
+            data.Animations.Add(new Spine.Animation("jump", 1));
+            var go = new GameObject(name);
+            go.SetActive(false);
+            var skeleton = go.AddComponent<SkeletonAnimation>();
+            skeleton.skeletonDataAsset = new SkeletonDataAsset(data);
+            go.AddComponent<MeshRenderer>();
+            go.SetActive(true);
+            return skeleton;
+        }
+
+        [Fact]
+        public void SpineClipSetsTimeScaleAndLayerWhilePlayingAndTheFlipClipFlipsOnce()
+        {
+            SkeletonAnimation skeleton = Skeleton("Girl");
+            var asset = Clip<SpinePlayableAsset>(1, 1);
+            asset.skeletonAnimation = Ref(skeleton);
+            asset.timeScale = 2;
+            asset.sortingLayerName = "Front";
+            Clip<SpineFlipPlayableAsset>(0, 3).skeletonAnimation = Ref(skeleton);
+            PlayableGraph graph = Graph();
+            var renderer = skeleton.GetComponent<MeshRenderer>();
+
+            graph.Evaluate(1.5f);
+            Assert.Equal(2, skeleton.AnimationState.TimeScale);
+            Assert.Equal("Front", renderer.sortingLayerName);
+
+            graph.Evaluate(1f);
+            Assert.Equal(1, skeleton.AnimationState.TimeScale);
+            Assert.Equal("Default", renderer.sortingLayerName);
+            Assert.True(skeleton.skeleton.FlipX);
+        }
+
+        [Fact]
+        public void StateEntriesAndKeyFrameEventsPlayTheMappedAnimationOnEveryHandle()
+        {
+            var go = new GameObject("Character");
+            var list = go.AddComponent<SpineSkeletonAnimationHandleList>();
+            list.animationHandleList = new List<SpineSkeletonAnimationHandle>();
+            var skeletons = new[] { Skeleton("a"), Skeleton("b") };
+            foreach (SkeletonAnimation skeleton in skeletons)
+            {
+                var handle = skeleton.gameObject.AddComponent<SpineSkeletonAnimationHandle>();
+                handle.skeletonAnimation = skeleton;
+                handle.statesAndAnimations.Add(new SpineSkeletonAnimationHandle.StateNameToAnimation { stateName = "Walk", animationName = "walk" });
+                handle.statesAndAnimations.Add(new SpineSkeletonAnimationHandle.StateNameToAnimation { stateName = "Jump", animationName = "jump", loop = false });
+                list.animationHandleList.Add(handle);
+            }
+            var toSpine = new SpineMecanimToAnimationHandle();
+            var controller = new RuntimeAnimatorController();
+            controller.AddState(0, "Idle", 1f, toSpine);
+            controller.AddState(0, "Walk", 1f, toSpine);
+            controller.AddTransition(0, "Idle", "Walk", "walk");
+            var animator = go.AddComponent<Animator>();
+            animator.runtimeAnimatorController = controller;
+            var keyFrames = go.AddComponent<MecanimKeyFrameToSkeletonAnimationHandle>();
+
+            Frames(1);
+            Assert.All(skeletons, s => Assert.Null(s.AnimationName));
+            animator.SetTrigger("walk");
+            Frames(1);
+            Assert.All(skeletons, s => Assert.Equal("walk", s.AnimationName));
+            Assert.True(skeletons[0].AnimationState.GetCurrent(0).Loop);
+
+            keyFrames.OnKeyFrameEvent("Jump");
+            Assert.All(skeletons, s => Assert.Equal("jump", s.AnimationName));
+            Assert.False(skeletons[1].AnimationState.GetCurrent(0).Loop);
+        }
+
         /// <summary>A straight stroke of ten segments from (0, y) to (2, y) in world units.</summary>
         DrawSpline Stroke(string name, float y)
         {
@@ -234,6 +309,7 @@ namespace Game.Tests
             var spline = new GameObject(name).AddComponent<DrawSpline>();
             spline.m_Canvas = canvas;
             spline.m_Segments = 10;
+            spline.m_EnableRoundCap = true;
             spline.m_Path = new List<Transform>();
             foreach (float x in new[] { 0f, 200f })
             {
@@ -265,6 +341,8 @@ namespace Game.Tests
             int ended = 0;
             trace.onTraceEnd.AddListener(() => ended++);
             Frames(1);
+            Assert.NotEqual(trace.drawSplines[0].Line.endCap, trace.drawSplines[1].Line.endCap);
+            Assert.StartsWith("RoundCap_", trace.drawSplines[1].Line.endCap);
 
             Touch(TouchPhase.Began, Screen(0, 0), 1);
             Touch(TouchPhase.Moved, Screen(1, 0), 6);
