@@ -17,9 +17,7 @@ namespace UnityEngine
 
     public interface IExposedPropertyTable
     {
-        void SetReferenceValue(PropertyName id, Object value);
         Object GetReferenceValue(PropertyName id, out bool idValid);
-        void ClearReferenceValue(PropertyName id);
     }
 
     /// <summary>A scene object named by exposedName in the resolver, or defaultValue.</summary>

@@ -17,12 +17,9 @@ namespace Game.Tests
     public class EnglishTest : AppTest
     {
         /// <summary>The scene objects a timeline's exposed references name.</summary>
-        class Refs : IExposedPropertyTable
+        class Refs : Dictionary<string, Object>, IExposedPropertyTable
         {
-            readonly Dictionary<string, Object> m_Values = new Dictionary<string, Object>();
-            public void SetReferenceValue(PropertyName id, Object value) { m_Values[id.ToString()] = value; }
-            public Object GetReferenceValue(PropertyName id, out bool idValid) { idValid = m_Values.TryGetValue(id.ToString(), out Object v); return v; }
-            public void ClearReferenceValue(PropertyName id) { m_Values.Remove(id.ToString()); }
+            public Object GetReferenceValue(PropertyName id, out bool idValid) { idValid = TryGetValue(id.ToString(), out Object v); return v; }
         }
 
         readonly Refs m_Refs = new Refs();
@@ -39,7 +36,7 @@ namespace Game.Tests
 
         ExposedReference<T> Ref<T>(T value) where T : Object
         {
-            m_Refs.SetReferenceValue(value.name, value);
+            m_Refs[value.name] = value;
             return new ExposedReference<T> { exposedName = value.name };
         }
 
