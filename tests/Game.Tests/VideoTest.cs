@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text;
+using LuaInterface;
 using RenderHeads.Media.AVProVideo;
 using UnityEngine;
 using Xunit;
@@ -38,21 +39,53 @@ namespace Game.Tests
             return c;
         }
 
-        MediaPlayerUtil PlayerUtil()
+        /// <summary>
+        /// Starts Lua with a function per key that records the key and its arguments in calls, and
+        /// hands each to add.
+        /// </summary>
+        static void Listen(System.Action<string, LuaFunction> add, params string[] keys)
         {
             StartLua();
             State.DoString(@"
                 calls = {}
-                for _, key in ipairs({ 'kEventMetaDataReady', 'kEventReadyToPlay', 'kEventStarted', 'kEventFirstFrameReady', 'kEventFinishedPlaying' }) do
-                    _G[key] = function(self) calls[#calls + 1] = key end
-                end
-                function reached(d) calls[#calls + 1] = d:get('tag') .. '@' .. d:get('time') end");
-            return Add<MediaPlayerUtil>(u =>
+                function reached(d) calls[#calls + 1] = d:get('tag') .. '@' .. d:get('time') end
+                function record(key)
+                    return function(...)
+                        local t = { key }
+                        for _, v in ipairs({ ... }) do t[#t + 1] = tostring(v) end
+                        calls[#calls + 1] = table.concat(t, ',')
+                    end
+                end");
+            foreach (string key in keys)
+            {
+                State.DoString(key + " = record('" + key + "')");
+                add(key, State.GetFunction(key));
+            }
+        }
+
+        static MediaPlayerUtil PlayerUtil(params string[] keys)
+        {
+            var util = Add<MediaPlayerUtil>(u =>
             {
                 u._mediaPlayer = new GameObject("A").AddComponent<MediaPlayer>();
                 u.mediaPlayerB = new GameObject("B").AddComponent<MediaPlayer>();
                 u.mediaDisplay = new GameObject("display").AddComponent<DisplayUGUI>();
             });
+            Listen((key, f) => util.AddListener(key, f, null), keys);
+            return util;
+        }
+
+        static VSequencePlayer SequencePlayer()
+        {
+            var player = Add<VSequencePlayer>(p =>
+            {
+                p.animator = p.gameObject.AddComponent<Animator>();
+                p.mediaPlayerA = new GameObject("A").AddComponent<MediaPlayer>();
+                p.mediaPlayerB = new GameObject("B").AddComponent<MediaPlayer>();
+                p.mediaDisplay = new GameObject("display").AddComponent<DisplayUGUI>();
+            });
+            Listen((key, f) => player.AddListener(key, f, null), "kEventOpenVideo", "kEventFirstFrameReady", "kEventKeyFrame", "kEventFinishedPlaying");
+            return player;
         }
 
         string Calls()
@@ -65,9 +98,7 @@ namespace Game.Tests
         public void MediaPlayerUtilPlaysOnTheLoadingPlayerAndRaisesItsEventsToLuaInOrder()
         {
             Mp4(Application.streamingAssetsPath + "/Videos/a.mp4", 1f);
-            MediaPlayerUtil util = PlayerUtil();
-            foreach (string key in new[] { "kEventMetaDataReady", "kEventReadyToPlay", "kEventStarted", "kEventFirstFrameReady", "kEventFinishedPlaying" })
-                util.AddListener(key, State.GetFunction(key), null);
+            MediaPlayerUtil util = PlayerUtil("kEventMetaDataReady", "kEventReadyToPlay", "kEventStarted", "kEventFirstFrameReady", "kEventFinishedPlaying");
 
             util.Play("a.mp4", true, false);
             Frames(1);
@@ -131,8 +162,7 @@ namespace Game.Tests
         [Fact]
         public void MediaPlayerUtilReportsAMissingFileAsAnError()
         {
-            MediaPlayerUtil util = PlayerUtil();
-            util.AddListener("kEventMetaDataReady", State.GetFunction("kEventMetaDataReady"), null);
+            MediaPlayerUtil util = PlayerUtil("kEventMetaDataReady");
 
             util.Play("missing.mp4", true, false);
             Frames(2);
@@ -175,6 +205,65 @@ namespace Game.Tests
             Assert.False(editor.IsPlaying());
             Assert.Equal(1.5f, editor.GetCurrentTime());
             Assert.Equal(1.5f, sequence.RunningTime);
+        }
+
+        [Fact]
+        public void VSequencePlayerSwapsOnTheFirstFrameFiresKeyFramesAndTellsTheAnimatorAtTheEnd()
+        {
+            Mp4(TempDir + "/AssetExtras/video/a.mp4", 1f);
+            Mp4(TempDir + "/AssetExtras/video/b.mp4", 2f);
+            VSequencePlayer player = SequencePlayer();
+            player.AddKeyFrames("a.mp4", new List<VSequence.KeyFrame> { new VSequence.KeyFrame { name = "k1", time = 0.5f } });
+
+            player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, "a.mp4");
+            Assert.Equal("kEventOpenVideo", Calls());
+            Frames(1);
+            Assert.Equal("kEventOpenVideo kEventFirstFrameReady", Calls());
+            Assert.Same(player.mediaPlayerB, player.PlayingPlayer);
+            Assert.Same(player.mediaPlayerB, player.mediaDisplay.CurrentMediaPlayer);
+            Assert.Equal("a.mp4", player.PlayingVideoFile);
+
+            Frames(20);
+            Assert.EndsWith("kEventKeyFrame,a.mp4,k1,0.5", Calls());
+            Frames(12);
+            Assert.True(player.animator.GetBool("finishedPlaying"));
+            Assert.Equal("kEventOpenVideo kEventFirstFrameReady kEventKeyFrame,a.mp4,k1,0.5 kEventFinishedPlaying", Calls());
+
+            // Reopening the playing file rewinds it, with no load.
+            player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, "a.mp4");
+            Assert.Equal(0f, player.GetCurrentTime());
+            Assert.True(player.IsPlaying());
+            Assert.EndsWith("kEventFinishedPlaying", Calls());
+
+            // The rate applies to the playing player, and to the next one at the swap.
+            player.PlaybackRate = 2f;
+            Assert.Equal(2f, player.mediaPlayerB.Control.GetPlaybackRate());
+            player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, "b.mp4");
+            Frames(1);
+            Assert.Same(player.mediaPlayerA, player.PlayingPlayer);
+            Assert.False(player.mediaPlayerB.Control.IsPlaying());
+            Frames(3, 0.1f);
+            Assert.Equal(0.6f, player.GetCurrentTime(), 3);
+        }
+
+        [Fact]
+        public void EnteringAStateClearsFinishedPlayingAndOpensTheSequenceWithItsKeyFrames()
+        {
+            Mp4(TempDir + "/AssetExtras/video/intro.mp4", 1f);
+            VSequencePlayer player = SequencePlayer();
+            var sequence = new VSequence { filePath = "intro.mp4" };
+            sequence.keyFrames.Add(new VSequence.KeyFrame { name = "wave", time = 0.25f });
+            var controller = new RuntimeAnimatorController();
+            controller.AddState(0, "intro", 1f, new VSequenceStateMachineBehaviour { sequence = sequence });
+            player.animator.SetBool("finishedPlaying", true);
+            player.animator.runtimeAnimatorController = controller;
+
+            Frames(1);
+            Assert.False(player.animator.GetBool("finishedPlaying"));
+            Assert.StartsWith("kEventOpenVideo", Calls());
+            Frames(10);
+            Assert.Equal("kEventOpenVideo kEventFirstFrameReady kEventKeyFrame,intro.mp4,wave,0.25", Calls());
+            Assert.Equal("intro.mp4", player.PlayingVideoFile);
         }
     }
 }

@@ -213,7 +213,7 @@ namespace Zenlarel.Video
                 // Remembers whether the clip was playing, so a rate change leaves a paused clip
                 // paused.
                 bool playing = PlayingPlayer.Control.IsPlaying();
-                PlayingPlayer.Control.SetPlaybackRate(m_PlaybackRate);
+                PlayingPlayer.Control.SetPlaybackRate(playbackRate);
                 if (!playing)
                 {
                     PlayingPlayer.Control.Pause();
