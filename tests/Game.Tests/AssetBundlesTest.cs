@@ -170,5 +170,61 @@ namespace Game.Tests
             Assert.Equal(3, ((AudioClip)Global("clip")).samples);
             Assert.Contains(Log, l => l.Contains("(ui,0),(common,1),\n"));
         }
+
+        [Fact]
+        public void LuaBundlesLoadFromTheManifestForRequireAndALoadedBundleCallsBackAtOnce()
+        {
+            Config("{\"luaBundleMode\":true}");
+            string main = InitSettings().mainResourcePath;
+            Add<FileManager>();
+            Directory.CreateDirectory(main + "manifest");
+            File.WriteAllText(main + "manifest/main.json", "{\"version\":\"1\",\"items\":[{\"name\":\"lua/lua_ui.unity3d\",\"group_\":\"lua\"},{\"name\":\"ui\",\"group_\":\"main\"}]}");
+            Bundle(main + "lua/lua_ui.unity3d", "main.lua.bytes", "return 'ui main'");
+            Bundle(main + "lua/lua_extra.unity3d", "tool.lua.bytes", "return 'extra tool'");
+            var lua = Add<Zenlarel.Modules.LuaManager>();
+            try
+            {
+                Run(lua, lua.Initialize());
+                State.DoString(@"
+                    ui = require 'ui.main'
+                    function done(err) errors = (errors or '') .. tostring(err) .. ';' end");
+                Assert.Equal("ui main", Global("ui"));
+                Assert.Equal(1f, lua.InitializeProgress);
+
+                lua.LoadLuaBundle("lua_extra.unity3d", State.GetFunction("done"));
+                Settle(() => Global("errors") != null);
+                State.DoString("extra = require 'extra.tool'");
+                Assert.Equal("extra tool", Global("extra"));
+                lua.LoadLuaBundle("lua_extra.unity3d", State.GetFunction("done"));
+                Assert.Equal("nil;nil;", Global("errors"));
+
+                lua.LoadMultiLuaBundles(new[] { "lua/none.unity3d" }, State.GetFunction("done"));
+                Settle(() => ((string)Global("errors")).Split(';').Length == 4);
+                Assert.Contains("none.unity3d", (string)Global("errors"));
+            }
+            finally
+            {
+                LuaFileUtils.Instance = null;
+            }
+        }
+
+        [Fact]
+        public void OldEnglishLoadsTheBundlesOfOneGroupFromAVersionFile()
+        {
+            InitSettings();
+            Add<Zenlarel.OldEnglish.FileHelper>();
+            string main = GameSettings.MainResourcePath;
+            Directory.CreateDirectory(main + "manifest_version");
+            File.WriteAllText(main + "manifest_version/main.json", "{\"version\":\"1\",\"items\":[{\"name\":\"a.unity3d\",\"group_\":\"main\"},{\"name\":\"b.unity3d\",\"group_\":\"lua\"}]}");
+            Bundle(main + "a.unity3d", "a.txt", "A");
+
+            var op = new Zenlarel.OldEnglish.AssetLoadAssetBundlesWithVersionsOperation("manifest_version/main.json", "main");
+            op.Start();
+            Settle(() => !op.Update());
+
+            Assert.Null(op.Error);
+            Assert.Equal(new[] { "a.unity3d" }, op.LoadedAssetBundles.Keys);
+            Assert.Equal("A", op.LoadedAssetBundles["a.unity3d"].LoadAsset<TextAsset>("a").text);
+        }
     }
 }
