@@ -287,6 +287,7 @@ public class SpineUtil : MonoBehaviour
 
     public float GetAnimationDuration(string animationName)
     {
+        SetReferences();
         Spine.Skeleton skeleton = this.Skeleton;
         if (skeleton == null) return 0.0f;
         var animation = skeleton.Data.FindAnimation(animationName);
