@@ -11,7 +11,6 @@ namespace Spine
         public AnimationStateData(SkeletonData skeletonData) { SkeletonData = skeletonData; }
 
         public SkeletonData SkeletonData { get; private set; }
-        public float DefaultMix { get; set; }
     }
 
     public class TrackEntry

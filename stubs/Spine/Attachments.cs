@@ -17,7 +17,6 @@ namespace Spine
     public class AtlasRegion
     {
         public AtlasPage page;
-        public string name;
         public int width, height, originalWidth, originalHeight;
         public bool rotate;
     }

@@ -18,9 +18,6 @@ namespace Spine
         public int Index { get; private set; }
         public string Name { get; private set; }
         public BoneData Parent { get; private set; }
-        public float X { get; set; }
-        public float Y { get; set; }
-        public float Rotation { get; set; }
     }
 
     public class Bone
@@ -121,14 +118,13 @@ namespace Spine
         }
 
         public string Name { get; private set; }
-        public float Duration { get; set; }
+        public float Duration { get; private set; }
         /// <summary>The keyed events, by time.</summary>
         public List<Event> Events { get; } = new List<Event>();
     }
 
     public class SkeletonData
     {
-        public string Name { get; set; }
         public List<BoneData> Bones { get; } = new List<BoneData>();
         public List<SlotData> Slots { get; } = new List<SlotData>();
         public List<Skin> Skins { get; } = new List<Skin>();
@@ -156,7 +152,7 @@ namespace Spine
         public List<Slot> Slots { get; } = new List<Slot>();
         public Skin Skin { get; private set; }
         public float R = 1, G = 1, B = 1, A = 1;
-        public float ScaleX = 1, ScaleY = 1;
+        public float ScaleX = 1;
 
         /// <summary>Mirrored horizontally: a negative ScaleX.</summary>
         public bool FlipX

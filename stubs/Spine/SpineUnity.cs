@@ -2,7 +2,6 @@
 // asset (holding SkeletonData built in memory; no JSON or atlas files are read), the world
 // (SkeletonAnimation) and UI (SkeletonGraphic) components that advance their AnimationState on
 // the frame loop, bone objects (SkeletonUtility), skeleton colour and sprite attachment.
-using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -19,14 +18,13 @@ namespace Spine.Unity
 
         public AnimationStateData GetAnimationStateData()
         {
-            return new AnimationStateData(m_SkeletonData) { DefaultMix = defaultMix };
+            return new AnimationStateData(m_SkeletonData);
         }
     }
 
     public class SkeletonRenderer : MonoBehaviour
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
         public Skeleton skeleton;
         public bool valid;
 
@@ -48,7 +46,6 @@ namespace Spine.Unity
             SkeletonData data = skeletonDataAsset == null ? null : skeletonDataAsset.GetSkeletonData(false);
             if (data == null) return;
             skeleton = new Skeleton(data);
-            if (!string.IsNullOrEmpty(initialSkinName)) skeleton.SetSkin(initialSkinName);
             valid = true;
         }
     }
@@ -56,26 +53,16 @@ namespace Spine.Unity
     public class SkeletonAnimation : SkeletonRenderer
     {
         public AnimationState state;
-        public bool loop;
-        public float timeScale = 1;
-        [SerializeField] string _animationName;
 
         public AnimationState AnimationState { get { return state; } }
 
-        /// <summary>The animation on track 0; setting it plays it there.</summary>
+        /// <summary>The animation on track 0.</summary>
         public string AnimationName
         {
             get
             {
                 TrackEntry entry = valid ? state.GetCurrent(0) : null;
                 return entry == null ? null : entry.Animation.Name;
-            }
-            set
-            {
-                _animationName = value;
-                if (!valid) return;
-                if (string.IsNullOrEmpty(value)) state.ClearTrack(0);
-                else state.SetAnimation(0, value, loop);
             }
         }
 
@@ -84,55 +71,45 @@ namespace Spine.Unity
             if (valid && !overwrite) return;
             base.Initialize(overwrite);
             state = valid ? new AnimationState(skeletonDataAsset.GetAnimationStateData()) : null;
-            if (valid && !string.IsNullOrEmpty(_animationName)) state.SetAnimation(0, _animationName, loop);
         }
 
         void Update()
         {
-            if (valid) state.Update(Time.deltaTime * timeScale);
+            if (valid) state.Update(Time.deltaTime);
         }
     }
 
     public class SkeletonGraphic : UnityEngine.UI.Graphic
     {
         public SkeletonDataAsset skeletonDataAsset;
-        public string initialSkinName;
-        public string startingAnimation;
-        public bool startingLoop;
-        public float timeScale = 1;
         Skeleton skeleton;
         AnimationState state;
 
         public SkeletonDataAsset SkeletonDataAsset { get { return skeletonDataAsset; } }
         public Skeleton Skeleton { get { return skeleton; } }
         public AnimationState AnimationState { get { return state; } }
-        public bool IsValid { get { return skeleton != null; } }
 
         void Awake() { Initialize(true); }
 
         public void Initialize(bool overwrite)
         {
-            if (IsValid && !overwrite) return;
+            if (skeleton != null && !overwrite) return;
             skeleton = null;
             state = null;
             SkeletonData data = skeletonDataAsset == null ? null : skeletonDataAsset.GetSkeletonData(false);
             if (data == null) return;
             skeleton = new Skeleton(data);
-            if (!string.IsNullOrEmpty(initialSkinName)) skeleton.SetSkin(initialSkinName);
             state = new AnimationState(skeletonDataAsset.GetAnimationStateData());
-            if (!string.IsNullOrEmpty(startingAnimation)) state.SetAnimation(0, startingAnimation, startingLoop);
         }
 
         void Update()
         {
-            if (IsValid) state.Update(Time.deltaTime * timeScale);
+            if (skeleton != null) state.Update(Time.deltaTime);
         }
     }
 
     public class SkeletonUtilityBone : MonoBehaviour
     {
-        public string boneName;
-        public Bone bone;
     }
 
     /// <summary>
@@ -152,10 +129,7 @@ namespace Spine.Unity
             {
                 var go = new GameObject(bone.Data.Name);
                 go.transform.SetParent(bone.Parent == null ? transform : boneComponents[bone.Parent.Data.Index].transform, false);
-                SkeletonUtilityBone component = go.AddComponent<SkeletonUtilityBone>();
-                component.boneName = bone.Data.Name;
-                component.bone = bone;
-                boneComponents.Add(component);
+                boneComponents.Add(go.AddComponent<SkeletonUtilityBone>());
             }
         }
     }
@@ -190,7 +164,7 @@ namespace Spine.Unity.Modules
             Rect rect = sprite.rect;
             var material = new Material(Shader.Find(shaderName)) { mainTexture = texture };
             var page = new AtlasPage { name = texture.name, width = texture.width, height = texture.height, rendererObject = material };
-            var region = new AtlasRegion { page = page, name = sprite.name, width = (int)rect.width, height = (int)rect.height, originalWidth = (int)rect.width, originalHeight = (int)rect.height };
+            var region = new AtlasRegion { page = page, width = (int)rect.width, height = (int)rect.height, originalWidth = (int)rect.width, originalHeight = (int)rect.height };
             var attachment = new RegionAttachment(sprite.name)
             {
                 RendererObject = region,
