@@ -184,6 +184,13 @@ namespace Game.Tests
             Assert.Contains("[Java] currentActivity.showToast(hi)", Log);
             Assert.Contains("[Java] currentActivity.WXPayDetail(p1)", Log);
             Assert.Contains("[Java] currentActivity.CloseAll()", Log);
+
+            // The board's native messages reach BlueTooth, which keeps the flags.
+            Add<BlueTooth>().gameObject.SendMessage("OnConnected", "pad-1");
+            Assert.True(IOSToUnity.connected && !IOSToUnity.connecting);
+            IOSToUnity.openIdentify();
+            Assert.Contains(Log, m => m.StartsWith("[Java] ") && m.EndsWith(".openIdentification()"));
+            IOSToUnity.connected = false;
         }
 
         [Theory]
