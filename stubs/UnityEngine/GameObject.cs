@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_DontDestroyOnLoad;
-        bool m_ActiveSelf = true;
+        internal bool m_ActiveSelf = true;
         Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
@@ -22,7 +22,7 @@ namespace UnityEngine
             foreach (Type t in components) AddComponent(t);
         }
 
-        GameObject(string name, bool root)
+        internal GameObject(string name, bool root)
         {
             this.name = name;
             m_Transform = new Transform();
@@ -105,6 +105,12 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
+        }
+
+        /// <summary>Calls the method of that name taking value on each script of this object, as native code's UnitySendMessage does.</summary>
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in m_Components.ToArray()) EngineLoop.Send(c, methodName, value);
         }
 
         /// <summary>An active object by name, or by a path of names; a leading '/' starts at a root.</summary>

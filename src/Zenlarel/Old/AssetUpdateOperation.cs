@@ -1,4 +1,5 @@
 using Zenlarel.Utilities;
+using Zenlarel.OldEnglish;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -552,6 +553,10 @@ namespace Zenlarel.Old
             {
                 file.CopyTo(Path.Combine(destPath, file.Name), true);
                 file.Delete();
+            }
+            foreach (DirectoryInfo subdir in sourcedir.GetDirectories())
+            {
+                MoveDirectory(Path.Combine(dir, subdir.Name), fromPath, toPath);
             }
         }
 
