@@ -23,6 +23,9 @@ public static class LuaBinder
 		L.BeginModule("OldEnglish");
 		Zenlarel_OldEnglish_AssetUpdateModuleOperationWrap.Register(L);
 		L.EndModule();
+		L.BeginModule("Speech");
+		Zenlarel_Speech_TencentTextAlternativeWrap.Register(L);
+		L.EndModule();
 		L.EndModule();
 		L.BeginModule("Vectrosity");
 		Vectrosity_LineTypeWrap.Register(L);

@@ -127,6 +127,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Application.Log(Convert.ToString(message), null, LogType.Log); }
+        public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
         public static void LogWarning(object message) { Application.Log(Convert.ToString(message), null, LogType.Warning); }
         public static void LogError(object message) { Application.Log(Convert.ToString(message), null, LogType.Error); }
         public static void LogException(Exception e) { Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception); }

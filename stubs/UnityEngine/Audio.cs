@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's AudioClip: float samples in memory, read from a WAV file
-// (16-bit PCM); nothing is played.
+// Stand-in for the Unity engine's AudioClip and AudioSource: float samples in memory, read from a
+// WAV file (16-bit PCM) or made and filled by code; nothing is played.
 using System;
 using System.IO;
 using System.Text;
@@ -14,6 +14,19 @@ namespace UnityEngine
         public int channels { get; private set; }
         public int frequency { get; private set; }
         public float length { get { return frequency == 0 ? 0f : (float)samples / frequency; } }
+
+        public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
+        {
+            return new AudioClip { name = name, m_Data = new float[lengthSamples * channels], channels = channels, frequency = frequency, samples = lengthSamples };
+        }
+
+        /// <summary>Copies data into the samples from offsetSamples on, as far as the clip reaches.</summary>
+        public bool SetData(float[] data, int offsetSamples)
+        {
+            int start = offsetSamples * channels;
+            Array.Copy(data, 0, m_Data, start, Math.Min(data.Length, m_Data.Length - start));
+            return true;
+        }
 
         /// <summary>Copies the samples from offsetSamples on into data (interleaved channels).</summary>
         public bool GetData(float[] data, int offsetSamples)
@@ -56,5 +69,16 @@ namespace UnityEngine
             }
             return null;
         }
+    }
+
+    /// <summary>Plays a clip: isPlaying holds for the clip's length in game time.</summary>
+    public class AudioSource : Behaviour
+    {
+        float m_End = -1f;
+
+        public AudioClip clip { get; set; }
+        public bool isPlaying { get { return clip != null && Time.time < m_End; } }
+
+        public void Play() { m_End = clip == null ? -1f : Time.time + clip.length; }
     }
 }

@@ -1,7 +1,7 @@
 // Stand-in for the Unity engine's WWW and UnityWebRequest: real I/O, file:// from the disk and
 // http(s):// through HttpClient, on a worker; the result is read on the main thread once isDone.
-// WWW decodes images with StbImageSharp and reads WAV files. WWWForm is a url-encoded form body
-// for UnityWebRequest.Post.
+// WWW decodes images with StbImageSharp and reads WAV files. WWWForm is a url-encoded form body,
+// or multipart/form-data once it holds binary data, for UnityWebRequest.Post.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -150,19 +150,53 @@ namespace UnityEngine
 
 namespace UnityEngine
 {
+    /// <summary>Url-encoded, or multipart/form-data once it holds binary data.</summary>
     public class WWWForm
     {
         readonly StringBuilder m_Data = new StringBuilder();
+        readonly List<KeyValuePair<string, byte[]>> m_Parts = new List<KeyValuePair<string, byte[]>>();
+        readonly string m_Boundary = Encoding.ASCII.GetString(Networking.UnityWebRequest.GenerateBoundary());
+        bool m_Multipart;
 
         public void AddField(string fieldName, string value)
         {
             if (m_Data.Length > 0) m_Data.Append('&');
             m_Data.Append(Uri.EscapeDataString(fieldName)).Append('=').Append(Uri.EscapeDataString(value));
+            m_Parts.Add(new KeyValuePair<string, byte[]>("Content-Disposition: form-data; name=\"" + fieldName + "\"\r\nContent-Type: text/plain; charset=utf-8", Encoding.UTF8.GetBytes(value)));
         }
 
         public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
 
-        public byte[] data { get { return Encoding.UTF8.GetBytes(m_Data.ToString()); } }
+        /// <summary>A file part named file.dat, of type application/octet-stream.</summary>
+        public void AddBinaryData(string fieldName, byte[] contents)
+        {
+            m_Multipart = true;
+            m_Parts.Add(new KeyValuePair<string, byte[]>("Content-Disposition: form-data; name=\"" + fieldName + "\"; filename=\"file.dat\"\r\nContent-Type: application/octet-stream", contents));
+        }
+
+        public Dictionary<string, string> headers
+        {
+            get { return new Dictionary<string, string> { { "Content-Type", m_Multipart ? "multipart/form-data; boundary=" + m_Boundary : "application/x-www-form-urlencoded" } }; }
+        }
+
+        public byte[] data
+        {
+            get
+            {
+                if (!m_Multipart) return Encoding.UTF8.GetBytes(m_Data.ToString());
+                var body = new MemoryStream();
+                foreach (var part in m_Parts)
+                {
+                    byte[] head = Encoding.UTF8.GetBytes("--" + m_Boundary + "\r\n" + part.Key + "\r\n\r\n");
+                    body.Write(head, 0, head.Length);
+                    body.Write(part.Value, 0, part.Value.Length);
+                    body.Write(Encoding.ASCII.GetBytes("\r\n"), 0, 2);
+                }
+                byte[] end = Encoding.ASCII.GetBytes("--" + m_Boundary + "--\r\n");
+                body.Write(end, 0, end.Length);
+                return body.ToArray();
+            }
+        }
     }
 }
 
@@ -203,8 +237,17 @@ namespace UnityEngine.Networking
         public static UnityWebRequest Post(string uri, WWWForm formData)
         {
             var request = new UnityWebRequest(uri, "POST") { downloadHandler = new DownloadHandlerBuffer(), m_UploadData = formData.data };
-            request.SetRequestHeader("Content-Type", "application/x-www-form-urlencoded");
+            request.SetRequestHeader("Content-Type", formData.headers["Content-Type"]);
             return request;
+        }
+
+        /// <summary>40 random letters and digits to mark the parts of a multipart body.</summary>
+        public static byte[] GenerateBoundary()
+        {
+            const string chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZabcdefghijklmnopqrstuvwxyz0123456789";
+            var boundary = new byte[40];
+            for (int i = 0; i < boundary.Length; i++) boundary[i] = (byte)chars[System.Security.Cryptography.RandomNumberGenerator.GetInt32(chars.Length)];
+            return boundary;
         }
 
         public static UnityWebRequest Put(string uri, string bodyData)

@@ -6,6 +6,7 @@
 //   --seconds S             stop after S seconds
 //   --persistent-data DIR   Application.persistentDataPath
 //   --platform NAME         Application.platform (WindowsEditor, Android, IPhonePlayer, ...)
+//   --microphone FILE       the WAV file the microphone hears
 //
 // Keys typed on a terminal (Escape, Enter, the arrows) reach Input.
 using System;
@@ -37,6 +38,7 @@ namespace UnityPlayer
                     case "--seconds": seconds = float.Parse(value, System.Globalization.CultureInfo.InvariantCulture); break;
                     case "--persistent-data": Application.persistentDataPath = value; break;
                     case "--platform": Application.platform = (RuntimePlatform)Enum.Parse(typeof(RuntimePlatform), value); break;
+                    case "--microphone": Microphone.file = value; break;
                     default: Console.Error.WriteLine("Unknown option " + args[i]); return 2;
                 }
             }

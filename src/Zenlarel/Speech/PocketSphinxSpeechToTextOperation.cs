@@ -153,9 +153,10 @@ namespace Zenlarel.Speech
             List<string> hypWords = new List<string>();
 
             // Each recognized word is replaced by its dictionary entry, split on spaces, so both
-            // sides are compared as the same kind of token.
+            // sides are compared as the same kind of token; fillers (<s>, <sil>, [NOISE]) are not words.
             foreach (var s in m_Decoder.Seg())
             {
+                if (s.Word.StartsWith("<") || s.Word.StartsWith("[")) continue;
                 var str = m_Decoder.LookupWord(s.Word.Trim());
                 var tmpArrayOcc = str.Split(' ');
                 foreach (var item in tmpArrayOcc)

@@ -22,6 +22,7 @@ namespace Zenlarel.Speech
         /// </summary>
         int m_WER = -1;
         Pocketsphinx.Decoder m_Decoder;
+        Hypothesis m_ChunkHyp;
         string m_Reference;
         string m_Hypothesis;
         int m_ExemplarPC;
@@ -124,6 +125,15 @@ namespace Zenlarel.Speech
             get
             {
                 return m_Decoder;
+            }
+        }
+
+        /// <summary>The last chunk's hypothesis (null for none), taken before the utterance restarts.</summary>
+        public Hypothesis ChunkHyp
+        {
+            get
+            {
+                return m_ChunkHyp;
             }
         }
 
@@ -239,7 +249,7 @@ namespace Zenlarel.Speech
             // fresh.
             m_Decoder.ProcessRaw(data, data.Length, false, false);
             m_Decoder.EndUtt();
-            if(m_Decoder.Hyp()!=null){
+            if((m_ChunkHyp = m_Decoder.Hyp())!=null){
                 foreach(Segment seg in m_Decoder.Seg()){
                     Debug.Log("Detected word = " + seg.Word);
                 }
@@ -260,7 +270,7 @@ namespace Zenlarel.Speech
             byte[] data = MiscUtil.ConvertToBytes(m_AudioSamples, m_AudioChannels);
 
             m_Decoder.ProcessRaw(data, data.Length, false, false);
-            if (m_Decoder.Hyp() != null)
+            if ((m_ChunkHyp = m_Decoder.Hyp()) != null)
             {
                 foreach(Segment seg in m_Decoder.Seg()){
                     Debug.Log("Detected word = " + seg.Word);

@@ -53,12 +53,12 @@ namespace Zenlarel.Speech
 
             // A result is final only for the last chunk after recording has stopped.
             var isFinal = !m_IsRecording && m_AudioChunksQueue.Count == 0;
-            var decoder = m_SpeechToTextOp.Decoder;
+            var hyp = m_SpeechToTextOp.ChunkHyp;
 
             // A non-empty hypothesis is reported, final or not; empty chunks are reported only
             // when final, so listeners always get one final result.
-            if(decoder.Hyp()!=null){
-                m_LastResult.TextAlternatives[0].Text = decoder.Hyp().Hypstr;
+            if(hyp!=null){
+                m_LastResult.TextAlternatives[0].Text = hyp.Hypstr;
                 m_LastResult.IsFinal = isFinal;
                 m_LastResult.ExemplerPC = m_SpeechToTextOp.ExemplarPC;
                 m_LastResult.WER = m_SpeechToTextOp.WER;

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine's UI image (UnityEngine.UI.Image): holds its colour; nothing is
+// drawn.
+namespace UnityEngine.UI
+{
+    public class Image : Graphic
+    {
+    }
+}
