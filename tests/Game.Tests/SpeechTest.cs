@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -45,12 +46,10 @@ namespace Game.Tests
         }
 
         /// <summary>The microphone hears text spoken by espeak-ng.</summary>
-        string Speak(string text)
+        void Speak(string text)
         {
-            string path = TempDir + "/" + text.Replace(' ', '_') + ".wav";
-            Process.Start("espeak-ng", new[] { "-s", "140", "-w", path, text }).WaitForExit();
-            Microphone.file = path;
-            return path;
+            Microphone.file = TempDir + "/speech.wav";
+            Process.Start("espeak-ng", new[] { "-s", "140", "-w", Microphone.file, text }).WaitForExit();
         }
 
         SpeechToTextUtil Util<T>() where T : SpeechToTextService
@@ -113,7 +112,7 @@ namespace Game.Tests
             MakeModel();
             var util = Util<PocketsphinxStreamingSpeechToTextService>();
             var service = util.GetComponent<PocketsphinxStreamingSpeechToTextService>();
-            var results = new System.Collections.Generic.List<string>();
+            var results = new List<string>();
             service.RegisterOnTextResult(r => results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text));
             util.SetConfig("-hmm", m_Sim + "en-us-adapt");
             util.SetConfig("-lm", m_Sim + "lm/picturebook.lm");
@@ -139,7 +138,7 @@ namespace Game.Tests
             MakeModel();
             var util = Util<PocketsphinxStreamingSpeechToTextService>();
             var service = util.GetComponent<PocketsphinxStreamingSpeechToTextService>();
-            var results = new System.Collections.Generic.List<string>();
+            var results = new List<string>();
             service.RegisterOnTextResult(r => results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text));
             util.SetConfig("-hmm", m_Sim + "en-us-adapt");
             util.SetConfig("-dict", m_Sim + "lm/picturebook.dic");
