@@ -17,6 +17,7 @@ public static class LuaBinder
 		L.EndModule();
 		L.BeginModule("Zenlarel");
 		Zenlarel_PathUtilWrap.Register(L);
+		Zenlarel_GameResFactoryWrap.Register(L);
 		L.BeginModule("Modules");
 		Zenlarel_Modules_AssetLoadOperationWrap.Register(L);
 		L.EndModule();
@@ -25,6 +26,11 @@ public static class LuaBinder
 		L.EndModule();
 		L.BeginModule("Speech");
 		Zenlarel_Speech_TencentTextAlternativeWrap.Register(L);
+		L.EndModule();
+		L.EndModule();
+		L.BeginModule("UnityEngine");
+		L.BeginModule("Timeline");
+		UnityEngine_Timeline_TimelineClipWrap.Register(L);
 		L.EndModule();
 		L.EndModule();
 		L.BeginModule("Vectrosity");

@@ -1,5 +1,5 @@
-// Stand-in for the Unity engine's AudioClip and AudioSource: float samples in memory, read from a
-// WAV file (16-bit PCM) or made and filled by code; nothing is played.
+// Stand-in for the Unity engine's AudioClip: float samples in memory, read from a WAV file
+// (16-bit PCM) or made and filled by code; nothing is played.
 using System;
 using System.IO;
 using System.Text;
@@ -70,15 +70,25 @@ namespace UnityEngine
             return null;
         }
     }
+}
 
-    /// <summary>Plays a clip: isPlaying holds for the clip's length in game time.</summary>
-    public class AudioSource : Behaviour
+namespace UnityEngine
+{
+    /// <summary>Stand-in for the Unity engine's AudioSource: plays for the clip's length of frame time; nothing is heard.</summary>
+    public sealed class AudioSource : Behaviour
     {
-        float m_End = -1f;
+        float m_PlayingUntil = -1f;
 
         public AudioClip clip { get; set; }
-        public bool isPlaying { get { return clip != null && Time.time < m_End; } }
+        public bool isPlaying { get { return Time.time < m_PlayingUntil; } }
 
-        public void Play() { m_End = clip == null ? -1f : Time.time + clip.length; }
+        /// <summary>Plays clip from its start, until its length has passed.</summary>
+        public void Play() { m_PlayingUntil = clip == null ? -1f : Time.time + clip.length; }
+
+        /// <summary>One-shots overlap: the source plays until the last of them ends.</summary>
+        public void PlayOneShot(AudioClip clip)
+        {
+            if (clip != null) m_PlayingUntil = Mathf.Max(m_PlayingUntil, Time.time + clip.length);
+        }
     }
 }
