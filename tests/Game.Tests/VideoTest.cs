@@ -264,6 +264,19 @@ namespace Game.Tests
             Frames(10);
             Assert.Equal("kEventOpenVideo kEventFirstFrameReady kEventKeyFrame,intro.mp4,wave,0.25", Calls());
             Assert.Equal("intro.mp4", player.PlayingVideoFile);
+
+            // With randomize on, one pick gives both the key frames and the file.
+            Mp4(TempDir + "/AssetExtras/video/other.mp4", 1f);
+            var other = new VSequence { filePath = "other.mp4" };
+            other.keyFrames.Add(new VSequence.KeyFrame { name = "jump", time = 0.25f });
+            var random = new RuntimeAnimatorController();
+            random.AddState(0, "any", 1f, new VSequenceStateMachineBehaviour {
+                randomize = true, sequenceList = new List<VSequence> { sequence, other } });
+            UnityEngine.Random.InitState(1);
+            player.animator.runtimeAnimatorController = random;
+            Frames(11);
+            string file = player.PlayingVideoFile;
+            Assert.EndsWith("kEventKeyFrame," + file + "," + (file == "intro.mp4" ? "wave" : "jump") + ",0.25", Calls());
         }
     }
 }

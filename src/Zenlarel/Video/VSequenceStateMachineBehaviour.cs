@@ -59,11 +59,13 @@ namespace Zenlarel.Video
             // of the same file fires them again.
             animator.SetBool("finishedPlaying", false);
 
+            m_SelectedSequence = SelectedSequence;
+
             // 添加该视频相关的关键帧
-            sequencePlayer.AddKeyFrames(SelectedSequence.filePath, SelectedSequence.keyFrames);
+            sequencePlayer.AddKeyFrames(m_SelectedSequence.filePath, m_SelectedSequence.keyFrames);
 
             // 指定动画状态对应的视频文件
-            sequencePlayer.OpenVideoFromFile(SelectedSequence.fileLocation, SelectedSequence.filePath, autoStart);
+            sequencePlayer.OpenVideoFromFile(m_SelectedSequence.fileLocation, m_SelectedSequence.filePath, autoStart);
         }
     }
 }
