@@ -315,8 +315,8 @@ public class LuaParameterSingleton : LuaParameter
         var inst = LuaParameterSingleton.GetInstance(this.groupName);
         if (inst == null)
         {
-            // The static entry is never removed, so it outlives the object it points to.
-            LuaParameterSingleton.instances.Add(this.groupName, this);
+            // A destroyed instance reads as null here; its entry is replaced.
+            LuaParameterSingleton.instances[this.groupName] = this;
             DontDestroyOnLoad(this.gameObject);
         }
         else if (inst != this)

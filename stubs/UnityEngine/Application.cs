@@ -17,6 +17,8 @@ namespace UnityEngine
 
     public enum LogType { Error, Assert, Warning, Log, Exception }
 
+    public enum UserAuthorization { WebCam = 1 }
+
     public static class Application
     {
         static string s_DataPath, s_StreamingAssetsPath, s_PersistentDataPath;
@@ -65,6 +67,20 @@ namespace UnityEngine
         public static int targetFrameRate { get; set; } = -1;
 
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
+
+        static UserAuthorization s_Authorized;
+
+        /// <summary>The user's answer to a permission prompt (set here, not in Unity): yes unless set.</summary>
+        public static bool userGrantsAuthorization { get; set; } = true;
+
+        /// <summary>The prompt is answered at once with userGrantsAuthorization.</summary>
+        public static AsyncOperation RequestUserAuthorization(UserAuthorization mode)
+        {
+            s_Authorized = userGrantsAuthorization ? s_Authorized | mode : s_Authorized & ~mode;
+            return new AsyncOperation { isDone = true };
+        }
+
+        public static bool HasUserAuthorization(UserAuthorization mode) { return (s_Authorized & mode) == mode; }
 
         public static void LoadLevel(string name) { SceneManagement.SceneManager.LoadScene(name); }
 
@@ -128,6 +144,7 @@ namespace UnityEngine
     {
         public static void Log(object message) { Application.Log(Convert.ToString(message), null, LogType.Log); }
         public static void LogWarning(object message) { Application.Log(Convert.ToString(message), null, LogType.Warning); }
+        public static void LogWarningFormat(string format, params object[] args) { LogWarning(string.Format(format, args)); }
         public static void LogError(object message) { Application.Log(Convert.ToString(message), null, LogType.Error); }
         public static void LogException(Exception e) { Application.Log(e.GetType().Name + ": " + e.Message, e.StackTrace, LogType.Exception); }
     }

@@ -38,6 +38,8 @@ namespace UnityEngine
             Broadcast("LateUpdate");
             GUI.BeginFrame();
             Broadcast("OnGUI");
+            Gizmos.BeginFrame();
+            if (Application.isEditor) Broadcast("OnDrawGizmos");
             Resume(true);
             foreach (KeyValuePair<Object, float> d in s_Destroys.ToArray())
             {
@@ -89,6 +91,7 @@ namespace UnityEngine
             Time.Reset();
             Input.Reset();
             GUI.Reset();
+            Application.userGrantsAuthorization = true;
             SceneManagement.SceneManager.Reset();
         }
 

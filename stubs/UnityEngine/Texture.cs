@@ -32,6 +32,55 @@ namespace UnityEngine
         public Color GetPixel(int x, int y) { return m_Pixels[y * width + x]; }
 
         public void Apply() { }
+
+        public Color[] GetPixels() { return (Color[])m_Pixels.Clone(); }
+
+        public void SetPixels(Color[] colors) { colors.CopyTo(m_Pixels, 0); }
+
+        /// <summary>New size and format; the pixels are cleared.</summary>
+        public bool Resize(int width, int height, TextureFormat format, bool hasMipMap)
+        {
+            this.width = width;
+            this.height = height;
+            this.format = format;
+            m_Pixels = new Color[width * height];
+            return true;
+        }
+
+        /// <summary>Copies source from the active render texture to (destX, destY); nothing outside it.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            RenderTexture from = RenderTexture.active;
+            if (from == null) return;
+            for (int y = 0; y < (int)source.height; y++)
+                for (int x = 0; x < (int)source.width; x++)
+                {
+                    int sx = (int)source.x + x, sy = (int)source.y + y, dx = destX + x, dy = destY + y;
+                    if (sx < from.width && sy < from.height && dx < width && dy < height)
+                        m_Pixels[dy * width + dx] = from.m_Pixels[sy * from.width + sx];
+                }
+        }
+
+        /// <summary>A PNG of the pixels (RGB for RGB24, else RGBA), written with StbImageWriteSharp.</summary>
+        public byte[] EncodeToPNG()
+        {
+            int n = format == TextureFormat.RGB24 ? 3 : 4;
+            var data = new byte[width * height * n];
+            for (int y = 0; y < height; y++)
+                for (int x = 0; x < width; x++)
+                {
+                    Color32 c = m_Pixels[y * width + x];
+                    int i = ((height - 1 - y) * width + x) * n;
+                    data[i] = c.r;
+                    data[i + 1] = c.g;
+                    data[i + 2] = c.b;
+                    if (n == 4) data[i + 3] = c.a;
+                }
+            var stream = new System.IO.MemoryStream();
+            var components = n == 3 ? StbImageWriteSharp.ColorComponents.RedGreenBlue : StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha;
+            new StbImageWriteSharp.ImageWriter().WritePng(data, width, height, components, stream);
+            return stream.ToArray();
+        }
     }
 
     public sealed class Sprite : Object
@@ -45,7 +94,19 @@ namespace UnityEngine
         }
     }
 
-    public class Renderer : Component { }
+    public class Renderer : Component
+    {
+        Material m_Material;
+
+        public bool enabled { get; set; } = true;
+
+        /// <summary>This renderer's own material, made on first use.</summary>
+        public Material material
+        {
+            get { return m_Material ?? (m_Material = new Material()); }
+            set { m_Material = value; }
+        }
+    }
 
     public sealed class SpriteRenderer : Renderer
     {
