@@ -17,11 +17,17 @@ public static class LuaBinder
 		L.EndModule();
 		L.BeginModule("Zenlarel");
 		Zenlarel_PathUtilWrap.Register(L);
+		Zenlarel_GameResFactoryWrap.Register(L);
 		L.BeginModule("Modules");
 		Zenlarel_Modules_AssetLoadOperationWrap.Register(L);
 		L.EndModule();
 		L.BeginModule("OldEnglish");
 		Zenlarel_OldEnglish_AssetUpdateModuleOperationWrap.Register(L);
+		L.EndModule();
+		L.EndModule();
+		L.BeginModule("UnityEngine");
+		L.BeginModule("Timeline");
+		UnityEngine_Timeline_TimelineClipWrap.Register(L);
 		L.EndModule();
 		L.EndModule();
 		L.BeginModule("Vectrosity");

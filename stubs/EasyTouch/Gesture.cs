@@ -1,5 +1,5 @@
 // Stand-in for EasyTouch's Gesture (HedgehogTeam.EasyTouch): the data of one touch gesture, made
-// by the caller. No camera projection: a screen point maps to the world point with the same x and y.
+// by the caller; its world points come through the main camera.
 using UnityEngine;
 
 namespace HedgehogTeam.EasyTouch
@@ -12,10 +12,17 @@ namespace HedgehogTeam.EasyTouch
         public GameObject pickedObject;
         public GameObject pickedUIElement;
 
-        /// <summary>The touch at depth z.</summary>
-        public Vector3 GetTouchToWorldPoint(float z) { return new Vector3(position.x, position.y, z); }
+        /// <summary>The touch at distance z before the main camera.</summary>
+        public Vector3 GetTouchToWorldPoint(float z)
+        {
+            return Camera.main.ScreenToWorldPoint(new Vector3(position.x, position.y, z));
+        }
 
-        /// <summary>The touch at the depth of position3D.</summary>
-        public Vector3 GetTouchToWorldPoint(Vector3 position3D) { return GetTouchToWorldPoint(position3D.z); }
+        /// <summary>The touch at the distance of position3D before the main camera.</summary>
+        public Vector3 GetTouchToWorldPoint(Vector3 position3D)
+        {
+            Transform camera = Camera.main.transform;
+            return GetTouchToWorldPoint((Quaternion.Inverse(camera.rotation) * (position3D - camera.position)).z);
+        }
     }
 }

@@ -1,5 +1,8 @@
 // Stand-in for the Unity engine's Texture2D, Sprite and SpriteRenderer: a texture is an array of
-// pixels in memory; nothing is drawn.
+// pixels in memory, decoded from PNG or JPG with StbImageSharp; nothing is drawn.
+using System;
+using StbImageSharp;
+
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
@@ -81,6 +84,31 @@ namespace UnityEngine
             new StbImageWriteSharp.ImageWriter().WritePng(data, width, height, components, stream);
             return stream.ToArray();
         }
+
+        /// <summary>A new texture of a PNG or JPG image; null when the bytes are not one.</summary>
+        internal static Texture2D Decode(byte[] bytes, string name)
+        {
+            ImageResult image;
+            try
+            {
+                image = ImageResult.FromMemory(bytes, ColorComponents.RedGreenBlueAlpha);
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+            var tex = new Texture2D(image.Width, image.Height) { name = name };
+            for (int y = 0; y < image.Height; y++)
+            {
+                for (int x = 0; x < image.Width; x++)
+                {
+                    // Image rows run top down; (0, 0) is the bottom-left pixel, as in Unity.
+                    int i = ((image.Height - 1 - y) * image.Width + x) * 4;
+                    tex.SetPixel(x, y, new Color32(image.Data[i], image.Data[i + 1], image.Data[i + 2], image.Data[i + 3]));
+                }
+            }
+            return tex;
+        }
     }
 
     public sealed class Sprite : Object
@@ -96,16 +124,7 @@ namespace UnityEngine
 
     public class Renderer : Component
     {
-        Material m_Material;
-
         public bool enabled { get; set; } = true;
-
-        /// <summary>This renderer's own material, made on first use.</summary>
-        public Material material
-        {
-            get { return m_Material ?? (m_Material = new Material()); }
-            set { m_Material = value; }
-        }
     }
 
     public sealed class SpriteRenderer : Renderer
