@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine's UI Button: onClick, invoked by the caller (nothing is clicked).
+// Stand-in for the Unity engine's UI Button: nothing is drawn or pointed at, so a click is its
+// onClick event invoked by code.
 using UnityEngine.Events;
 
 namespace UnityEngine.UI
@@ -7,6 +8,6 @@ namespace UnityEngine.UI
     {
         public class ButtonClickedEvent : UnityEvent { }
 
-        public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+        public ButtonClickedEvent onClick { get; } = new ButtonClickedEvent();
     }
 }
