@@ -1,10 +1,20 @@
 // Stand-in for the Unity engine's Camera: an orthographic camera (orthographicSize half the view
-// height, in world units) over a Screen-sized view; nothing is rendered.
+// height, in world units) over a Screen-sized view; nothing is drawn: Render clears the target
+// texture to the background colour.
 namespace UnityEngine
 {
     public sealed class Camera : Behaviour
     {
         public float orthographicSize { get; set; } = 5f;
+
+        public RenderTexture targetTexture { get; set; }
+
+        public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
+
+        public void Render()
+        {
+            if (targetTexture != null) System.Array.Fill(targetTexture.m_Pixels, backgroundColor);
+        }
 
         /// <summary>The first enabled camera tagged "MainCamera".</summary>
         public static Camera main

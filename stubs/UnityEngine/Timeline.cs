@@ -17,8 +17,11 @@ namespace UnityEngine
 
         public static AnimationCurve EaseInOut(float timeStart, float valueStart, float timeEnd, float valueEnd)
         {
-            return new AnimationCurve { m_Time0 = timeStart, m_Value0 = valueStart, m_Time1 = timeEnd, m_Value1 = valueEnd };
+            return new AnimationCurve { m_Time0 = timeStart, m_Value0 = valueStart, m_Time1 = timeEnd, m_Value1 = valueEnd, length = 2 };
         }
+
+        /// <summary>The number of keys: none in a new curve.</summary>
+        public int length { get; private set; }
 
         public float Evaluate(float time)
         {
