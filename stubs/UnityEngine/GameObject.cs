@@ -10,8 +10,8 @@ namespace UnityEngine
     {
         internal readonly List<Component> m_Components = new List<Component>();
         internal bool m_DontDestroyOnLoad;
-        bool m_ActiveSelf = true;
-        readonly Transform m_Transform;
+        internal bool m_ActiveSelf = true;
+        Transform m_Transform;
 
         public GameObject() : this("New Game Object") { }
 
@@ -22,7 +22,7 @@ namespace UnityEngine
             foreach (Type t in components) AddComponent(t);
         }
 
-        GameObject(string name, bool root)
+        internal GameObject(string name, bool root)
         {
             this.name = name;
             m_Transform = new Transform();
@@ -61,6 +61,13 @@ namespace UnityEngine
         public Component AddComponent(Type componentType)
         {
             var c = (Component)Activator.CreateInstance(componentType, true);
+            if (c is Transform t)
+            {
+                // A RectTransform takes the place of a new object's Transform.
+                t.m_GameObject = this;
+                m_Components[0] = m_Transform = t;
+                return t;
+            }
             Attach(c);
             if (activeInHierarchy) c.Awaken();
             return c;
@@ -98,6 +105,12 @@ namespace UnityEngine
                 if (found != null) return found;
             }
             return default(T);
+        }
+
+        /// <summary>Calls the method of that name taking value on each script of this object, as native code's UnitySendMessage does.</summary>
+        public void SendMessage(string methodName, object value)
+        {
+            foreach (Component c in m_Components.ToArray()) EngineLoop.Send(c, methodName, value);
         }
 
         /// <summary>An active object by name, or by a path of names; a leading '/' starts at a root.</summary>
