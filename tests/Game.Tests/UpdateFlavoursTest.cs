@@ -177,7 +177,7 @@ namespace Game.Tests
 
             // A newer manifest adding b.txt: only b.txt is fetched.
             Put(m_Res + "manifest_version/main.json", "3");
-            Put(m_Res + "manifest/main.json", Manifest("3", "a.txt", "h1", "b.txt", "hb"));
+            Put(m_Res + "manifest/main.json", Manifest("3", "a.txt", "h1", "z.zip", "h2", "b.txt", "hb"));
             var helper = Zenlarel.OldEnglish.FileHelper.Instance;
             op = helper.UpdateAsset("manifest_version/main.json", "manifest/main.json", m_Settings.resourceUrl);
             Zenlarel.OldEnglish.AssetUpdateModuleOperation moduleOp = helper.UpdateModuleAsset("m1.json", m_Settings.resourceUrl, false);
@@ -188,6 +188,7 @@ namespace Game.Tests
             Assert.Equal("bravo", File.ReadAllText(main + "b.txt"));
             Assert.Equal("charlie", File.ReadAllText(GameSettings.ModuleResourcePath + "c.txt"));
             Assert.Equal(1, Count("GET " + m_Res + "a.txt"));
+            Assert.Equal(1, Count("GET " + m_Res + "z.zip"));
         }
 
         [Fact]

@@ -414,7 +414,7 @@ namespace Zenlarel.OldEnglish
                 {
                     isDiff = true;
                 }
-                else if (!File.Exists(m_ResourcePath + fileItemRemote.name))
+                else if (!File.Exists(m_ResourcePath + fileItemRemote.name) && !Directory.Exists(m_ResourcePath + fileItemRemote.name.Replace(".zip", string.Empty)))
                 {
                     isDiff = true;
                 }
