@@ -279,6 +279,7 @@ namespace Game.Tests
         public void OldNetworkManagerReachesItsEndpointsAndNotifiesTheirKeys()
         {
             Put("version.txt", "1.2.3");
+            new GameObject("GameMain").AddComponent<GameMain>().enabled = false;
             Listen("On_Send_Sms", "On_Validate_Code", "On_Submit_User_Info", "OnSync_", "OnSync", "On_Request_Completed", "On_Check_Version");
             var network = Zenlarel.Old.NetworkManager.Instance;
             var headers = (LuaTable)Eval("return { ['X-Test'] = 'h' }");
