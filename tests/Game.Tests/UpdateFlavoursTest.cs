@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -139,10 +140,10 @@ namespace Game.Tests
 
             var op = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl, tmp, install, main);
             op.Start();
-            Settle(() => !op.Update());
+            Drive(op.Update);
             var moduleOp = new Zenlarel.Old.AssetUpdateModuleOperation("m1.json", m_Settings.resourceUrl, tmp, install, module);
             moduleOp.Start();
-            Settle(() => !moduleOp.Update());
+            Drive(moduleOp.Update);
 
             Assert.Null(op.Error);
             Assert.Equal("alpha", File.ReadAllText(main + "a.txt"));
@@ -176,7 +177,7 @@ namespace Game.Tests
 
             // A newer manifest adding b.txt: only b.txt is fetched.
             Put(m_Res + "manifest_version/main.json", "3");
-            Put(m_Res + "manifest/main.json", Manifest("3", "a.txt", "h1", "b.txt", "hb"));
+            Put(m_Res + "manifest/main.json", Manifest("3", "a.txt", "h1", "z.zip", "h2", "b.txt", "hb"));
             var helper = Zenlarel.OldEnglish.FileHelper.Instance;
             op = helper.UpdateAsset("manifest_version/main.json", "manifest/main.json", m_Settings.resourceUrl);
             Zenlarel.OldEnglish.AssetUpdateModuleOperation moduleOp = helper.UpdateModuleAsset("m1.json", m_Settings.resourceUrl, false);
@@ -187,6 +188,7 @@ namespace Game.Tests
             Assert.Equal("bravo", File.ReadAllText(main + "b.txt"));
             Assert.Equal("charlie", File.ReadAllText(GameSettings.ModuleResourcePath + "c.txt"));
             Assert.Equal(1, Count("GET " + m_Res + "a.txt"));
+            Assert.Equal(1, Count("GET " + m_Res + "z.zip"));
         }
 
         [Fact]
@@ -201,7 +203,7 @@ namespace Game.Tests
                 m_Settings.resourceUrl, m_Settings.tmpPath, m_Settings.installPath, module));
             var op = (Zenlarel.OldEnglish.AssetUpdateModuleOperation)Global("op");
             op.Start();
-            Settle(() => !op.Update());
+            Drive(op.Update);
 
             Assert.Null(op.Error);
             Assert.Equal("charlie", File.ReadAllText(module + "c.txt"));
@@ -263,7 +265,7 @@ namespace Game.Tests
             network.Put("/c", "put", headers, 3);
             network.Delete("/d", headers, 4);
             network.Get(m_Url + "none", headers, 5);
-            Settle(() => Got("kOnRequestCompleted5") != null);
+            Settle(() => new[] { 1, 2, 3, 4, 5 }.All(id => Got("kOnRequestCompleted" + id) != null));
 
             Assert.Equal("requestId=1 isError=false responseCode=200 responseBody=GET api/a h ", Got("kOnRequestCompleted1"));
             Assert.Equal("requestId=2 isError=false responseCode=200 responseBody=POST api/b h k=v", Got("kOnRequestCompleted2"));
@@ -277,6 +279,7 @@ namespace Game.Tests
         public void OldNetworkManagerReachesItsEndpointsAndNotifiesTheirKeys()
         {
             Put("version.txt", "1.2.3");
+            new GameObject("GameMain").AddComponent<GameMain>().enabled = false;
             Listen("On_Send_Sms", "On_Validate_Code", "On_Submit_User_Info", "OnSync_", "OnSync", "On_Request_Completed", "On_Check_Version");
             var network = Zenlarel.Old.NetworkManager.Instance;
             var headers = (LuaTable)Eval("return { ['X-Test'] = 'h' }");
@@ -292,7 +295,7 @@ namespace Game.Tests
             network.CheckVersion();
             network.TestConnection();
             Assert.Equal(PingState.PingIng, network.PingState);
-            Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
+            Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed1") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
                 && Got("On_Submit_User_Info") != null && Got("On_Validate_Code") != null && Got("On_Send_Sms") != null && network.PingState == PingState.PingOk);
 
             Assert.Equal("state=0 data=POST api/sms  mobile=123", Got("On_Send_Sms"));
@@ -353,6 +356,20 @@ namespace Game.Tests
         {
             State.DoString("__result = (function() " + chunk + " end)()");
             return Global("__result");
+        }
+
+        /// <summary>
+        /// Calls update each frame until it returns false; frames take as long as they last, so the
+        /// frame-timed waits of the Old code (ping, remote files) match the real time.
+        /// </summary>
+        static void Drive(System.Func<bool> update)
+        {
+            for (int i = 0; i < 1000 && update(); i++)
+            {
+                Thread.Sleep(10);
+                Frames(1, 0.01f);
+            }
+            Assert.False(update(), "timed out");
         }
 
         int Count(string request)
