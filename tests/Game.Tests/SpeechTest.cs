@@ -113,14 +113,15 @@ namespace Game.Tests
             var util = Util<PocketsphinxStreamingSpeechToTextService>();
             var service = util.GetComponent<PocketsphinxStreamingSpeechToTextService>();
             var results = new List<string>();
-            service.RegisterOnTextResult(r => results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text));
+            var wers = new List<int>();
+            service.RegisterOnTextResult(r => { results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text); wers.Add(r.WER); });
             util.SetConfig("-hmm", m_Sim + "en-us-adapt");
             util.SetConfig("-lm", m_Sim + "lm/picturebook.lm");
             util.SetConfig("-dict", m_Sim + "lm/picturebook.dic");
             util.SetInteger("-samprate", 16000);
 
             float start = Time.time;
-            util.StartRecording(null, false);
+            util.StartRecording("hello world. i like apples", true);
             Settle(() => Time.time > start + 3);
             util.StopRecording("s");
             Settle(() => results.Any(r => r.StartsWith("final: ")));
@@ -129,6 +130,8 @@ namespace Game.Tests
             Assert.StartsWith("hello world", results[0]);
             Assert.Single(results, r => r.StartsWith("final: "));
             Assert.StartsWith("final: ", results.Last());
+            // The exemplar is scored against the words of every chunk so far.
+            Assert.True(wers.Last() < wers.First());
         }
 
         [Fact]

@@ -88,7 +88,7 @@ namespace Zenlarel.Speech
                 m_Config.SetString("-logfn", options.GetString("-logfn"));
             }
 
-            m_Reference = options.GetString("reference");
+            m_Reference = options.GetString("exemplar");
             m_EnableWER = options.GetBoolean("enable_wer");
         }
 
@@ -255,7 +255,7 @@ namespace Zenlarel.Speech
                 }
                 Debug.Log("hypstr = " + m_Decoder.Hyp().Hypstr);
                 // Hypotheses accumulate across chunks, so WER scores all recognised speech so far.
-                m_Hypothesis += m_Decoder.Hyp().Hypstr;
+                m_Hypothesis += " " + m_Decoder.Hyp().Hypstr;
 
                 if (m_EnableWER && !string.IsNullOrEmpty(m_Hypothesis)) {
                     m_WER = Evaluate();
