@@ -2,6 +2,8 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using StbImageWriteSharp;
@@ -122,6 +124,16 @@ namespace Game.Tests
             w.Write(samples.Length * 2);
             foreach (short s in samples) w.Write(s);
             return stream.ToArray();
+        }
+
+        /// <summary>A TCP port on 127.0.0.1 that is free now, for a test's local server.</summary>
+        protected static int FreePort()
+        {
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
         }
 
         /// <summary>A 2x1 PNG: a red pixel, then a blue one.</summary>

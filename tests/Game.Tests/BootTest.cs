@@ -141,10 +141,7 @@ namespace Game.Tests
         [InlineData(RuntimePlatform.Android, true, false)]
         public void TheBluetoothParentPageShowsOnlyOnIPhoneWithAFetchedPage(RuntimePlatform platform, bool served, bool shown)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/bluetooth_parent.php";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + FreePort() + "/bluetooth_parent.php";
             Config("bluetooth_parent", url);
             var server = new HttpListener();
             if (served)
@@ -167,10 +164,7 @@ namespace Game.Tests
         /// </summary>
         HttpListener Serve(Dictionary<string, string> files)
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + FreePort() + "/";
             var config = JObject.Parse(File.ReadAllText(ConfigPath));
             config["updateMode"] = true;
             config["resourceUrl"]["Win"] = url;

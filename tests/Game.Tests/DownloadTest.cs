@@ -13,10 +13,7 @@ namespace Game.Tests
         [Fact]
         public void FileHelperDownloadsABatchFromThisMachineIntoTheInstallFolder()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/files/";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + FreePort() + "/files/";
             using (var server = new HttpListener())
             {
                 server.Prefixes.Add(url);

@@ -26,10 +26,7 @@ namespace Game.Tests
 
         public HotUpdateTest()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/res/";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + FreePort() + "/res/";
             m_Server.Prefixes.Add(url);
             m_Server.Start();
             new Thread(Serve) { IsBackground = true }.Start();

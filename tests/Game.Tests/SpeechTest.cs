@@ -191,10 +191,7 @@ namespace Game.Tests
         {
             Speak("i like apples");
             var util = Util<ShengxiNonStreamingSpeechToTextService>();
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            string url = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/mdd/";
-            probe.Stop();
+            string url = "http://127.0.0.1:" + FreePort() + "/mdd/";
             typeof(ShengxiNonStreamingSpeechToTextService).GetField("requestUrl", BindingFlags.Instance | BindingFlags.NonPublic)
                 .SetValue(util.GetComponent<ShengxiNonStreamingSpeechToTextService>(), url);
             string posted = null, type = null, auth = null;

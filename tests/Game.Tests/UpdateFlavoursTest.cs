@@ -402,15 +402,6 @@ namespace Game.Tests
             return stream.ToArray();
         }
 
-        static int FreePort()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            return port;
-        }
-
         void Serve()
         {
             try
