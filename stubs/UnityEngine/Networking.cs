@@ -1,10 +1,12 @@
 // Stand-in for the Unity engine's WWW and UnityWebRequest: real I/O, file:// from the disk and
-// http(s):// through HttpClient, on a worker; the result is read on the main thread once isDone.
+// http(s):// through HttpClient, on a worker, which counts the body's bytes as they arrive; the
+// result is read on the main thread once isDone.
 // WWW decodes images with StbImageSharp and reads WAV files. WWWForm is a url-encoded form body,
 // or multipart/form-data once it holds binary data, for UnityWebRequest.Post.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using System.Threading;
@@ -19,6 +21,8 @@ namespace UnityEngine
 
         public long status;
         public byte[] data = new byte[0];
+        public long received;
+        public Dictionary<string, string> responseHeaders;
         public string error;
         public bool networkError;
         public Task task;
@@ -54,6 +58,7 @@ namespace UnityEngine
                 {
                     if (!File.Exists(uri.LocalPath)) throw new IOException("Couldn't open file " + uri.LocalPath);
                     data = File.ReadAllBytes(uri.LocalPath);
+                    received = data.Length;
                     return;
                 }
                 if (uri.Scheme != "http" && uri.Scheme != "https") throw new IOException("Unsupported protocol: " + url);
@@ -65,10 +70,22 @@ namespace UnityEngine
                         foreach (var h in headers)
                             if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value) && request.Content != null)
                                 request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
-                    using (HttpResponseMessage response = await s_Http.SendAsync(request, cts.Token))
+                    using (HttpResponseMessage response = await s_Http.SendAsync(request, HttpCompletionOption.ResponseHeadersRead, cts.Token))
+                    using (Stream stream = await response.Content.ReadAsStreamAsync(cts.Token))
                     {
                         status = (long)response.StatusCode;
-                        data = await response.Content.ReadAsByteArrayAsync(cts.Token);
+                        var headersRead = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+                        foreach (var h in response.Headers.Concat(response.Content.Headers)) headersRead[h.Key] = string.Join(", ", h.Value);
+                        responseHeaders = headersRead;
+                        var content = new MemoryStream();
+                        var buffer = new byte[16384];
+                        int count;
+                        while ((count = await stream.ReadAsync(buffer, 0, buffer.Length, cts.Token)) > 0)
+                        {
+                            content.Write(buffer, 0, count);
+                            Interlocked.Add(ref received, count);
+                        }
+                        data = content.ToArray();
                         if (!response.IsSuccessStatusCode) error = string.Format("{0} {1}", status, response.ReasonPhrase);
                     }
                 }
@@ -254,6 +271,15 @@ namespace UnityEngine.Networking
         public bool isNetworkError { get { return isDone && m_Transfer.networkError; } }
         public string error { get { return isDone ? m_Transfer.error : null; } }
         public long responseCode { get { return isDone ? m_Transfer.status : 0; } }
+        public ulong downloadedBytes { get { return m_Transfer == null ? 0 : (ulong)Interlocked.Read(ref m_Transfer.received); } }
+
+        /// <summary>A header of the response, once its headers have arrived; null before or without it.</summary>
+        public string GetResponseHeader(string name)
+        {
+            string value = null;
+            if (m_Transfer != null && m_Transfer.responseHeaders != null) m_Transfer.responseHeaders.TryGetValue(name, out value);
+            return value;
+        }
 
         public void SetRequestHeader(string name, string value) { m_Headers[name] = value; }
 

@@ -160,9 +160,10 @@ namespace Game.Tests
     
         /// <summary>
         /// Turns update mode on against a local server answering each path with its text in files,
-        /// keyed under the app version; a null text holds the request until the server closes.
+        /// keyed under the app version, chunk bytes every 100 ms; a null text holds the request until
+        /// the server closes.
         /// </summary>
-        HttpListener Serve(Dictionary<string, string> files)
+        HttpListener Serve(Dictionary<string, string> files, int chunk = 1 << 30)
         {
             string url = "http://127.0.0.1:" + FreePort() + "/";
             var config = JObject.Parse(File.ReadAllText(ConfigPath));
@@ -186,7 +187,13 @@ namespace Game.Tests
                             string text;
                             if (!files.TryGetValue(path, out text)) context.Response.StatusCode = 404;
                             else if (text == null) closed.Wait();
-                            else context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes(text));
+                            else
+                            {
+                                byte[] body = System.Text.Encoding.UTF8.GetBytes(text);
+                                context.Response.ContentLength64 = body.Length;
+                                for (int at = 0; at < body.Length; at += chunk, Thread.Sleep(at < body.Length ? 100 : 0))
+                                    context.Response.OutputStream.Write(body, at, System.Math.Min(chunk, body.Length - at));
+                            }
                             try { context.Response.Close(); } catch (System.Exception) { }
                         }) { IsBackground = true }.Start();
                     }
@@ -212,6 +219,24 @@ namespace Game.Tests
             Assert.Equal("alpha", File.ReadAllText(Zenlarel.SettingManager.Instance.mainResourcePath + "a.txt"));
             int installed = Log.FindIndex(m => m.StartsWith("[GameState_Upgrading] LoadProcess: finish update asset"));
             Assert.InRange(installed, 0, Log.IndexOf("Lua Main started"));
+        }
+
+        [Fact]
+        public void AFileArrivingSteadilyForLongerThanTheTimeoutAndTheDetectorIsInstalled()
+        {
+            string slow = new string('s', 240 * 1024);
+            var files = new Dictionary<string, string>
+            {
+                ["a.txt"] = slow,
+                ["manifest_version/main.json"] = "2",
+                ["manifest/main.json"] = "{\"version\": \"2\", \"items\": [{\"name\": \"a.txt\", \"hash\": \"h1\", \"size\": " + slow.Length + "}]}",
+            };
+            using (Serve(files, 4096))    // 40 KB/s for 6 s
+                Boot();
+
+            Assert.Equal(slow, File.ReadAllText(Zenlarel.SettingManager.Instance.mainResourcePath + "a.txt"));
+            Assert.DoesNotContain("low speed detected", Log);
+            Assert.Contains(Log, m => m.StartsWith("progress = 0.") && !m.EndsWith("speed = 0"));
         }
 
         [Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using UnityEngine;
 using UnityEngine.Networking;
 
 namespace Zenlarel.Modules
@@ -25,6 +26,7 @@ namespace Zenlarel.Modules
         private bool m_IsDone;
         private byte[] m_Data;
         private UnityWebRequest m_Request;
+        private float m_LastDataTime;
 
         public AssetHttpDownloadOperation(string url, string tmpFilePath, string installFilePath)
         {
@@ -54,7 +56,7 @@ namespace Zenlarel.Modules
         }
 
         /// <summary>
-        /// Milliseconds for the whole request; UnityWebRequest takes whole seconds.
+        /// Milliseconds without data after which the download fails.
         /// </summary>
         public int Timeout
         {
@@ -91,11 +93,8 @@ namespace Zenlarel.Modules
             }
 
             m_Request = UnityWebRequest.Get(m_DownloadUrl);
-            if (m_Timeout > 0)
-            {
-                m_Request.timeout = (m_Timeout + 999) / 1000;
-            }
             m_Request.SendWebRequest();
+            m_LastDataTime = Time.realtimeSinceStartup;
         }
 
         public override bool Update()
@@ -111,7 +110,17 @@ namespace Zenlarel.Modules
             }
             else if (!m_Request.isDone)
             {
-                return true;
+                long.TryParse(m_Request.GetResponseHeader("Content-Length"), out m_TotalFileSize);
+                if ((long)m_Request.downloadedBytes > m_DownloadSize)
+                {
+                    m_DownloadSize = (long)m_Request.downloadedBytes;
+                    m_LastDataTime = Time.realtimeSinceStartup;
+                }
+                if (m_Timeout <= 0 || Time.realtimeSinceStartup - m_LastDataTime < m_Timeout / 1000f)
+                {
+                    return true;
+                }
+                m_Error = "Request timeout";
             }
             else if (!string.IsNullOrEmpty(m_Request.error))
             {
