@@ -192,8 +192,7 @@ namespace Game.Tests
             Speak("i like apples");
             var util = Util<ShengxiNonStreamingSpeechToTextService>();
             string url = "http://127.0.0.1:" + FreePort() + "/mdd/";
-            typeof(ShengxiNonStreamingSpeechToTextService).GetField("requestUrl", BindingFlags.Instance | BindingFlags.NonPublic)
-                .SetValue(util.GetComponent<ShengxiNonStreamingSpeechToTextService>(), url);
+            SettingManager.Instance.JsonObject["scoreUrl"] = url;
             string posted = null, type = null, auth = null;
             SpeechToTextResult result;
             using (var server = new HttpListener())

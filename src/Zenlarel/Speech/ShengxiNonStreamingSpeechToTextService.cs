@@ -42,7 +42,7 @@ namespace Zenlarel.Speech
             byte[] boundary = UnityWebRequest.GenerateBoundary();
 
             // The form holds binary data, so it is sent as multipart form data.
-            UnityWebRequest request = UnityWebRequest.Post(requestUrl, form);
+            UnityWebRequest request = UnityWebRequest.Post(SettingManager.Instance.GetValue<string>("scoreUrl", requestUrl), form);
             request.SetRequestHeader("Authorization", "Bearer " + token);
             yield return request.SendWebRequest();
 
