@@ -5,7 +5,7 @@ using UnityEngine.Events;
 /// <summary>
 /// The scroll position of a MyScrollView, in items. ScrollTo moves it to an item over a time,
 /// raising OnUpdatePosition every frame; at the end the position is wrapped into the data and
-/// OnItemSelected gets the item.
+/// OnItemSelected gets the item, unless there is no data.
 /// </summary>
 public class MyScrollPositionController : MonoBehaviour
 {
@@ -51,6 +51,10 @@ public class MyScrollPositionController : MonoBehaviour
             return;
         }
         scrolling = false;
+        if (dataCount == 0)
+        {
+            return;
+        }
         int selected = ((int)endPosition % dataCount + dataCount) % dataCount;
         position = selected;
         OnUpdatePosition.Invoke(position);

@@ -1,8 +1,8 @@
 // Stand-in for tolua's LuaInterface.LuaState, on real Lua 5.4 through KeraLua. A C# object pushed
 // to Lua is a userdata whose metatable is the class table of its type (or of its nearest
-// registered base); the wraps fill class tables with RegFunction and RegVar. A C# function that
-// fails returns an error marker that a Lua closure around it turns into a Lua error, so no Lua
-// error unwinds through C# frames.
+// registered base; an array's is System.Array); the wraps fill class tables with RegFunction and
+// RegVar. A C# function that fails returns an error marker that a Lua closure around it turns into
+// a Lua error, so no Lua error unwinds through C# frames.
 using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
@@ -48,6 +48,7 @@ local function index(obj, key)
   while cls do
     local v = rawget(cls, key)
     if v ~= nil then return v end
+    if type(key) == 'number' and rawget(cls, '.geti') then return rawget(cls, '.geti')(obj, key) end
     local g = rawget(cls, '.get')[key]
     if g then return g(obj) end
     cls = rawget(cls, '.base')
@@ -118,6 +119,12 @@ return ERR, wrap, newclass, setmetatable({}, { __mode = 'v' })
             m_Err = L.Ref(LuaRegistry.Index);
             m_Gc = Collected;
             m_ObjectClass = NewClass("System.Object", 0);
+            L.Pop(1);
+            // A C# array is a System.Array, as in tolua: Lua reads its Length and its items by 0-based index.
+            m_Classes[typeof(Array)] = NewClass("System.Array", m_ObjectClass);
+            m_ClassName = "System.Array";
+            RegVar("Length", l => { LuaDLL.lua_pushnumber(l, ((Array)ToLua.ToObject(l, 1)).Length); return 1; }, null);
+            RegFunction(".geti", l => { ToLua.Push(l, ((Array)ToLua.ToObject(l, 1)).GetValue((long)LuaDLL.lua_tonumber(l, 2))); return 1; });
             L.Pop(1);
             InstallSearcher();
         }

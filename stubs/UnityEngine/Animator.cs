@@ -3,8 +3,9 @@
 // states, each with a length and StateMachineBehaviours, and transitions on a trigger or bool
 // parameter or at the end of the state. Each frame an enabled Animator enters each layer's first
 // state, runs OnStateUpdate of the current state with its normalized time, then takes the first
-// transition that holds (OnStateExit, then OnStateEnter of the next state). The behaviours are the
-// controller's own, shared by the animators that use it. Nothing is animated.
+// transition that holds (OnStateExit, then OnStateEnter of the next state). Each Animator runs its
+// own copies of the controller's behaviours, as Unity's does for classes not marked
+// [SharedBetweenAnimators]. Nothing is animated.
 using System.Collections.Generic;
 using System.Text;
 
@@ -76,6 +77,7 @@ namespace UnityEngine
         readonly HashSet<string> m_Triggers = new HashSet<string>();
         RuntimeAnimatorController.State[] m_Current;
         float[] m_Times;
+        readonly Dictionary<RuntimeAnimatorController.State, StateMachineBehaviour[]> m_Behaviours = new Dictionary<RuntimeAnimatorController.State, StateMachineBehaviour[]>();
 
         /// <summary>Setting a controller starts its layers at their default states on the next update.</summary>
         public RuntimeAnimatorController runtimeAnimatorController
@@ -84,6 +86,7 @@ namespace UnityEngine
             set
             {
                 m_Controller = value;
+                m_Behaviours.Clear();
                 m_Current = new RuntimeAnimatorController.State[value == null ? 0 : value.m_Layers.Count];
                 m_Times = new float[m_Current.Length];
                 if (Updater.s_Instance == null) Updater.s_Instance = new GameObject("~Animator").AddComponent<Updater>();
@@ -137,12 +140,12 @@ namespace UnityEngine
                     continue;
                 }
                 m_Times[layer] += deltaTime;
-                foreach (StateMachineBehaviour b in state.m_Behaviours) b.OnStateUpdate(this, Info(layer), layer);
+                foreach (StateMachineBehaviour b in Behaviours(state)) b.OnStateUpdate(this, Info(layer), layer);
                 foreach (KeyValuePair<string, string> t in state.m_Transitions)
                 {
                     if (t.Value == null ? Info(layer).normalizedTime < 1 : !GetBool(t.Value)) continue;
                     if (t.Value != null && m_Triggers.Contains(t.Value)) m_Parameters[t.Value] = false;
-                    foreach (StateMachineBehaviour b in state.m_Behaviours) b.OnStateExit(this, Info(layer), layer);
+                    foreach (StateMachineBehaviour b in Behaviours(state)) b.OnStateExit(this, Info(layer), layer);
                     Enter(layer, m_Controller.m_Layers[layer].Find(s => s.m_Name == t.Key));
                     break;
                 }
@@ -153,7 +156,16 @@ namespace UnityEngine
         {
             m_Current[layer] = state;
             m_Times[layer] = 0;
-            foreach (StateMachineBehaviour b in state.m_Behaviours) b.OnStateEnter(this, Info(layer), layer);
+            foreach (StateMachineBehaviour b in Behaviours(state)) b.OnStateEnter(this, Info(layer), layer);
+        }
+
+        /// <summary>This animator's copies of the state's behaviours, made on first use.</summary>
+        StateMachineBehaviour[] Behaviours(RuntimeAnimatorController.State state)
+        {
+            StateMachineBehaviour[] copies;
+            if (!m_Behaviours.TryGetValue(state, out copies))
+                m_Behaviours[state] = copies = System.Array.ConvertAll(state.m_Behaviours, b => Instantiate(b));
+            return copies;
         }
 
         AnimatorStateInfo Info(int layer)

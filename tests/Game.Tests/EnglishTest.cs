@@ -217,6 +217,7 @@ namespace Game.Tests
             controller.AddTransition(0, "Idle", "Wave", "wave");
             controller.AddState(1, "Wave", 1f, handle);
             go.AddComponent<Animator>().runtimeAnimatorController = controller;
+            new GameObject("Other").AddComponent<Animator>().runtimeAnimatorController = controller;
 
             Frames(1);
             Assert.Equal("Wave:1", Lua("table.concat(entered, ' ')"));

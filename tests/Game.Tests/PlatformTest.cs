@@ -232,7 +232,7 @@ namespace Game.Tests
             InitSettings();
             Add<ResourceManager>();
             StartLua();
-            State.DoString("function Reload(d) reloaded = d end");
+            State.DoString("function Reload(d) local f = d:get('files') reloaded = f.Length .. ' ' .. f[0] .. ' ' .. f[1] end");
             Add<Zenlarel.LuaManager>();
 
             Frames(1, 59f);
@@ -243,7 +243,7 @@ namespace Game.Tests
             Input.SetKey(KeyCode.LeftControl, true);
             Input.PressKey(KeyCode.Return);
             Frames(2);
-            Assert.Equal(new[] { "Main", "ui.main" }, ((DynamicDictionary)Global("reloaded")).get("files"));
+            Assert.Equal("2 Main ui.main", Global("reloaded"));
         }
     }
 }
