@@ -46,7 +46,7 @@ public class AssetLoadFileOperation : AssetLoadOperation {
         }
     }
 
-    public void Start() {
+    public override void Start() {
         var prefixDir = "file://";
 
         if (m_Deepin) {

@@ -31,6 +31,18 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AFileOperationStartedAsAnOperationLoadsItsFile()
+        {
+            Write(TempDir + "/a.txt", "a");
+            Operation[] ops = { new Zenlarel.Modules.AssetLoadFileOperation("a.txt", TempDir + "/"), new global::AssetLoadFileOperation("a.txt", TempDir + "/") };
+            foreach (Operation op in ops) op.Start();
+            Settle(() => Array.TrueForAll(ops, op => op.IsDone()));
+
+            Assert.Equal("a", ((Zenlarel.Modules.AssetLoadFileOperation)ops[0]).WWW.text);
+            Assert.Equal("a", ((global::AssetLoadFileOperation)ops[1]).WWW.text);
+        }
+
+        [Fact]
         public void FileHelperWritesFilesAndLoadsAWavAsAClipOrNull()
         {
             var helper = Add<Zenlarel.FileHelper>();

@@ -48,7 +48,7 @@ namespace Zenlarel.Modules
         {
             get { return m_FileName; }
         }
-        public void Start()
+        public override void Start()
         {
             string urlPrefix = "file://";
             if (m_Deepin)
