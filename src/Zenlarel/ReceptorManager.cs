@@ -60,7 +60,7 @@ namespace Zenlarel
             {
                 return;
             }
-            foreach (Receptor receptor in receptorListForEvent)
+            foreach (Receptor receptor in receptorListForEvent.ToArray())
             {
                 receptor.OnNotification(p_event, p_data);
             }

@@ -62,6 +62,30 @@ namespace Game.Tests
             public override void OnNotification(string p_event, params object[] p_data) { Values.Add((float)p_data[0]); }
         }
 
+        class FirstValueOnly : ProgressBar
+        {
+            public override void OnNotification(string p_event, params object[] p_data)
+            {
+                base.OnNotification(p_event, p_data);
+                ReceptorManager.Instance.RemoveReceptor(p_event, this);
+            }
+        }
+
+        [Fact]
+        public void AReceptorRemovingItselfWhenNotifiedLeavesTheNextOneNotified()
+        {
+            var receptors = Add<ReceptorManager>();
+            var once = new GameObject("Once").AddComponent<FirstValueOnly>();
+            var bar = new GameObject("Bar").AddComponent<ProgressBar>();
+            receptors.AddReceptor("game.load", once);
+            receptors.AddReceptor("game.load", bar);
+            receptors.Notify("game.load", 0.5f);
+            receptors.Notify("game.load", 1f);
+
+            Assert.Equal(new[] { 0.5f }, once.Values);
+            Assert.Equal(new[] { 0.5f, 1f }, bar.Values);
+        }
+
         [Fact]
         public void StartReachesReadyWithModulesDatabasesAndLuaAndStartsAgainOnItsData()
         {
