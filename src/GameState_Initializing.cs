@@ -76,6 +76,7 @@ public class GameState_Initializing : GameStateBase
             yield return null;
         }
 
+        int isMainLand = PlayerPrefs.GetInt("IsMainLand", 1);
         string currentLanguage = PlayerPrefs.GetString("Setting_Language", "CN");
         // Any non-Chinese device gets English for this run whatever language was saved.
         if(!IOSToUnity.IsChinese())
@@ -83,7 +84,6 @@ public class GameState_Initializing : GameStateBase
             currentLanguage = "EN";
         }
 
-        int isMainLand = PlayerPrefs.GetInt("IsMainLand", 1);
         // IsMainLand starts as 1; a non-Chinese device changes it to 0 and saves English,
         // otherwise a nonzero value becomes 2, so this runs once and 0 stays 0.
         if(!IOSToUnity.IsChinese() && isMainLand == 1)

@@ -124,6 +124,15 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void AnOverseasBuildSavesEnglishOnItsFirstStart()
+        {
+            Config("CHANNEL_VERSION", "overseas");
+            Boot();
+
+            Assert.Equal("EN", PlayerPrefs.GetString("Setting_Language", "CN"));
+        }
+
+        [Fact]
         public void TvEditionJoinsTheSplashStartsBleAndQuitsOnTheThirdEscape()
         {
             Config("CHANNEL_VERSION", "tv_test");
