@@ -225,6 +225,13 @@ namespace Game.Tests
             Assert.Null(op.Error);
             Assert.Equal(new[] { "a.unity3d" }, op.LoadedAssetBundles.Keys);
             Assert.Equal("A", op.LoadedAssetBundles["a.unity3d"].LoadAsset<TextAsset>("a").text);
+
+            // A version file cut short is an error, not an empty list.
+            File.WriteAllText(main + "manifest_version/main.json", "{\"version\":\"1\",\"items\":[{\"name\":\"a.unity3d\"");
+            op = new Zenlarel.OldEnglish.AssetLoadAssetBundlesWithVersionsOperation("manifest_version/main.json", "main");
+            op.Start();
+            Settle(() => !op.Update());
+            Assert.NotNull(op.Error);
         }
     }
 }

@@ -140,11 +140,12 @@ namespace Zenlarel.Modules
             try
             {
                 // A version file that is not valid JSON gives null here, and the operation ends
-                // with nothing loaded and no error set.
+                // with nothing loaded and the parse error in Error.
                 versionFile = JsonUtility.FromJson<AssetFileList>(m_loadAssetVersionFileOperation.WWW.text);
             }
-            catch
+            catch (System.Exception e)
             {
+                m_Error = e.Message;
                 versionFile = null;
             }
 

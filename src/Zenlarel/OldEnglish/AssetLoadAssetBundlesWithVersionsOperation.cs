@@ -149,11 +149,11 @@ namespace Zenlarel.OldEnglish
       global::AssetVersionList assetVersionList;
       try
       {
-        // Invalid JSON counts as an empty list, so the operation ends with no error and no
-        // bundles.
+        // Invalid JSON puts the parse error in Error, and the operation ends with no bundles.
         assetVersionList = JsonUtility.FromJson<global::AssetVersionList>(m_loadAssetVersionFileOperation.WWW.text);
-      } catch
+      } catch(Exception e)
       {
+        m_error = e.Message;
         assetVersionList = null;
       }
 
@@ -192,7 +192,7 @@ namespace Zenlarel.OldEnglish
       }
       else
       {
-        // Nothing to load finishes without an error.
+        // Nothing to load finishes here.
         m_state = State.Done;
       }
     }
