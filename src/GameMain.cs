@@ -88,6 +88,7 @@ public class GameMain : MonoBehaviour
             }
             IOSToUnity.InitBLE();
             maxFrameRate = 24;
+            Application.targetFrameRate = maxFrameRate;
             yield return new WaitForSeconds(1);
         }
 
