@@ -83,7 +83,7 @@ namespace Zenlarel
             {
                 return;
             }
-            if(!string.IsNullOrEmpty(module.Alias))
+            if(!string.IsNullOrEmpty(module.Alias) && m_Aliases.ContainsKey(module.Alias) && m_Aliases[module.Alias] == typeName)
             {
                 m_Aliases.Remove(module.Alias);
             }
