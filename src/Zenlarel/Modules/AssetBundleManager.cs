@@ -345,6 +345,9 @@ namespace Zenlarel.Modules {
         /// <returns>The variant asset bundle.</returns>
         /// <param name="assetBundleName">Asset bundle name.</param>
         protected string RemapVariantName(string assetBundleName) {
+            if (m_AssetBundleManifest == null) {
+                return assetBundleName;
+            }
             // 获取变体名
             string[] variantAssetBundles = m_AssetBundleManifest.GetAllAssetBundlesWithVariant();
 
