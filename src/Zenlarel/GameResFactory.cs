@@ -96,7 +96,8 @@ namespace Zenlarel
 
 		public void UnloadUnusedAssets(LuaFunction luaCallback = null)
 		{
-			// Not guarded by CheckValid, unlike the load calls above.
+			if (!CheckValid())
+				return;
 			mResManager.UnloadUnusedAssetsAsync(() =>
 			{
 				if (luaCallback != null)
@@ -140,7 +141,8 @@ namespace Zenlarel
 
 		public void LoadTextureAsync(string path, LuaFunction luaCallback)
 		{
-			// Not guarded by CheckValid.
+			if (!CheckValid())
+				return;
 			mResManager.LoadTextureAsync(path, (texture) =>
 			{
 				luaCallback.Call(texture);
