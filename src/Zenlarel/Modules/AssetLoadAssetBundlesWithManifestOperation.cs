@@ -79,7 +79,7 @@ namespace Zenlarel.Modules
             }
         }
 
-        public void Start()
+        public override void Start()
         {
             m_loadAssetVersionFileOperation = FileManager.Instance.LoadFile(m_assetVersionFileName, string.Empty, false);
             m_state = State.LoadingAssetVersionFile;

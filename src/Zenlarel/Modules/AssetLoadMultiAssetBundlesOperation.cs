@@ -58,7 +58,7 @@ namespace Zenlarel.Modules
         /// Each bundle is searched for in the main resource path first, then the module path, and
         /// finally taken from the bundled app content.
         /// </summary>
-        public void Start()
+        public override void Start()
         {
             foreach (string assetBundleName in m_AssetBundleNames)
             {
