@@ -52,7 +52,7 @@ public class MovingText : MonoBehaviour
                     }
                     else
                     {
-                        token.time = System.Convert.ToSingle(str);
+                        token.time = System.Convert.ToSingle(str, System.Globalization.CultureInfo.InvariantCulture);
                     }
                     index += 1;
                 }

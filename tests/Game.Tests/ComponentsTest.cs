@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -10,6 +11,8 @@ namespace Game.Tests
         [Fact]
         public void MovingTextHighlightsTheLastWordReached()
         {
+            // Times are written with a dot whatever the device's culture.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var text = new GameObject("text").AddComponent<MovingText>();
             text.m_HighlightColor = new Color(1, 0, 0, 1);
             text.Parse("([Hello][0.5])([world][1.2])");

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 using Xunit;
@@ -14,6 +15,8 @@ namespace Game.Tests
     public abstract class EngineTest : IDisposable
     {
         protected readonly string TempDir = Path.Combine(Path.GetTempPath(), "game-tests-" + Guid.NewGuid().ToString("N"));
+        /// <summary>The culture a test may change; Dispose restores it.</summary>
+        readonly CultureInfo m_Culture = CultureInfo.CurrentCulture;
 
         protected EngineTest()
         {
@@ -32,6 +35,7 @@ namespace Game.Tests
         public virtual void Dispose()
         {
             EngineLoop.Reset();
+            CultureInfo.CurrentCulture = m_Culture;
             try { Directory.Delete(TempDir, true); } catch (IOException) { }
         }
     }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -63,6 +64,8 @@ namespace Game.Tests
         [Fact]
         public void DialogClipCreatesTheDialogOnceColoursPassedWordsAndRemovesItOnPause()
         {
+            // Times are written with a dot whatever the device's culture.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var prefab = new GameObject("DialogPrefab");
             var element = prefab.AddComponent<DialogElement>();
             element.m_Text = prefab.AddComponent<Text>();
@@ -76,7 +79,7 @@ namespace Game.Tests
             var asset = Clip<DialogPlayableAsset>(1, 2);
             asset.dialogController = Ref(controller);
             asset.avatar = Ref(avatar);
-            asset.text = "([Hi][0]) ([there][1])";
+            asset.text = "([Hi][0]) ([there][1.25])";
             PlayableGraph graph = Graph();
 
             graph.Evaluate(0.5f);

@@ -54,7 +54,7 @@ namespace Zenlarel.English
                         } else {
                             // Any bracket after the first overwrites time, so the last value wins;
                             // a non-numeric value throws FormatException.
-                            token.time = Convert.ToSingle(value);
+                            token.time = Convert.ToSingle(value, System.Globalization.CultureInfo.InvariantCulture);
                         }
                         ++index;
                     }

@@ -33,7 +33,7 @@ namespace Zenlarel.English
             {
                 // Times are seconds, for example "0.5,1,2". An empty or malformed entry throws
                 // FormatException.
-                timePoints.Add(float.Parse(str));
+                timePoints.Add(float.Parse(str, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
