@@ -75,10 +75,11 @@ namespace Game.Tests
             return util;
         }
 
-        static VSequencePlayer SequencePlayer()
+        static VSequencePlayer SequencePlayer(bool doubleBuffering = true)
         {
             var player = Add<VSequencePlayer>(p =>
             {
+                p.m_DoubleBuffering = doubleBuffering;
                 p.animator = p.gameObject.AddComponent<Animator>();
                 p.mediaPlayerA = new GameObject("A").AddComponent<MediaPlayer>();
                 p.mediaPlayerB = new GameObject("B").AddComponent<MediaPlayer>();
@@ -244,6 +245,25 @@ namespace Game.Tests
             Assert.False(player.mediaPlayerB.Control.IsPlaying());
             Frames(3, 0.1f);
             Assert.Equal(0.6f, player.GetCurrentTime(), 3);
+        }
+
+        [Fact]
+        public void VSequencePlayerWithoutDoubleBufferingLoadsShowsAndPlaysEveryClipOnPlayerA()
+        {
+            Mp4(TempDir + "/AssetExtras/video/a.mp4", 1f);
+            Mp4(TempDir + "/AssetExtras/video/b.mp4", 2f);
+            VSequencePlayer player = SequencePlayer(false);
+
+            foreach (string file in new[] { "a.mp4", "b.mp4" })
+            {
+                player.OpenVideoFromFile(MediaPlayer.FileLocation.AbsolutePathOrURL, file);
+                Frames(2);
+                Assert.Same(player.mediaPlayerA, player.PlayingPlayer);
+                Assert.Same(player.mediaPlayerA, player.mediaDisplay.CurrentMediaPlayer);
+                Assert.EndsWith(file, player.mediaPlayerA.m_VideoPath);
+                Assert.True(player.IsPlaying());
+            }
+            Assert.Equal("kEventOpenVideo kEventFirstFrameReady kEventOpenVideo kEventFirstFrameReady", Calls());
         }
 
         [Fact]

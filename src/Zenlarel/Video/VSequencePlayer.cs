@@ -77,8 +77,8 @@ namespace Zenlarel.Video
         #region Unity Event Functions
 
         /// <summary>
-        /// B is the first loading player, so the first clip opens in B while PlayingPlayer reports
-        /// A until the first swap.
+        /// With double buffering, B is the first loading player, so the first clip opens in B while
+        /// PlayingPlayer reports A until the first swap.
         /// </summary>
         void Awake ()
         {
@@ -92,8 +92,8 @@ namespace Zenlarel.Video
         /// </summary>
         void OnEnable ()
         {
-            if (LoadingPlayer)
-                LoadingPlayer.Events.AddListener(OnMediaPlayerEvent);
+            if (m_LoadingPlayer)
+                m_LoadingPlayer.Events.AddListener(OnMediaPlayerEvent);
             
             if (PlayingPlayer)
                 PlayingPlayer.Events.AddListener(OnMediaPlayerEvent);
@@ -101,8 +101,8 @@ namespace Zenlarel.Video
 
         void OnDisable ()
         {
-            if (LoadingPlayer)
-                LoadingPlayer.Events.RemoveListener(OnMediaPlayerEvent);
+            if (m_LoadingPlayer)
+                m_LoadingPlayer.Events.RemoveListener(OnMediaPlayerEvent);
             
             if (PlayingPlayer)
                 PlayingPlayer.Events.RemoveListener(OnMediaPlayerEvent);
@@ -282,7 +282,8 @@ namespace Zenlarel.Video
         {
             get
             {
-                return m_LoadingPlayer;
+                // With double buffering off, mediaPlayerA both loads and plays.
+                return m_DoubleBuffering ? m_LoadingPlayer : mediaPlayerA;
             }
         }
 
@@ -304,7 +305,8 @@ namespace Zenlarel.Video
         {
             // The outgoing player must be paused before the roles flip. After the flip,
             // PlayingPlayer refers to the new player.
-            PlayingPlayer.Control.Pause();
+            if (m_DoubleBuffering)
+                PlayingPlayer.Control.Pause();
             if (LoadingPlayer == mediaPlayerA)
             {
                 m_LoadingPlayer = mediaPlayerB;
