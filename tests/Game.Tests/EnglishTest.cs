@@ -80,6 +80,13 @@ namespace Game.Tests
             asset.dialogController = Ref(controller);
             asset.avatar = Ref(avatar);
             asset.text = "([Hi][0]) ([there][1.25])";
+            // A clip's own dialog object serves that clip only; a later clip shows the controller's.
+            var special = Object.Instantiate(prefab);
+            special.name = "Special";
+            DialogPlayableAsset own = Clip<DialogPlayableAsset>(4, 1), plain = Clip<DialogPlayableAsset>(6, 1);
+            own.dialogController = plain.dialogController = Ref(controller);
+            own.dialog = Ref(special);
+            own.text = plain.text = "([Bye][0])";
             PlayableGraph graph = Graph();
 
             graph.Evaluate(0.5f);
@@ -97,6 +104,13 @@ namespace Game.Tests
             graph.Evaluate(1f);
             Frames(1);
             Assert.Equal(0, controller.transform.childCount);
+
+            graph.Evaluate(1f);
+            Frames(1);
+            Assert.Equal("Special(Clone)", controller.transform.GetChild(0).name);
+            graph.Evaluate(2f);
+            Frames(1);
+            Assert.Equal("DialogPrefab(Clone)", controller.transform.GetChild(0).name);
         }
 
         [Fact]

@@ -39,12 +39,17 @@ namespace Zenlarel.English
         /// </summary>
         public override void PrepareFrame(Playable playable, FrameData info)
         {
+            if (dialogController == null) {
+                return;
+            }
+            var defaultDialog = dialogController.dialog;
             if (dialog != null) {
-                // A clip-specific dialog object overrides the controller's default before the
+                // A clip-specific dialog object overrides the controller's default while the
                 // element is created.
                 dialogController.dialog = dialog;
             }
             var dialogElement = dialogController.CreateDialogIfNotExists();
+            dialogController.dialog = defaultDialog;
             dialogElement.Avatar = avatar;
             dialogElement.Parse(text);
             base.PrepareFrame(playable, info);
