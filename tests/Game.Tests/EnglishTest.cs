@@ -142,6 +142,11 @@ namespace Game.Tests
             graph.Evaluate(1f);
             Assert.True(dots.transform.GetChild(2).gameObject.activeSelf);
             Assert.Equal(5, spline.Line.drawEnd);
+
+            // Played back from the start, the dots not yet due hide again.
+            graph.time = 0;
+            graph.Evaluate(0.2f);
+            Assert.Equal(new[] { false, false, false }, new[] { 0, 1, 2 }.Select(i => dots.transform.GetChild(i).gameObject.activeSelf));
         }
 
         [Fact]

@@ -46,9 +46,9 @@ namespace Zenlarel.English
                 {
                     // A dot shows only once time has passed its entry. Times beyond the dot count
                     // are skipped.
-                    if(timePoints[i] < m_Time && i < dots.Count)
+                    if(i < dots.Count)
                     {
-                        dots[i].gameObject.SetActive(true);
+                        dots[i].gameObject.SetActive(timePoints[i] < m_Time);
                     }
                 }
             }
