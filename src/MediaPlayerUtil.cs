@@ -28,6 +28,7 @@ public class MediaPlayerUtil : MonoBehaviour
 	private float m_PlaybackRate = 1f;
 	private string m_VideoRelativeLocation;
 	private bool m_bLooping;
+	private bool m_PausedByApp;
 
 	private string m_LoadingVideoFile;
 	private string m_VideoFile;
@@ -404,16 +405,18 @@ public class MediaPlayerUtil : MonoBehaviour
 	{
 		if (isFocus) {
 			Debug.Log ("OnApplicationFocus1");
-            // Focus and pause events both resume only a paused player and pause only a playing
-            // one, so a player that is stopped or finished stays as it is.
-            if (PlayingPlayer != null && PlayingPlayer.Control != null && PlayingPlayer.Control.IsPaused())
+            // Focus and pause events both resume only a player they paused and pause only a playing
+            // one, so a player that is stopped, finished or paused by the user stays as it is.
+            if (m_PausedByApp && PlayingPlayer != null && PlayingPlayer.Control != null && PlayingPlayer.Control.IsPaused())
             {
                 PlayingPlayer.Play();
             }
+            m_PausedByApp = false;
 		} else {
 			Debug.Log ("OnApplicationFocus2");
             if (PlayingPlayer != null && PlayingPlayer.Control != null && PlayingPlayer.Control.IsPlaying ()) {
 				PlayingPlayer.Pause ();
+				m_PausedByApp = true;
 			}
 		}
 	}
@@ -424,12 +427,14 @@ public class MediaPlayerUtil : MonoBehaviour
 			Debug.Log ("OnApplicationPause1");
 			if (PlayingPlayer != null && PlayingPlayer.Control != null&& PlayingPlayer.Control.IsPlaying ()) {
 				PlayingPlayer.Pause ();
+				m_PausedByApp = true;
 			}
 		} else {
 			Debug.Log ("OnApplicationPause2");
-			if (PlayingPlayer != null && PlayingPlayer.Control != null&& PlayingPlayer.Control.IsPaused()) {
+			if (m_PausedByApp && PlayingPlayer != null && PlayingPlayer.Control != null&& PlayingPlayer.Control.IsPaused()) {
 				PlayingPlayer.Play ();
 			}
+			m_PausedByApp = false;
 		}
 	}
 }
