@@ -165,6 +165,7 @@ public class WebCamUtil : MonoBehaviour
         //等整帧渲染完成，保存图片
         yield return new WaitForEndOfFrame();
         SavePhoto(image, photoFileName);
+        UnityEngine.Object.Destroy(image);
         //图片保存成功，执行回调
         onFinish();
     }
@@ -295,6 +296,7 @@ public class WebCamUtil : MonoBehaviour
     {
         StopCamera();
         // Clearing the reference lets a denial during the flip reach onRequestAuthorization.
+        UnityEngine.Object.Destroy(m_WebCamTexture);
         m_WebCamTexture = null;
         int type = WEB_CAM_FRONT;
         // Toggles between the two types. Any value other than front switches to front.
