@@ -75,7 +75,7 @@ namespace Zenlarel.English
                     OnTouchDown(touch.position);
                 }
 
-                if (touch.phase == TouchPhase.Ended)
+                if (touch.phase == TouchPhase.Ended || touch.phase == TouchPhase.Canceled)
                 {
                     OnTouchUp(touch.position);
                 }
