@@ -678,7 +678,7 @@ public class SpineUtil : MonoBehaviour
             // Only the world skeleton is handled. Clearing the attachment hides the slot until an
             // animation or skin sets it again.
             var slot = m_SkeletonAnimation.skeleton.FindSlot(slotName);
-            slot.Attachment = null;
+            if (slot != null) slot.Attachment = null;
         }
     }
 
