@@ -124,8 +124,7 @@ public class WeixinManager : Module
 		{
 			using(AndroidJavaObject jo = jc.GetStatic<AndroidJavaObject>("currentActivity"))
 			{
-				// The thumbnail argument sent to Java is always an empty string here.
-				jo.Call("sharePhoto", photoPath, string.Empty);
+				jo.Call("sharePhoto", photoPath, thumbImageName);
 			}
 		}
 	}
