@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -63,6 +64,8 @@ namespace Game.Tests
         [Fact]
         public void DialogClipCreatesTheDialogOnceColoursPassedWordsAndRemovesItOnPause()
         {
+            // Times are written with a dot whatever the device's culture.
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             var prefab = new GameObject("DialogPrefab");
             var element = prefab.AddComponent<DialogElement>();
             element.m_Text = prefab.AddComponent<Text>();
@@ -76,7 +79,14 @@ namespace Game.Tests
             var asset = Clip<DialogPlayableAsset>(1, 2);
             asset.dialogController = Ref(controller);
             asset.avatar = Ref(avatar);
-            asset.text = "([Hi][0]) ([there][1])";
+            asset.text = "([Hi][0]) ([there][1.25])";
+            // A clip's own dialog object serves that clip only; a later clip shows the controller's.
+            var special = Object.Instantiate(prefab);
+            special.name = "Special";
+            DialogPlayableAsset own = Clip<DialogPlayableAsset>(4, 1), plain = Clip<DialogPlayableAsset>(6, 1);
+            own.dialogController = plain.dialogController = Ref(controller);
+            own.dialog = Ref(special);
+            own.text = plain.text = "([Bye][0])";
             PlayableGraph graph = Graph();
 
             graph.Evaluate(0.5f);
@@ -94,6 +104,13 @@ namespace Game.Tests
             graph.Evaluate(1f);
             Frames(1);
             Assert.Equal(0, controller.transform.childCount);
+
+            graph.Evaluate(1f);
+            Frames(1);
+            Assert.Equal("Special(Clone)", controller.transform.GetChild(0).name);
+            graph.Evaluate(2f);
+            Frames(1);
+            Assert.Equal("DialogPrefab(Clone)", controller.transform.GetChild(0).name);
         }
 
         [Fact]
@@ -125,6 +142,11 @@ namespace Game.Tests
             graph.Evaluate(1f);
             Assert.True(dots.transform.GetChild(2).gameObject.activeSelf);
             Assert.Equal(5, spline.Line.drawEnd);
+
+            // Played back from the start, the dots not yet due hide again.
+            graph.time = 0;
+            graph.Evaluate(0.2f);
+            Assert.Equal(new[] { false, false, false }, new[] { 0, 1, 2 }.Select(i => dots.transform.GetChild(i).gameObject.activeSelf));
         }
 
         [Fact]

@@ -33,7 +33,7 @@ namespace Zenlarel.English
             {
                 // Times are seconds, for example "0.5,1,2". An empty or malformed entry throws
                 // FormatException.
-                timePoints.Add(float.Parse(str));
+                timePoints.Add(float.Parse(str, System.Globalization.CultureInfo.InvariantCulture));
             }
         }
 
@@ -46,9 +46,9 @@ namespace Zenlarel.English
                 {
                     // A dot shows only once time has passed its entry. Times beyond the dot count
                     // are skipped.
-                    if(timePoints[i] < m_Time && i < dots.Count)
+                    if(i < dots.Count)
                     {
-                        dots[i].gameObject.SetActive(true);
+                        dots[i].gameObject.SetActive(timePoints[i] < m_Time);
                     }
                 }
             }
