@@ -103,6 +103,16 @@ namespace Game.Tests
             Assert.Null(Global("result"));
             Assert.Equal("invalid config -hmm with value " + m_Sim + "en-us-adapt", Global("err"));
             Assert.Equal(1f, util.GetRecordedAudio("q1").length);
+
+            // A model the decoder cannot load fails on the decoding task and reaches Lua as well.
+            MakeModel();
+            File.WriteAllText(m_Sim + "lm/picturebook.lm", "not a language model");
+            State.DoString("err = nil");
+            util.StartRecording("i like apples", true);
+            Frames(10);
+            util.StopRecording("q2");
+            Settle(() => Global("err") != null);
+            Assert.Null(Global("result"));
         }
 
         [Fact]

@@ -104,7 +104,17 @@ namespace Zenlarel.Speech
 
             // Decoding runs off the main thread. Read Decoder, WER and ExemplarPC only after
             // IsDone returns true.
-            Task.Run(Decode, null);
+            Task.Run(() =>
+            {
+                try
+                {
+                    Decode();
+                }
+                catch (System.Exception e)
+                {
+                    m_Error = e.Message;
+                }
+            }, null);
         }
 
         public override bool Update()
