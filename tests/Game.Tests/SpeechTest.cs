@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -227,11 +228,21 @@ namespace Game.Tests
                     }
                 });
 
-                util.StartRecording("i like apples", false);
-                Frames(45);
-                util.StopRecording("a");
-                Settle(() => Global("result") != null);
-                result = (SpeechToTextResult)Global("result");
+                // The score is read the same on a device whose culture writes a decimal comma.
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    util.StartRecording("i like apples", false);
+                    Frames(45);
+                    util.StopRecording("a");
+                    Settle(() => Global("result") != null);
+                    result = (SpeechToTextResult)Global("result");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 util.StartRecording("i like apples", false);
                 Frames(45);
                 util.StopRecording("b");

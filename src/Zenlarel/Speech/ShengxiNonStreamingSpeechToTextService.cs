@@ -11,8 +11,8 @@ namespace Zenlarel.Speech
     public class ShengxiResult
     {
         /// <summary>
-        /// The score arrives as a string and is converted with float.Parse, which uses the current
-        /// culture.
+        /// The score arrives as a string and is converted with float.Parse in the invariant culture
+        /// (a decimal point), whatever the device's culture.
         /// </summary>
         public string score;
     }
@@ -56,7 +56,7 @@ namespace Zenlarel.Speech
                 var res = JsonUtility.FromJson<ShengxiResult>(request.downloadHandler.text);
                 var result = new SpeechToTextResult();
                 result.HasScore = true;
-                result.Score = float.Parse(res.score);
+                result.Score = float.Parse(res.score, System.Globalization.CultureInfo.InvariantCulture);
                 // One request yields a single final result.
                 result.IsFinal = true;
                 if (m_OnTextResult != null)
