@@ -153,11 +153,14 @@ namespace Game.Tests
             var util = Util<PocketsphinxStreamingSpeechToTextService>();
             var service = util.GetComponent<PocketsphinxStreamingSpeechToTextService>();
             var results = new List<string>();
-            service.RegisterOnTextResult(r => results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text));
+            var wers = new List<int>();
+            service.RegisterOnTextResult(r => { results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text); wers.Add(r.WER); });
             util.SetConfig("-hmm", m_Sim + "en-us-adapt");
             util.SetConfig("-dict", m_Sim + "lm/picturebook.dic");
             util.SetConfig("-keyphrase", "apples");
             util.SetConfig("-kws_threshold", 1e-30f);
+            util.SetConfig("exemplar", "i like apples");
+            util.SetConfig("enable_wer", true);
 
             float start = Time.time;
             util.StartRecording(null, false);
@@ -166,6 +169,8 @@ namespace Game.Tests
             Settle(() => results.Any(r => r.StartsWith("final: ")));
 
             Assert.Equal(new[] { "apples", "final: " }, results);
+            // The spotted "apples" lacks the phones of "i like" (AY, L AY K).
+            Assert.Equal(4, wers[0]);
         }
 
         [Fact]

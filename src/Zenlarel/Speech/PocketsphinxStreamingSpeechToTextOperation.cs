@@ -277,6 +277,8 @@ namespace Zenlarel.Speech
                 }
 
                 Debug.Log("Hypothesis = " + m_Decoder.Hyp().Hypstr);
+                // The spotted keyphrase is what WER scores against the reference.
+                m_Hypothesis = m_Decoder.Hyp().Hypstr;
 
                 if (m_EnableWER && !string.IsNullOrEmpty(m_Reference)) {
                     m_WER = Evaluate();
