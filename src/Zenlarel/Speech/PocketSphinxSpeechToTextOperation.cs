@@ -96,9 +96,9 @@ namespace Zenlarel.Speech
             m_Config.SetFloat("-samprate", m_AudioClip.frequency);
             m_Config.SetInt("-nfft", 1024);
 
-            // The buffer size is frequency times length, rounded up. For example, 16000 Hz × 1.5 s
-            // gives 24000 floats.
-            m_AudioSamples = new float[Mathf.CeilToInt(m_AudioClip.frequency * m_AudioClip.length)];
+            // The buffer size is frequency times length, rounded up, times channels. For example,
+            // 16000 Hz × 1.5 s in mono gives 24000 floats.
+            m_AudioSamples = new float[Mathf.CeilToInt(m_AudioClip.frequency * m_AudioClip.length) * m_AudioClip.channels];
             m_AudioClip.GetData(m_AudioSamples, 0);            
             m_AudioChannels = m_AudioClip.channels;
 

@@ -222,7 +222,7 @@ namespace Zenlarel.Speech
 
             // Sample frames times channels are expected by GetData; e.g. 16000 Hz for 0.5 s gives
             // 8000 floats.
-            var sampleCount = Mathf.CeilToInt(m_AudioClip.frequency * m_AudioClip.length);
+            var sampleCount = Mathf.CeilToInt(m_AudioClip.frequency * m_AudioClip.length) * m_AudioClip.channels;
 
             // The buffer is reused while chunk lengths match, avoiding an allocation per chunk.
             if (m_AudioSamples == null || m_AudioSamples.Length != sampleCount) {
