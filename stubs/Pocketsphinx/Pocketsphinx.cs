@@ -81,7 +81,7 @@ namespace Pocketsphinx
 
     public class Decoder
     {
-        readonly IntPtr m_Ptr;
+        IntPtr m_Ptr;
 
         /// <summary>The library's default settings, its log (-logfn) going nowhere as in the player.</summary>
         public static Config DefaultConfig()
@@ -98,6 +98,9 @@ namespace Pocketsphinx
         }
 
         ~Decoder() { if (m_Ptr != IntPtr.Zero) Native.ps_free(m_Ptr); }
+
+        /// <summary>Frees the native decoder now instead of at finalization.</summary>
+        public void Dispose() { if (m_Ptr != IntPtr.Zero) Native.ps_free(m_Ptr); m_Ptr = IntPtr.Zero; GC.SuppressFinalize(this); }
 
         public void StartUtt() { Check(Native.ps_start_utt(m_Ptr), "StartUtt"); }
 

@@ -65,6 +65,7 @@ namespace Zenlarel.Speech
                 alternative.Text = decoder.Hyp().Hypstr;
                 alternatives.Add(alternative);
             }
+            decoder.Dispose();
 
             result.TextAlternatives = alternatives.ToArray();
 

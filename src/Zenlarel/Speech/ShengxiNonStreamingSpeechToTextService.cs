@@ -39,6 +39,7 @@ namespace Zenlarel.Speech
             WWWForm form = new WWWForm();
             form.AddField("word_name", "hello");
             form.AddBinaryData("myWavfile", soundData.bytes);
+            soundData.Dispose();
             byte[] boundary = UnityWebRequest.GenerateBoundary();
 
             // The form holds binary data, so it is sent as multipart form data.
@@ -71,6 +72,7 @@ namespace Zenlarel.Speech
                     m_OnError.Invoke("wrong result with code " + request.responseCode);
                 }
             }
+            request.Dispose();
         }
     }
 }
