@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -103,6 +104,16 @@ namespace Game.Tests
             Assert.Null(Global("result"));
             Assert.Equal("invalid config -hmm with value " + m_Sim + "en-us-adapt", Global("err"));
             Assert.Equal(1f, util.GetRecordedAudio("q1").length);
+
+            // A model the decoder cannot load fails on the decoding task and reaches Lua as well.
+            MakeModel();
+            File.WriteAllText(m_Sim + "lm/picturebook.lm", "not a language model");
+            State.DoString("err = nil");
+            util.StartRecording("i like apples", true);
+            Frames(10);
+            util.StopRecording("q2");
+            Settle(() => Global("err") != null);
+            Assert.Null(Global("result"));
         }
 
         [Fact]
@@ -142,11 +153,14 @@ namespace Game.Tests
             var util = Util<PocketsphinxStreamingSpeechToTextService>();
             var service = util.GetComponent<PocketsphinxStreamingSpeechToTextService>();
             var results = new List<string>();
-            service.RegisterOnTextResult(r => results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text));
+            var wers = new List<int>();
+            service.RegisterOnTextResult(r => { results.Add((r.IsFinal ? "final: " : "") + r.TextAlternatives[0].Text); wers.Add(r.WER); });
             util.SetConfig("-hmm", m_Sim + "en-us-adapt");
             util.SetConfig("-dict", m_Sim + "lm/picturebook.dic");
             util.SetConfig("-keyphrase", "apples");
             util.SetConfig("-kws_threshold", 1e-30f);
+            util.SetConfig("exemplar", "i like apples");
+            util.SetConfig("enable_wer", true);
 
             float start = Time.time;
             util.StartRecording(null, false);
@@ -155,6 +169,8 @@ namespace Game.Tests
             Settle(() => results.Any(r => r.StartsWith("final: ")));
 
             Assert.Equal(new[] { "apples", "final: " }, results);
+            // The spotted "apples" lacks the phones of "i like" (AY, L AY K).
+            Assert.Equal(4, wers[0]);
         }
 
         [Fact]
@@ -217,11 +233,21 @@ namespace Game.Tests
                     }
                 });
 
-                util.StartRecording("i like apples", false);
-                Frames(45);
-                util.StopRecording("a");
-                Settle(() => Global("result") != null);
-                result = (SpeechToTextResult)Global("result");
+                // The score is read the same on a device whose culture writes a decimal comma.
+                var culture = CultureInfo.CurrentCulture;
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                try
+                {
+                    util.StartRecording("i like apples", false);
+                    Frames(45);
+                    util.StopRecording("a");
+                    Settle(() => Global("result") != null);
+                    result = (SpeechToTextResult)Global("result");
+                }
+                finally
+                {
+                    CultureInfo.CurrentCulture = culture;
+                }
                 util.StartRecording("i like apples", false);
                 Frames(45);
                 util.StopRecording("b");
