@@ -225,6 +225,56 @@ namespace Game.Tests
             Assert.Equal(new[] { "HEAD " + m_Res + "hello.txt", "GET " + m_Res + "hello.txt bytes=5-" }, Requests);
         }
 
+        /// <summary>
+        /// A move into the resource folder failing partway (a folder in b.txt's place): what it did
+        /// not install, the new b.txt and the changed c.txt, is fetched again by the next update.
+        /// </summary>
+        [Theory]
+        [InlineData("Modules")]
+        [InlineData("Old")]
+        [InlineData("OldEnglish")]
+        public void AnUpdateWhoseMoveFailsPartwayFetchesWhatItDidNotInstallAgain(string flavour)
+        {
+            string main = GameSettings.MainResourcePath;
+            Put(m_Res + "b.txt", "bravo");
+            Put(m_Res + "c.txt", "charlie");
+            Assert.Null(Update(flavour, "2", "c.txt", "hc"));
+            Put(m_Res + "c.txt", "charlie2");
+            Directory.CreateDirectory(main + "b.txt");
+            Assert.NotNull(Update(flavour, "3", "b.txt", "hb", "c.txt", "hc2"));
+            Assert.Equal("charlie", File.ReadAllText(main + "c.txt"));
+
+            Directory.Delete(main + "b.txt");
+            Assert.Null(Update(flavour, "4", "b.txt", "hb", "c.txt", "hc2"));
+            Assert.Equal("bravo", File.ReadAllText(main + "b.txt"));
+            Assert.Equal("charlie2", File.ReadAllText(main + "c.txt"));
+        }
+
+        /// <summary>One update of the flavour to the version listing the name, hash pairs; its error.</summary>
+        string Update(string flavour, string version, params string[] nameHash)
+        {
+            if (flavour == "Old")
+            {
+                Put(m_Res + "app.txt", version);
+                Put(m_Res + "assets.json", Manifest(version, nameHash));
+                var old = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl, m_Settings.tmpPath, m_Settings.installPath, GameSettings.MainResourcePath);
+                old.Start();
+                Drive(old.Update);
+                return old.Error;
+            }
+            Put(m_Res + "manifest_version/main.json", version);
+            Put(m_Res + "manifest/main.json", Manifest(version, nameHash));
+            if (flavour == "Modules")
+            {
+                Zenlarel.Modules.AssetUpdateOperation op = Zenlarel.Modules.ResourceDownloader.Instance.UpdateAssets("main.json");
+                Settle(op.IsDone);
+                return op.Error;
+            }
+            Zenlarel.OldEnglish.AssetUpdateOperation en = Zenlarel.ResourceDownloader.Instance.UpdateAssets("main.json");
+            Settle(en.IsDone);
+            return en.Error;
+        }
+
         [Fact]
         public void AMultiFileDownloadStartsOneAtATimeAfterSixSlowSeconds()
         {

@@ -276,9 +276,10 @@ namespace Zenlarel.Modules
             }
             else if (m_State == State.AfterUnzip)
             {
+                int installed = 0;
                 try
                 {
-                    for (int i = 0; i < m_FileListToDownload.Count; ++i)
+                    for (int i = 0; i < m_FileListToDownload.Count; ++i, ++installed)
                     {
                         var item = m_FileListToDownload[i];
                         
@@ -311,7 +312,7 @@ namespace Zenlarel.Modules
 
                 //Save file hash to database.
                 var dbAccess = SQLiteManager.Instance.GetDbAccess("zenlarel-download");
-                for (int i = 0; i < m_FileListToDownload.Count; ++i)
+                for (int i = 0; i < installed; ++i)
                 {
                     dbAccess.UpsertItem<AssetFileItem>("asset_download_files", m_FileListToDownload[i], "name");
                 }

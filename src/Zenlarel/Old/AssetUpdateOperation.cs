@@ -242,7 +242,10 @@ namespace Zenlarel.Old
                     m_Message = e.ToString();
                     m_Error = Fail;
                 }
-                SaveDownloadedFileList();
+                if (String.IsNullOrEmpty(m_Error))
+                {
+                    SaveDownloadedFileList();
+                }
                 m_State = State.Done;
             }
             if(null!=onChange)

@@ -265,9 +265,10 @@ namespace Zenlarel.OldEnglish
             }
             else if (m_State == State.AfterUnzip)
             {
+                int installed = 0;
                 try
                 {
-                    for (int fileIndex = 0; fileIndex < m_FileListToDownload.Count; fileIndex++)
+                    for (int fileIndex = 0; fileIndex < m_FileListToDownload.Count; fileIndex++, installed++)
                     {
                         AssetFileItem fileItem = m_FileListToDownload[fileIndex];
                         if (fileItem.name.EndsWith(".zip"))
@@ -303,7 +304,7 @@ namespace Zenlarel.OldEnglish
 
                 // update database
                 var dbSQLite = Zenlarel.Modules.SQLiteManager.Instance.GetDbAccess("zenlarel-download");
-                for (int fileIndex = 0; fileIndex < m_FileListToDownload.Count; fileIndex++)
+                for (int fileIndex = 0; fileIndex < installed; fileIndex++)
                 {
                     dbSQLite.UpsertItem<AssetFileItem>("asset_download_files", m_FileListToDownload[fileIndex], "name");
                 }
