@@ -17,8 +17,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The three update flavours against a local HTTP server whose files are in Files, keyed by
-    /// path; it answers HEAD with the length, a Range with the rest, holds a path while Holds has
-    /// it, and logs each request as "METHOD path".
+    /// path; it answers HEAD with the length (refused under nohead/, none under nolength/), a Range
+    /// with the rest, holds a path while Holds has it, and logs each request as "METHOD path".
     /// </summary>
     public class UpdateFlavoursTest : AppTest
     {
@@ -223,6 +223,42 @@ namespace Game.Tests
             Assert.Empty(op.Error);
             Assert.Equal("hello world", File.ReadAllText(TempDir + "/hello.txt"));
             Assert.Equal(new[] { "HEAD " + m_Res + "hello.txt", "GET " + m_Res + "hello.txt bytes=5-" }, Requests);
+        }
+
+        /// <summary>
+        /// A retained download started again after a 404, a HEAD without a length or refused, and a
+        /// stop while the HEAD waits.
+        /// </summary>
+        [Fact]
+        public void AHttpDownloadWithoutALengthFromHeadKeepsWhatTheGetBringsAndStopsOnRequest()
+        {
+            var retained = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nolength/a.txt");
+            retained.IgnoreWrite = true;
+            retained.RetainData = true;
+            retained.Start();
+            Settle(retained.IsDone);
+            Put(m_Res + "nolength/a.txt", "alpha");
+            retained.Start();
+            Settle(retained.IsDone);
+            Assert.Empty(retained.Error);
+            Assert.Equal("alpha", retained.text);
+
+            Put(m_Res + "nohead/b.txt", "bravo");
+            Put(m_Res + "nolength/c.txt", "charlie");
+            lock (Holds) Holds[m_Res + "nolength/c.txt"] = new ManualResetEventSlim(false);
+            var refused = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nohead/b.txt", TempDir + "/b.part", TempDir + "/b.txt");
+            refused.Start();
+            var stopped = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nolength/c.txt", TempDir + "/c.part", TempDir + "/c.txt");
+            stopped.Start();
+            Settle(() => Count("HEAD " + m_Res + "nolength/c.txt") == 1);
+            stopped.RequestStop();
+            Holds[m_Res + "nolength/c.txt"].Set();
+            Settle(() => refused.IsDone() && stopped.IsDone());
+
+            Assert.Empty(refused.Error);
+            Assert.Equal("bravo", File.ReadAllText(TempDir + "/b.txt"));
+            Assert.Equal("stop", stopped.Error);
+            Assert.False(File.Exists(TempDir + "/c.txt"));
         }
 
         /// <summary>
@@ -493,6 +529,14 @@ namespace Game.Tests
             if (data == null)
             {
                 context.Response.StatusCode = 404;
+            }
+            else if (request.HttpMethod == "HEAD" && path.Contains("/nohead/"))
+            {
+                context.Response.StatusCode = 405;
+            }
+            else if (request.HttpMethod == "HEAD" && path.Contains("/nolength/"))
+            {
+                context.Response.SendChunked = true;
             }
             else
             {

@@ -175,6 +175,7 @@ namespace Zenlarel.OldEnglish
     public void Start()
     {
       m_ShouldStop = false;
+      m_IsDone = false;
       m_Error = string.Empty;
       m_CalcSpeedTimer = 0;
       m_LastCalcSpeedDownloadSize = 0;
@@ -268,7 +269,7 @@ namespace Zenlarel.OldEnglish
           // new bytes are appended.
           if(!m_Overwrite && File.Exists(downloadingFilePath))
           {
-            localFileStream = File.OpenWrite(downloadingFilePath);
+            localFileStream = new FileStream(downloadingFilePath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
             // 断点下载文件长度
             offset = localFileStream.Length;
             // 设置本地文件流的起始位置
@@ -292,7 +293,13 @@ namespace Zenlarel.OldEnglish
         if(m_RetainData)
         {
           // Sized from the HEAD length; the loop grows it if more bytes arrive.
-          m_Data = new byte[m_TotalFileSize];
+          m_Data = new byte[Math.Max(m_TotalFileSize, offset)];
+          // A resumed download starts with the part already in the temp file.
+          if(offset > 0)
+          {
+            localFileStream.Seek(0, SeekOrigin.Begin);
+            localFileStream.Read(m_Data, 0, (int)offset);
+          }
         }
 
         // 打开网络连接
@@ -364,9 +371,9 @@ namespace Zenlarel.OldEnglish
           localFileStream = null;
         }
 
-        // Complete only when the byte count reaches the HEAD size; otherwise the temp file stays
-        // for a later resume.
-        bool isDone = (m_DownloadSize >= m_TotalFileSize);
+        // Complete only when not stopped and the byte count reaches the HEAD size; otherwise the
+        // temp file stays for a later resume.
+        bool isDone = !m_ShouldStop && (m_DownloadSize >= m_TotalFileSize);
         // 下载完成
         if(isDone)
         {
@@ -442,7 +449,7 @@ namespace Zenlarel.OldEnglish
     /// <returns></returns>
     public long GetDownLoadFileSize()
     {
-      // Returns 0 on failure with the exception text in Error.
+      // Returns 0 on failure; the GET that follows decides Error.
       long fileSize = 0;
       HttpWebResponse response = null;
       try
@@ -458,9 +465,8 @@ namespace Zenlarel.OldEnglish
         response = httpWebRequest.GetResponse() as HttpWebResponse;;
         fileSize = response.ContentLength;
       }
-      catch(Exception ex)
+      catch(Exception)
       {
-        m_Error = ex.ToString();
       }
       finally
       {
