@@ -261,6 +261,19 @@ namespace Game.Tests
             Assert.False(File.Exists(TempDir + "/c.txt"));
         }
 
+        [Fact]
+        public void AnOldEnglishUnzipLeavesNoHandleOnTheArchive()
+        {
+            string zip = TempDir + "/z.zip";
+            File.WriteAllBytes(zip, Zip("y.txt", "yankee"));
+            var item = new Zenlarel.OldEnglish.FileListUnzipOperation.FileItem { fileName = zip, fileSize = 1, unzipedFolder = TempDir + "/z/" };
+            var unzip = Zenlarel.OldEnglish.FileHelper.Instance.MultiUnzipFile(new[] { item }, false);
+            Settle(unzip.IsDone);
+
+            Assert.Equal("yankee", File.ReadAllText(TempDir + "/z/y.txt"));
+            using (File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
         /// <summary>
         /// A move into the resource folder failing partway (a folder in b.txt's place): what it did
         /// not install, the new b.txt and the changed c.txt, is fetched again by the next update.
