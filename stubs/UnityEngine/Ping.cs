@@ -29,5 +29,8 @@ namespace UnityEngine
         }
 
         public bool isDone { get { return m_IsDone; } }
+
+        /// <summary>Frees the ping; nothing to free here.</summary>
+        public void DestroyPing() { }
     }
 }

@@ -71,6 +71,7 @@ namespace Zenlarel.Modules
             FillHeaders(request, headerData);
             yield return request.SendWebRequest();
             OnRequestCompleted(request, requestId);
+            request.Dispose();
         }
 
         private IEnumerator _Post(string uri, LuaTable postData, LuaTable headerData, int requestId)
@@ -88,6 +89,7 @@ namespace Zenlarel.Modules
             FillHeaders(request, headerData);
             yield return request.SendWebRequest();
             OnRequestCompleted(request, requestId);
+            request.Dispose();
         }
 
         private IEnumerator _Put(string uri, string putData, LuaTable headerData, int requestId)
@@ -97,6 +99,7 @@ namespace Zenlarel.Modules
             FillHeaders(request, headerData);
             yield return request.SendWebRequest();
             OnRequestCompleted(request, requestId);
+            request.Dispose();
         }
 
         private IEnumerator _Delete(string uri, LuaTable headerData, int requestId)
@@ -106,6 +109,7 @@ namespace Zenlarel.Modules
             FillHeaders(request, headerData);
             yield return request.SendWebRequest();
             OnRequestCompleted(request, requestId);
+            request.Dispose();
         }
 
         protected void FillHeaders(UnityWebRequest req, LuaTable headerData)

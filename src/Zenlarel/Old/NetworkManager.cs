@@ -51,6 +51,10 @@ namespace Zenlarel.Old {
         /// Starts as PingOk, so PingState reads as reachable before TestConnection has ever run.
         /// </summary>
         private PingState m_PingState = PingState.PingOk;
+        /// <summary>
+        /// The running ping of TestConnection, which a new one stops.
+        /// </summary>
+        private IEnumerator m_PingConnect;
 
         public NetworkManager() { m_Emitter = emitter; }
         public static NetworkManager Instance {
@@ -105,6 +109,7 @@ namespace Zenlarel.Old {
             else {
                 callback(ERROR_HTTP_STATUS, string.Format("invalid response code {0}", request.responseCode), null);
             }
+            request.Dispose();
         }
 
         public void ValidateCode(string mobile, string code) {
@@ -140,6 +145,7 @@ namespace Zenlarel.Old {
             else {
                 callback(ERROR_HTTP_STATUS, string.Format("invalid response code {0}", request.responseCode), string.Empty);
             }
+            request.Dispose();
         }
 
         public void SubmitUserInfo(DynamicDictionary args) {
@@ -181,6 +187,7 @@ namespace Zenlarel.Old {
             else {
                 callback(ERROR_HTTP_STATUS, string.Format("invalid response code {0}", request.responseCode), string.Empty);
             }
+            request.Dispose();
         }
 
         /// <summary>
@@ -224,6 +231,7 @@ namespace Zenlarel.Old {
             else {
                 callback(ERROR_HTTP_STATUS, string.Format("invalid response code {0}", request.responseCode), null);
             }
+            request.Dispose();
         }
 
         /// <summary>
@@ -269,6 +277,7 @@ namespace Zenlarel.Old {
             else {
                 callback(ERROR_HTTP_STATUS, string.Format("invalid response code {0}", request.responseCode), null);
             }
+            request.Dispose();
         }
 
         public int NewRequestId() {
@@ -311,6 +320,7 @@ namespace Zenlarel.Old {
             // The body falls back to an empty string when there is no download handler.
             resp.set("responseBody", request.downloadHandler != null ? request.downloadHandler.text : string.Empty);
             Notify(ON_REQUEST_COMPLETED, resp);
+            request.Dispose();
         }
         private IEnumerator _Post(string uri, LuaTable postData, LuaTable headerData, int requestId) {
             var url = _WrapUrl(uri);
@@ -340,6 +350,7 @@ namespace Zenlarel.Old {
             resp.set("responseCode", (int)request.responseCode);
             resp.set("responseBody", request.downloadHandler != null ? request.downloadHandler.text : string.Empty);
             Notify(ON_REQUEST_COMPLETED, resp);
+            request.Dispose();
         }
         private string _WrapUrl(string uri) {
             var apiUrl = SettingManager.Instance.i_apiUrl;
@@ -402,8 +413,9 @@ namespace Zenlarel.Old {
         /// Read the outcome from PingState; it stays PingIng while the ping runs.
         /// </summary>
         public void TestConnection() {
-            StopCoroutine(PingConnect());
-            StartCoroutine(PingConnect());
+            StopCoroutine(m_PingConnect);
+            m_PingConnect = PingConnect();
+            StartCoroutine(m_PingConnect);
         }
         IEnumerator PingConnect() {
             m_PingState = PingState.PingIng;
@@ -415,6 +427,7 @@ namespace Zenlarel.Old {
                 if (frame > requestCount) {
                     frame = 0;
                     m_PingState = PingState.CanNotConnectServer;
+                    ping.DestroyPing();
                     yield break;
                 }
                 frame++;
@@ -422,6 +435,7 @@ namespace Zenlarel.Old {
             if (ping.isDone) {
                 m_PingState = PingState.PingOk;
             }
+            ping.DestroyPing();
         }
 
         #region 元事件系统
