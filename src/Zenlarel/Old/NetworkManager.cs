@@ -413,7 +413,8 @@ namespace Zenlarel.Old {
         /// Read the outcome from PingState; it stays PingIng while the ping runs.
         /// </summary>
         public void TestConnection() {
-            StopCoroutine(m_PingConnect);
+            if (m_PingConnect != null)
+                StopCoroutine(m_PingConnect);
             m_PingConnect = PingConnect();
             StartCoroutine(m_PingConnect);
         }
