@@ -17,8 +17,8 @@ namespace Game.Tests
 {
     /// <summary>
     /// The three update flavours against a local HTTP server whose files are in Files, keyed by
-    /// path; it answers HEAD with the length, a Range with the rest, holds a path while Holds has
-    /// it, and logs each request as "METHOD path".
+    /// path; it answers HEAD with the length (refused under nohead/, none under nolength/), a Range
+    /// with the rest, holds a path while Holds has it, and logs each request as "METHOD path".
     /// </summary>
     public class UpdateFlavoursTest : AppTest
     {
@@ -223,6 +223,105 @@ namespace Game.Tests
             Assert.Empty(op.Error);
             Assert.Equal("hello world", File.ReadAllText(TempDir + "/hello.txt"));
             Assert.Equal(new[] { "HEAD " + m_Res + "hello.txt", "GET " + m_Res + "hello.txt bytes=5-" }, Requests);
+        }
+
+        /// <summary>
+        /// A retained download started again after a 404, a HEAD without a length or refused, and a
+        /// stop while the HEAD waits.
+        /// </summary>
+        [Fact]
+        public void AHttpDownloadWithoutALengthFromHeadKeepsWhatTheGetBringsAndStopsOnRequest()
+        {
+            var retained = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nolength/a.txt");
+            retained.IgnoreWrite = true;
+            retained.RetainData = true;
+            retained.Start();
+            Settle(retained.IsDone);
+            Put(m_Res + "nolength/a.txt", "alpha");
+            retained.Start();
+            Settle(retained.IsDone);
+            Assert.Empty(retained.Error);
+            Assert.Equal("alpha", retained.text);
+
+            Put(m_Res + "nohead/b.txt", "bravo");
+            Put(m_Res + "nolength/c.txt", "charlie");
+            lock (Holds) Holds[m_Res + "nolength/c.txt"] = new ManualResetEventSlim(false);
+            var refused = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nohead/b.txt", TempDir + "/b.part", TempDir + "/b.txt");
+            refused.Start();
+            var stopped = new Zenlarel.OldEnglish.AssetHttpDownloadOperation(m_Settings.resourceUrl + "nolength/c.txt", TempDir + "/c.part", TempDir + "/c.txt");
+            stopped.Start();
+            Settle(() => Count("HEAD " + m_Res + "nolength/c.txt") == 1);
+            stopped.RequestStop();
+            Holds[m_Res + "nolength/c.txt"].Set();
+            Settle(() => refused.IsDone() && stopped.IsDone());
+
+            Assert.Empty(refused.Error);
+            Assert.Equal("bravo", File.ReadAllText(TempDir + "/b.txt"));
+            Assert.Equal("stop", stopped.Error);
+            Assert.False(File.Exists(TempDir + "/c.txt"));
+        }
+
+        [Fact]
+        public void AnOldEnglishUnzipLeavesNoHandleOnTheArchive()
+        {
+            string zip = TempDir + "/z.zip";
+            File.WriteAllBytes(zip, Zip("y.txt", "yankee"));
+            var item = new Zenlarel.OldEnglish.FileListUnzipOperation.FileItem { fileName = zip, fileSize = 1, unzipedFolder = TempDir + "/z/" };
+            var unzip = Zenlarel.OldEnglish.FileHelper.Instance.MultiUnzipFile(new[] { item }, false);
+            Settle(unzip.IsDone);
+
+            Assert.Equal("yankee", File.ReadAllText(TempDir + "/z/y.txt"));
+            using (File.Open(zip, FileMode.Open, FileAccess.ReadWrite, FileShare.None)) { }
+        }
+
+        /// <summary>
+        /// A move into the resource folder failing partway (a folder in b.txt's place): what it did
+        /// not install, the new b.txt and the changed c.txt, is fetched again by the next update.
+        /// </summary>
+        [Theory]
+        [InlineData("Modules")]
+        [InlineData("Old")]
+        [InlineData("OldEnglish")]
+        public void AnUpdateWhoseMoveFailsPartwayFetchesWhatItDidNotInstallAgain(string flavour)
+        {
+            string main = GameSettings.MainResourcePath;
+            Put(m_Res + "b.txt", "bravo");
+            Put(m_Res + "c.txt", "charlie");
+            Assert.Null(Update(flavour, "2", "c.txt", "hc"));
+            Put(m_Res + "c.txt", "charlie2");
+            Directory.CreateDirectory(main + "b.txt");
+            Assert.NotNull(Update(flavour, "3", "b.txt", "hb", "c.txt", "hc2"));
+            Assert.Equal("charlie", File.ReadAllText(main + "c.txt"));
+
+            Directory.Delete(main + "b.txt");
+            Assert.Null(Update(flavour, "4", "b.txt", "hb", "c.txt", "hc2"));
+            Assert.Equal("bravo", File.ReadAllText(main + "b.txt"));
+            Assert.Equal("charlie2", File.ReadAllText(main + "c.txt"));
+        }
+
+        /// <summary>One update of the flavour to the version listing the name, hash pairs; its error.</summary>
+        string Update(string flavour, string version, params string[] nameHash)
+        {
+            if (flavour == "Old")
+            {
+                Put(m_Res + "app.txt", version);
+                Put(m_Res + "assets.json", Manifest(version, nameHash));
+                var old = new Zenlarel.Old.AssetUpdateOperation("app.txt", "assets.json", m_Settings.resourceUrl, m_Settings.tmpPath, m_Settings.installPath, GameSettings.MainResourcePath);
+                old.Start();
+                Drive(old.Update);
+                return old.Error;
+            }
+            Put(m_Res + "manifest_version/main.json", version);
+            Put(m_Res + "manifest/main.json", Manifest(version, nameHash));
+            if (flavour == "Modules")
+            {
+                Zenlarel.Modules.AssetUpdateOperation op = Zenlarel.Modules.ResourceDownloader.Instance.UpdateAssets("main.json");
+                Settle(op.IsDone);
+                return op.Error;
+            }
+            Zenlarel.OldEnglish.AssetUpdateOperation en = Zenlarel.ResourceDownloader.Instance.UpdateAssets("main.json");
+            Settle(en.IsDone);
+            return en.Error;
         }
 
         [Fact]
@@ -443,6 +542,14 @@ namespace Game.Tests
             if (data == null)
             {
                 context.Response.StatusCode = 404;
+            }
+            else if (request.HttpMethod == "HEAD" && path.Contains("/nohead/"))
+            {
+                context.Response.StatusCode = 405;
+            }
+            else if (request.HttpMethod == "HEAD" && path.Contains("/nolength/"))
+            {
+                context.Response.SendChunked = true;
             }
             else
             {
