@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using Newtonsoft.Json.Linq;
 using U3D.Threading;
@@ -127,6 +128,28 @@ namespace Game.Tests
 
             State.DoString("result = table.concat(results, ' | ')");
             Assert.Matches("^1:1 \\| .*no such table: missing", (string)Global("result"));
+        }
+
+        [Fact]
+        public void QueryAsyncOnAWorkerLeavesTheAccessesTheMainThreadOpensMeanwhileIntact()
+        {
+            Upgrade();
+            Dispatcher.Initialize();
+            StartLua();
+            State.DoString("results = {} function got(error, rows) results[#results + 1] = error or rows.Count end");
+
+            for (int round = 0; round < 200; round++)
+            {
+                var sqlite = new GameObject("sqlite").AddComponent<SQLiteManager>();
+                sqlite.QueryAsync("PRAGMA user_version", new[] { "user_version" }, State.GetFunction("got"));
+                var opened = new List<SQLiteAccess>();
+                for (int i = 0; i < 1000; i++) opened.Add(sqlite.GetDbAccess("db" + i));
+                for (int i = 0; i < 1000; i++) Assert.Same(opened[i], sqlite.GetDbAccess("db" + i));
+            }
+            Settle(() => Count() == 200);
+
+            State.DoString("result = table.concat(results)");
+            Assert.Equal(new string('1', 200), Global("result"));
         }
 
         static int Count()

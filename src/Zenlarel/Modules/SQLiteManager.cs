@@ -121,9 +121,10 @@ namespace Zenlarel.Modules
         {
             DynamicList results = null;
             string error = null;
+            SQLiteAccess dbAccess = GetDbAccess("zenlarel");
             Task.Run(() =>
             {
-                results = Query(sql, items, out error);
+                results = dbAccess.Query(sql, items, out error);
             }).ContinueInMainThreadWith((t) =>
             {
                 luaFunc.Call(error, results);
