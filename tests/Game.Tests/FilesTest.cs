@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 using Zenlarel;
 using Zenlarel.Modules;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -72,6 +73,14 @@ namespace Game.Tests
             Assert.Equal(bad + " is not a valid texture.", wrong.Error);
             string error;
             Assert.Same(ok.Texture, loader.GetLoadedTexture(png, out error));
+
+            // A texture destroyed while cached is loaded again.
+            Object.Destroy(ok.Texture);
+            Frames(1);
+            var again = loader.LoadTextureAsync(png);
+            Settle(again.IsDone);
+            Assert.Equal(2, again.Texture.width);
+            Assert.Same(again.Texture, loader.GetLoadedTexture(png, out error));
             Assert.True(loader.UnloadTexture(png));
             Assert.Null(loader.GetLoadedTexture(png, out error));
             Assert.Equal("Missing texture " + png, error);

@@ -4,6 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 using Zenlarel.OldEnglish;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -51,6 +52,14 @@ namespace Game.Tests
             Assert.StartsWith("Failed loading texture " + TempDir + "/none.png", missing.Error);
             string error;
             Assert.Same(op.Texture, m_Helper.GetLoadedTexture(png, out error));
+
+            // A texture destroyed while cached is loaded again.
+            Object.Destroy(op.Texture);
+            Frames(1);
+            AssetLoadTextureOperation again = m_Helper.LoadTextureAsync(png);
+            Settle(again.IsDone);
+            Assert.Equal(2, again.Texture.width);
+            Assert.Same(again.Texture, m_Helper.GetLoadedTexture(png, out error));
             Assert.True(m_Helper.UnloadTexture(png));
             Assert.Null(m_Helper.GetLoadedTexture(png, out error));
             Assert.Equal("Missing texture " + png, error);

@@ -129,9 +129,9 @@ namespace Zenlarel.Modules
                         continue;
                     }
                     
-                    // Add, not indexer: only one load per name is in flight, because
-                    // LoadTextureInternal refuses duplicates, so the key is not already present.
-                    m_LoadedTextures.Add(item.Key, tex);
+                    // The indexer, because a cached texture that was destroyed stays under its key
+                    // while LoadTextureInternal starts a new load for it.
+                    m_LoadedTextures[item.Key] = tex;
                     finishedRequests.Add(key);
                 }
             }

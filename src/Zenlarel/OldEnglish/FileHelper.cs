@@ -370,9 +370,9 @@ namespace Zenlarel.OldEnglish
                         finishedOps.Add(kvp.Key);
                         continue;
                     }
-                    // Add relies on the key being absent. LoadTextureInternal starts a load only
-                    // when no texture is cached, and UnloadTexture removes the entry.
-                    m_LoadedTextures.Add(kvp.Key, texture);
+                    // The indexer, because a cached texture that was destroyed stays under its key
+                    // while LoadTextureInternal starts a new load for it.
+                    m_LoadedTextures[kvp.Key] = texture;
                     finishedOps.Add(kvp.Key);
                 }
             }
