@@ -135,6 +135,27 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MultiUnzipFileUnzipsAnArchiveWithItsPasswordAndReportsOneThatFails()
+        {
+            Add<Zenlarel.SettingManager>();
+            var files = Add<FileManager>();
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(TempDir + "/locked.zip")) { Password = "secret" })
+            {
+                zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("a.txt"));
+                zip.Write(Encoding.UTF8.GetBytes("a.txt"));
+            }
+            File.WriteAllText(TempDir + "/broken.zip", "not a zip");
+
+            FileMultiUnzipOperation locked = files.MultiUnzipFile(new[] { new FileMultiUnzipOperation.ZipFileItem { fileName = TempDir + "/locked.zip", unzippedFolder = TempDir + "/locked/", password = "secret" } });
+            FileMultiUnzipOperation broken = files.MultiUnzipFile(new[] { new FileMultiUnzipOperation.ZipFileItem { fileName = TempDir + "/broken.zip", unzippedFolder = TempDir + "/broken/" } });
+            Settle(() => locked.IsDone() && broken.IsDone());
+
+            Assert.Null(locked.Error);
+            Assert.Equal("a.txt", File.ReadAllText(TempDir + "/locked/a.txt"));
+            Assert.Contains("ZipException", broken.Error);
+        }
+
+        [Fact]
         public void LuaWritesReadsAndListsFilesThroughPathUtil()
         {
             StartLua();

@@ -39,6 +39,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MultiUnzipFileUnzipsAnArchiveWithItsPasswordAndRemovesIt()
+        {
+            string zip = TempDir + "/locked.zip";
+            using (var stream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)) { Password = "secret" })
+            {
+                stream.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("a.txt"));
+                stream.Write(Encoding.UTF8.GetBytes("a"));
+            }
+
+            FileListUnzipOperation op = m_Helper.MultiUnzipFile(new[] { new FileListUnzipOperation.FileItem { fileName = zip, unzipedFolder = TempDir + "/locked/", password = "secret" } }, true);
+            Settle(op.IsDone);
+
+            Assert.Null(op.Error);
+            Assert.Equal("a", File.ReadAllText(TempDir + "/locked/a.txt"));
+            Assert.False(File.Exists(zip));
+        }
+
+        [Fact]
         public void APngLoadsIntoTheTextureCacheUntilUnloaded()
         {
             string png = TempDir + "/pic.png";

@@ -31,7 +31,7 @@ namespace Zenlarel.Modules
             public bool removeAfterUnzip;
         }
 
-        public FileMultiUnzipOperation() { }
+        public FileMultiUnzipOperation() { mEarlyStop = true; }
 
         /// <summary>
         /// Add file to be unzipped. Must call Start after all files are added.

@@ -104,6 +104,7 @@ namespace Zenlarel.Modules
             {
                 zipFile = new ZipFile(m_FileToUnzip);
                 streamZip = new ZipInputStream(File.OpenRead(m_FileToUnzip));
+                streamZip.Password = m_Password;
 
                 string rootFolder = Path.GetFullPath(m_UnzippedFolder);
                 if (!rootFolder.EndsWith(Path.DirectorySeparatorChar.ToString(), StringComparison.Ordinal)
@@ -176,6 +177,8 @@ namespace Zenlarel.Modules
 
                 if(m_RemoveAfterUnzip && File.Exists(m_FileToUnzip))
                 {
+                    streamZip.Close();
+                    zipFile.Close();
                     File.Delete(m_FileToUnzip);
                 }
             }

@@ -772,9 +772,11 @@ namespace Zenlarel.OldEnglish
             {
                 var zipFile = new ICSharpCode.SharpZipLib.Zip.ZipFile(m_FileToUnzip);
                 m_EntryCount = (int)zipFile.Count;
+                zipFile.Close();
                 m_EntryIndex = 0;
 
                 m_ZipInputStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(m_FileToUnzip));
+                m_ZipInputStream.Password = m_Password;
             }
             catch (Exception e)
             {
