@@ -59,7 +59,7 @@ namespace RenviLia.Json
             if (reader.TokenType == JsonToken.Null)
                 return null;
 
-            var dict = Activator.CreateInstance(objectType) as System.Collections.IDictionary;
+            var dict = Activator.CreateInstance(objectType.IsInterface ? typeof(Dictionary<,>).MakeGenericType(objectType.GetGenericArguments()) : objectType) as System.Collections.IDictionary;
             var arguments = objectType.GetGenericArguments();
             foreach (JObject pair in JArray.Load(reader))
             {
