@@ -83,9 +83,9 @@ public static class GameSettings
         // Whole seconds since 1970-01-01 in local time, with the milliseconds of a second
         // DateTime.Now read appended.
         long timeStamp = (long)(DateTime.Now - startTime).TotalSeconds; // 相差00:00:00
-        // The milliseconds are not zero-padded, so 1700000000 s and 5 ms gives "17000000005" while
+        // The milliseconds are zero-padded, so 1700000000 s and 5 ms gives "1700000000005" and
         // 123 ms gives "1700000000123".
-        return timeStamp + "" + DateTime.Now.Millisecond;
+        return timeStamp + "" + DateTime.Now.Millisecond.ToString("000");
     }
 
     public static string AppContentPath

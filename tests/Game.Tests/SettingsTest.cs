@@ -1,4 +1,6 @@
+using System;
 using System.IO;
+using System.Threading;
 using UnityEngine;
 using Xunit;
 using Zenlarel;
@@ -74,6 +76,16 @@ namespace Game.Tests
 
             State.DoString("result = table.concat(versions, ' ')");
             Assert.Equal("1.0.0 1.0.3", Global("result"));
+        }
+
+        [Fact]
+        public void GetMiTimeGivesTheMillisecondsSince1970()
+        {
+            // In the first 50 ms of a second the milliseconds have fewer than three digits.
+            while (DateTime.Now.Millisecond >= 50) Thread.Sleep(1);
+            long stamp = long.Parse(GameSettings.GetMiTime());
+            long now = (long)(DateTime.Now - TimeZone.CurrentTimeZone.ToLocalTime(new DateTime(1970, 1, 1))).TotalMilliseconds;
+            Assert.InRange(stamp, now - 1000, now);
         }
 
         static int NVersions()
