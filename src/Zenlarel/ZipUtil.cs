@@ -45,6 +45,7 @@ namespace Zenlarel
 
 			zipInStream = new ZipInputStream(File.OpenRead(path));
 
+			using (zipInStream)
 			while ((zip = zipInStream.GetNextEntry()) != null)
 			{
 				UnzipFile(zip, zipInStream, dirPath);
@@ -129,6 +130,7 @@ namespace Zenlarel
 						
 						// Read returns 0 at the end of the current entry, so only this entry is
 						// copied.
+						using (fs)
 						while(true)
 						{
 							size = zipInStream.Read(data, 0, data.Length);
@@ -150,7 +152,7 @@ namespace Zenlarel
 			}
 			catch(Exception ex)
 			{
-				throw new Exception();
+				throw;
 			}
 		}
 		

@@ -81,6 +81,7 @@ namespace Zenlarel.Modules
                 if(!string.IsNullOrEmpty(m_LoadConfigOp.error))
                 {
                     m_Error = "fail to find " + m_ConfigFileName;
+                    m_LoadConfigOp.Dispose();
                     m_State = State.Done;
                     return false;
                 }

@@ -18,7 +18,8 @@ namespace Zenlarel.Modules
                 {
                     sumProgress += op.Progress;
                 }
-                return sumProgress / m_FileList.Count;
+                int total = mPendingList.Count + mRunningList.Count + mFailedList.Count + mFinishedList.Count;
+                return total == 0 ? 1f : sumProgress / total;
             }
         }
         #endregion

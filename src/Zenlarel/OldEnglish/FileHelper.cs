@@ -182,19 +182,22 @@ namespace Zenlarel.OldEnglish
         {
             string file = GameSettings.DataPathV2 + fileName;
             PathUtil.CheckDirectory(file);
-            // Failures are only logged, so the caller gets no signal that the file was not
+            // Failures are logged and rethrown, so the caller learns that the file was not
             // written.
             try
             {
-                FileStream stream = new FileStream(file, FileMode.Create);
-                stream.Write(data, 0, data.Length);
-                stream.Flush();
-                stream.Close();
-                stream.Dispose();
+                using (FileStream stream = new FileStream(file, FileMode.Create))
+                {
+                    stream.Write(data, 0, data.Length);
+                    stream.Flush();
+                    stream.Close();
+                    stream.Dispose();
+                }
             }
             catch (Exception e)
             {
                 Debug.Log("[FileHelper] WriteFile: error - " + e);
+                throw;
             }
         }
 
@@ -212,10 +215,12 @@ namespace Zenlarel.OldEnglish
                 try
                 {
                     FileInfo t = new FileInfo(file);
-                    StreamWriter sw = t.CreateText();
-                    sw.WriteLine(data);
-                    sw.Close();
-                    sw.Dispose();
+                    using (StreamWriter sw = t.CreateText())
+                    {
+                        sw.WriteLine(data);
+                        sw.Close();
+                        sw.Dispose();
+                    }
                 }
                 catch (Exception e)
                 {
@@ -327,15 +332,18 @@ namespace Zenlarel.OldEnglish
             // On error the callback receives null.
             if (!string.IsNullOrEmpty(www.error))
             {
+                www.Dispose();
                 onFinish(null);
                 yield break;
             }
             // If the request is not done here, the coroutine ends without calling onFinish.
             if (!www.isDone)
             {
+                www.Dispose();
                 yield break;
             }
             AudioClip clip = www.GetAudioClip();
+            www.Dispose();
             onFinish(clip);
         }
 

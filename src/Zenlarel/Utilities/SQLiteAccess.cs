@@ -58,9 +58,9 @@ namespace Zenlarel.Utilities
                 FieldInfo l_FieldInfo = typeof(T).GetField(cols[i]);
                 l_DynamicDictionary.set(cols[i], l_FieldInfo.GetValue(item));
             }
-            this.UpsertItem(tableName, l_DynamicDictionary, primaryKey);
-            // The count from the dictionary overload is not passed on; callers always get 0.
-            return 0;
+            int l_Result = this.UpsertItem(tableName, l_DynamicDictionary, primaryKey);
+            // The count from the dictionary overload is passed on, -1 when the statement failed.
+            return l_Result;
         }
 
         /// <summary>
@@ -293,12 +293,14 @@ namespace Zenlarel.Utilities
                     l_SqliteConnection.Open();
                     SqliteCommand dbcmd = new SqliteCommand(sql, l_SqliteConnection);
                     int l_Result = dbcmd.ExecuteNonQuery();
+                    dbcmd.Dispose();
                     if (l_Result > 0)
                     {
                         // last_insert_rowid is per connection, so it must run on the same open
                         // connection. lastInsertRowId stays 0 when no row was written.
                         SqliteCommand dbcmd_SC = new SqliteCommand("SELECT last_insert_rowid();", l_SqliteConnection);
                         Int64 id = (Int64)dbcmd_SC.ExecuteScalar();
+                        dbcmd_SC.Dispose();
                         // Convert.ToInt32 throws OverflowException for row ids above int.MaxValue.
                         lastInsertRowId = Convert.ToInt32(id);
                     }
