@@ -7,6 +7,7 @@ using UnityEngine;
 using Xunit;
 using Zenlarel;
 using Zenlarel.Modules;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -84,6 +85,14 @@ namespace Game.Tests
             Assert.Equal(bad + " is not a valid texture.", wrong.Error);
             string error;
             Assert.Same(ok.Texture, loader.GetLoadedTexture(png, out error));
+
+            // A texture destroyed while cached is loaded again.
+            Object.Destroy(ok.Texture);
+            Frames(1);
+            var again = loader.LoadTextureAsync(png);
+            Settle(again.IsDone);
+            Assert.Equal(2, again.Texture.width);
+            Assert.Same(again.Texture, loader.GetLoadedTexture(png, out error));
             Assert.True(loader.UnloadTexture(png));
             Assert.Null(loader.GetLoadedTexture(png, out error));
             Assert.Equal("Missing texture " + png, error);
@@ -135,6 +144,27 @@ namespace Game.Tests
             Assert.Equal("c/d.txt", File.ReadAllText(TempDir + "/two/c/d.txt"));
             Assert.False(File.Exists(TempDir + "/one.zip"));
             Assert.True(File.Exists(TempDir + "/two.zip"));
+        }
+
+        [Fact]
+        public void MultiUnzipFileUnzipsAnArchiveWithItsPasswordAndReportsOneThatFails()
+        {
+            Add<Zenlarel.SettingManager>();
+            var files = Add<FileManager>();
+            using (var zip = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(TempDir + "/locked.zip")) { Password = "secret" })
+            {
+                zip.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("a.txt"));
+                zip.Write(Encoding.UTF8.GetBytes("a.txt"));
+            }
+            File.WriteAllText(TempDir + "/broken.zip", "not a zip");
+
+            FileMultiUnzipOperation locked = files.MultiUnzipFile(new[] { new FileMultiUnzipOperation.ZipFileItem { fileName = TempDir + "/locked.zip", unzippedFolder = TempDir + "/locked/", password = "secret" } });
+            FileMultiUnzipOperation broken = files.MultiUnzipFile(new[] { new FileMultiUnzipOperation.ZipFileItem { fileName = TempDir + "/broken.zip", unzippedFolder = TempDir + "/broken/" } });
+            Settle(() => locked.IsDone() && broken.IsDone());
+
+            Assert.Null(locked.Error);
+            Assert.Equal("a.txt", File.ReadAllText(TempDir + "/locked/a.txt"));
+            Assert.Contains("ZipException", broken.Error);
         }
 
         [Fact]

@@ -4,6 +4,7 @@ using System.Text;
 using UnityEngine;
 using Xunit;
 using Zenlarel.OldEnglish;
+using Object = UnityEngine.Object;
 
 namespace Game.Tests
 {
@@ -38,6 +39,24 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void MultiUnzipFileUnzipsAnArchiveWithItsPasswordAndRemovesIt()
+        {
+            string zip = TempDir + "/locked.zip";
+            using (var stream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(File.Create(zip)) { Password = "secret" })
+            {
+                stream.PutNextEntry(new ICSharpCode.SharpZipLib.Zip.ZipEntry("a.txt"));
+                stream.Write(Encoding.UTF8.GetBytes("a"));
+            }
+
+            FileListUnzipOperation op = m_Helper.MultiUnzipFile(new[] { new FileListUnzipOperation.FileItem { fileName = zip, unzipedFolder = TempDir + "/locked/", password = "secret" } }, true);
+            Settle(op.IsDone);
+
+            Assert.Null(op.Error);
+            Assert.Equal("a", File.ReadAllText(TempDir + "/locked/a.txt"));
+            Assert.False(File.Exists(zip));
+        }
+
+        [Fact]
         public void APngLoadsIntoTheTextureCacheUntilUnloaded()
         {
             string png = TempDir + "/pic.png";
@@ -51,6 +70,14 @@ namespace Game.Tests
             Assert.StartsWith("Failed loading texture " + TempDir + "/none.png", missing.Error);
             string error;
             Assert.Same(op.Texture, m_Helper.GetLoadedTexture(png, out error));
+
+            // A texture destroyed while cached is loaded again.
+            Object.Destroy(op.Texture);
+            Frames(1);
+            AssetLoadTextureOperation again = m_Helper.LoadTextureAsync(png);
+            Settle(again.IsDone);
+            Assert.Equal(2, again.Texture.width);
+            Assert.Same(again.Texture, m_Helper.GetLoadedTexture(png, out error));
             Assert.True(m_Helper.UnloadTexture(png));
             Assert.Null(m_Helper.GetLoadedTexture(png, out error));
             Assert.Equal("Missing texture " + png, error);

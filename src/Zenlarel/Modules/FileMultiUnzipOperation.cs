@@ -18,7 +18,8 @@ namespace Zenlarel.Modules
                 {
                     sumProgress += op.Progress;
                 }
-                return sumProgress / m_FileList.Count;
+                int total = mPendingList.Count + mRunningList.Count + mFailedList.Count + mFinishedList.Count;
+                return total == 0 ? 1f : sumProgress / total;
             }
         }
         #endregion
@@ -31,7 +32,7 @@ namespace Zenlarel.Modules
             public bool removeAfterUnzip;
         }
 
-        public FileMultiUnzipOperation() { }
+        public FileMultiUnzipOperation() { mEarlyStop = true; }
 
         /// <summary>
         /// Add file to be unzipped. Must call Start after all files are added.

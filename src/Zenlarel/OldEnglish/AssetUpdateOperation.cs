@@ -777,6 +777,7 @@ namespace Zenlarel.OldEnglish
                 m_EntryIndex = 0;
 
                 m_ZipInputStream = new ICSharpCode.SharpZipLib.Zip.ZipInputStream(File.OpenRead(m_FileToUnzip));
+                m_ZipInputStream.Password = m_Password;
             }
             catch (Exception e)
             {
