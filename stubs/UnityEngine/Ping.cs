@@ -1,9 +1,10 @@
 // Stand-in for the Unity engine's Ping: one real ICMP echo to an IP address
-// (System.Net.NetworkInformation.Ping) on a worker thread. As in Unity, isDone turns true only
-// when a reply comes; a host name (Unity takes an IP address only) or no reply leaves it false.
+// (System.Net.NetworkInformation.Ping) on a thread of its own, as Unity's native ping waits for no
+// managed thread pool. As in Unity, isDone turns true only when a reply comes; a host name (Unity
+// takes an IP address only) or no reply leaves it false.
 using System.Net;
 using System.Net.NetworkInformation;
-using System.Threading.Tasks;
+using System.Threading;
 
 namespace UnityEngine
 {
@@ -15,7 +16,7 @@ namespace UnityEngine
         {
             IPAddress ip;
             if (!IPAddress.TryParse(address, out ip)) return;
-            Task.Run(() =>
+            new Thread(() =>
             {
                 try
                 {
@@ -25,7 +26,7 @@ namespace UnityEngine
                 catch (PingException)
                 {
                 }
-            });
+            }) { IsBackground = true }.Start();
         }
 
         public bool isDone { get { return m_IsDone; } }
