@@ -392,8 +392,12 @@ namespace Game.Tests
             network.Get("a", headers, network.NewRequestId());
             network.Post("/b", (LuaTable)Eval("return { k = 'v' }"), headers, network.NewRequestId());
             network.CheckVersion();
+            // A host name gets no reply (Ping takes an IP address), so the state stays PingIng.
+            m_Settings.JsonObject["pingHost"] = "localhost";
             network.TestConnection();
             Assert.Equal(PingState.PingIng, network.PingState);
+            m_Settings.JsonObject["pingHost"] = "127.0.0.1";
+            network.TestConnection();
             Settle(() => Got("On_Check_Version") != null && Got("On_Request_Completed1") != null && Got("On_Request_Completed2") != null && Got("OnSync3") != null && Got("OnSync_") != null
                 && Got("On_Submit_User_Info") != null && Got("On_Validate_Code") != null && Got("On_Send_Sms") != null && network.PingState == PingState.PingOk);
 
