@@ -31,8 +31,8 @@ public class GameMain : MonoBehaviour
     [HideInInspector]
     public int maxFrameRate = 50;
 
-    private int num=0;
-    private float ti=1.5f;
+    private int escapePressCount=0;
+    private float escapeWindow=1.5f;
     #endregion
 
     #region Life-cycle
@@ -137,22 +137,22 @@ public class GameMain : MonoBehaviour
        {
             return;
        }
-        // Escape presses only count while ti is above zero, and the first window is 1.5 seconds.
+        // Escape presses only count while escapeWindow is above zero, and the first window is 1.5 seconds.
         // The second press shows a hint and the third quits. When the window runs out, the count
         // resets and a new 3-second window opens.
-        ti -= Time.deltaTime;
-       if (ti > 0)
+        escapeWindow -= Time.deltaTime;
+       if (escapeWindow > 0)
         {
             if (Input.GetKeyDown(KeyCode.Escape))
             {
-                num += 1;
-                if (num == 2)
+                escapePressCount += 1;
+                if (escapePressCount == 2)
                 {
                     Debug.Log("再按1次");
 
                     IOSToUnity.showInfo("再点击一次，退出优学猫数学");
                 }
-                else if (num == 3)
+                else if (escapePressCount == 3)
                 {
                     Debug.Log("退出");
                     Application.Quit();
@@ -161,8 +161,8 @@ public class GameMain : MonoBehaviour
         }
       else
         {
-            num = 0;
-            ti = 3;
+            escapePressCount = 0;
+            escapeWindow = 3;
 
         }
     }
