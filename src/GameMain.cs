@@ -81,10 +81,10 @@ public class GameMain : MonoBehaviour
         tvVersion = settingManager.CHANNEL_VERSION.StartsWith("tv_") ? true : false;
         if (tvVersion)
         {
-            GameObject temp = GameObject.Find("UI");
-            if (temp)
+            GameObject uiRoot = GameObject.Find("UI");
+            if (uiRoot)
             {
-                temp.AddComponent<LoadSplash>();
+                uiRoot.AddComponent<LoadSplash>();
             }
             IOSToUnity.InitBLE();
             maxFrameRate = 24;
@@ -167,7 +167,7 @@ public class GameMain : MonoBehaviour
         }
     }
 
-    public void ShowBadNetPopup(string mes = "")
+    public void ShowBadNetPopup(string message = "")
     {
         if (!Instance.tvVersion) return;
         GameObject sender=GameObject.Instantiate(Resources.Load<GameObject>("Prefab/Popup_net"));
