@@ -63,7 +63,7 @@ public class GameMain : MonoBehaviour
     {
         yield return null;
         Application.targetFrameRate = maxFrameRate;
-        Screen.sleepTimeout = (int)SleepTimeout.NeverSleep;
+        Screen.sleepTimeout = SleepTimeout.NeverSleep;
         AppFacade app = AppFacade.Instance;
         app.Initialize(gameObject);
 
@@ -78,7 +78,7 @@ public class GameMain : MonoBehaviour
         yield return settingManager.Initialize();
 
         // Only channels whose name starts with "tv_" get the TV behaviour.
-        tvVersion = settingManager.CHANNEL_VERSION.StartsWith("tv_") ? true : false;
+        tvVersion = settingManager.CHANNEL_VERSION.StartsWith("tv_");
         if (tvVersion)
         {
             GameObject uiRoot = GameObject.Find("UI");
