@@ -170,7 +170,7 @@ public class GameMain : MonoBehaviour
     public void ShowBadNetPopup(string message = "")
     {
         if (!Instance.tvVersion) return;
-        GameObject sender=GameObject.Instantiate(Resources.Load<GameObject>("Prefab/Popup_net"));
+        GameObject.Instantiate(Resources.Load<GameObject>("Prefab/Popup_net"));
     }
     #endregion
 }
