@@ -72,8 +72,8 @@ public class GameState_Upgrading : GameStateBase {
     if(m_State == State.UpdatingDatabase)
     {
       float baseProgress = CalcFinishedStageProgress(m_State);
-      float probaseProgress = m_StageProgresses[m_State];
-      Progress = baseProgress + probaseProgress * m_DatabaseUpgradeOp.Progress;
+      float stageProgress = m_StageProgresses[m_State];
+      Progress = baseProgress + stageProgress * m_DatabaseUpgradeOp.Progress;
     }
     else if(m_State == State.UpdatingAssets)
     {
@@ -81,14 +81,14 @@ public class GameState_Upgrading : GameStateBase {
       {
         m_WasUpgradeOrUnzip = true;
         float baseProgress = CalcFinishedStageProgress(m_State);
-        float probaseProgress = m_StageProgresses[m_State];
-        Progress = baseProgress + probaseProgress * m_AssetUpdateOp.Progress;
+        float stageProgress = m_StageProgresses[m_State];
+        Progress = baseProgress + stageProgress * m_AssetUpdateOp.Progress;
       }
       else if(m_AssetUpdateOp.IsDone() && m_WasUpgradeOrUnzip)
       {
         float baseProgress = CalcFinishedStageProgress(m_State);
-        float probaseProgress = m_StageProgresses[m_State];
-        Progress = baseProgress + probaseProgress * 1;
+        float stageProgress = m_StageProgresses[m_State];
+        Progress = baseProgress + stageProgress * 1;
       }
 
       if(m_AssetUpdateOp.IsDownloading())
@@ -100,8 +100,8 @@ public class GameState_Upgrading : GameStateBase {
     else if(m_State == State.LoadingLuaBundles)
     {
       float baseProgress = CalcFinishedStageProgress(m_State);
-      float probaseProgress = m_StageProgresses[m_State];
-      Progress = baseProgress + probaseProgress * m_LuaManager.InitializeProgress;
+      float stageProgress = m_StageProgresses[m_State];
+      Progress = baseProgress + stageProgress * m_LuaManager.InitializeProgress;
     }
   }
 
