@@ -124,7 +124,7 @@ public class KMeans : MonoBehaviour
         }
     }
 
-    private void ResetCerters()
+    private void ResetCenters()
     {
         foreach (GameObject center in kMeansCenters)
         {
@@ -145,7 +145,7 @@ public class KMeans : MonoBehaviour
         }
     }
 
-    private void DealCerters()
+    private void DealCenters()
     {
         Debug.Log("Do Step " + current_iteration_time);
         if (!isInitK)
@@ -181,7 +181,7 @@ public class KMeans : MonoBehaviour
             {
                 // Recentering must come before the next assignment so points are matched to the
                 // moved centers.
-                ResetCerters();
+                ResetCenters();
                 doStep();
             });
         }
@@ -189,7 +189,7 @@ public class KMeans : MonoBehaviour
 
     private void doStep()
     {
-        DealCerters();
+        DealCenters();
     }
 
     void Start()
