@@ -32,16 +32,16 @@ public class MovingText : MonoBehaviour
         tokens.Clear();
         // All spaces are stripped, so a word cannot keep a literal space.
         text = text.Replace(" ", string.Empty);
-        MatchCollection matchs = Regex.Matches(text, @"\([^\(\)]*\)");
+        MatchCollection matches = Regex.Matches(text, @"\([^\(\)]*\)");
 
-        foreach (var match in matchs)
+        foreach (var match in matches)
         {
-            MatchCollection submatchs = Regex.Matches(match.ToString(), @"\[[^\[\]]*\]");
-            if (submatchs.Count >= 2)
+            MatchCollection submatches = Regex.Matches(match.ToString(), @"\[[^\[\]]*\]");
+            if (submatches.Count >= 2)
             {
                 Token token = new Token();
                 int index = 0;
-                foreach (var submatch in submatchs)
+                foreach (var submatch in submatches)
                 {
                     string str = submatch.ToString();
                     str = str.TrimStart('[');
