@@ -15,20 +15,20 @@ public class ProgressBarView : Zenlarel.Receptor
         }
         set
         {
-            var tmp = Mathf.Clamp01(value);
+            var clamped = Mathf.Clamp01(value);
             var sizeDelta = m_FillAreaRectTr.sizeDelta;
             // With a 300-wide mask the max is 315, so 0.5 gives a width of 157.5.
-            sizeDelta.x = m_MinValue + ((m_MaxValue - m_MinValue) * tmp);
+            sizeDelta.x = m_MinValue + ((m_MaxValue - m_MinValue) * clamped);
             m_FillAreaRectTr.sizeDelta = sizeDelta;
         }
     }
 
     private void Awake()
     {
-        var maskTRanform = transform.Find("Mask") as RectTransform;
-        m_FillAreaRectTr = maskTRanform.Find("FillArea") as RectTransform;
+        var maskTransform = transform.Find("Mask") as RectTransform;
+        m_FillAreaRectTr = maskTransform.Find("FillArea") as RectTransform;
         m_MinValue = 0;
-        m_MaxValue = maskTRanform.sizeDelta.x + 15;//距离进度条尽头距离
+        m_MaxValue = maskTransform.sizeDelta.x + 15;//距离进度条尽头距离
         value = 0f;
     }
     private void Start()
