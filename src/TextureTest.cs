@@ -29,7 +29,7 @@ public class TextureTest : MonoBehaviour {
             }
         }
         // 将色块绘制到纹理上
-        int row = 0;
+        int cellIndex = 0;
         for (int y = 0; y < texture.height; ++y)
         {
             for (int x = 0; x < texture.width; ++x)
@@ -38,8 +38,8 @@ public class TextureTest : MonoBehaviour {
                 // 200/20 = 10 cells per side, the index stays below 100.
                 int i = (int)(y / 20);
                 int j = (int)(x / 20);
-                row = i * 10 + j;
-                Color color = colors[row];
+                cellIndex = i * 10 + j;
+                Color color = colors[cellIndex];
                 texture.SetPixel(x, y, color);
             }
         }
@@ -75,15 +75,15 @@ public class TextureTest : MonoBehaviour {
             // making a new sprite.
             Texture2D texture = image.texture;
 
-            int row = 0;
+            int cellIndex = 0;
             for (int y = 0; y < texture.height; ++y)
             {
                 for (int x = 0; x < texture.width; ++x)
                 {
                     int i = (int)(y / 20);
                     int j = (int)(x / 20);
-                    row = i * 10 + j;
-                    Color color = colors[row];
+                    cellIndex = i * 10 + j;
+                    Color color = colors[cellIndex];
                     texture.SetPixel(x, y, color);
                 }
             }
