@@ -258,25 +258,25 @@ public class WebCamUtil : MonoBehaviour
             {
                 // This initial value is always overwritten: iPhone uses -90, Android and every
                 // other platform use 90.
-                float h = -90.0f;
+                float xAngle = -90.0f;
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    h = 90.0f;
+                    xAngle = 90.0f;
                 }
                 else if (Application.platform == RuntimePlatform.IPhonePlayer)
                 {
-                    h = -90.0f;
+                    xAngle = -90.0f;
                 }
                 else
                 {
                     //默认还是90度
-                    h = 90.0f;
+                    xAngle = 90.0f;
                 }
                 m_DeviceName = devices[0].name;
                 m_WebCamTexture = new WebCamTexture(m_DeviceName, m_WebCamWidth, m_WebCamHeight, m_WebCamFPS);
                 m_PlaneRenderer.material.mainTexture = m_WebCamTexture;//设置材质
                 m_PlaneRenderer.enabled = true;//显示摄像头的面板
-                m_Plane.transform.rotation = Quaternion.Euler(h, 180, 360);
+                m_Plane.transform.rotation = Quaternion.Euler(xAngle, 180, 360);
             }
             m_WebCamTexture.Play();
             // Recorded only after authorization succeeds, so a denied flip leaves the previous
