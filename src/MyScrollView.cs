@@ -116,7 +116,7 @@ public class MyScrollView : MyFancyScrollView<MyCellDto, MyScrollViewContext>
 
     MyScrollViewInsertedCell CreateInsertedCell(float dataIndexFloat)
     {
-        var cellGameObject = Instantiate(insertedCellBase) as GameObject;
+        var cellGameObject = Instantiate(insertedCellBase);
         cellGameObject.SetActive(true);
 
         var cell = cellGameObject.GetComponent<MyScrollViewInsertedCell>();

@@ -36,8 +36,8 @@ public class TextureTest : MonoBehaviour {
             {
                 // Cell index from the pixel, e.g. x=45, y=130 gives i=6, j=2, so colors[62]. With
                 // 200/20 = 10 cells per side, the index stays below 100.
-                int i = (int)(y / 20);
-                int j = (int)(x / 20);
+                int i = y / 20;
+                int j = x / 20;
                 cellIndex = i * 10 + j;
                 Color color = colors[cellIndex];
                 texture.SetPixel(x, y, color);
@@ -80,8 +80,8 @@ public class TextureTest : MonoBehaviour {
             {
                 for (int x = 0; x < texture.width; ++x)
                 {
-                    int i = (int)(y / 20);
-                    int j = (int)(x / 20);
+                    int i = y / 20;
+                    int j = x / 20;
                     cellIndex = i * 10 + j;
                     Color color = colors[cellIndex];
                     texture.SetPixel(x, y, color);

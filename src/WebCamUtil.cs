@@ -74,7 +74,7 @@ public class WebCamUtil : MonoBehaviour
         m_CaptureHeight = Screen.height;
         // A 1920x1080 screen gives x = 1920 * 1.08 / 1080 = 1.92 and z = 1.08. This keeps the
         // screen aspect ratio and enlarges both axes by 8%.
-        transform.localScale = new Vector3((float)Screen.width * 1.08f / Screen.height, 1, 1.08f);
+        transform.localScale = new Vector3(Screen.width * 1.08f / Screen.height, 1, 1.08f);
         Debug.Log("Screen width = " + Screen.width + ", height = " + Screen.height);
         // m_Plane must be assigned and carry a MeshRenderer, or this throws.
         m_PlaneRenderer = m_Plane.GetComponent<MeshRenderer>();
