@@ -86,8 +86,7 @@ public class KMeans : MonoBehaviour
         {
             float x = ((xmin + Random0_1() * (xmax - xmin)) / 100);
             float y = ((ymin + Random0_1() * (ymax - ymin)) / 100);
-            Vector3 tempv3 = new Vector3(x, y, 0);
-            o.transform.position = tempv3;
+            o.transform.position = new Vector3(x, y, 0);
         }
     }
 

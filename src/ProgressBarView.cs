@@ -52,8 +52,7 @@ public class ProgressBarView : Zenlarel.Receptor
         if (p_event == "game.load")
         {
             // p_data[0] must be a boxed float; an int or double throws on unboxing.
-            var value = (float)p_data[0];
-            this.value = Mathf.Clamp01(value);
+            this.value = Mathf.Clamp01((float)p_data[0]);
         }
     }
     public void OnComplete(Spine.TrackEntry trackEntry)
