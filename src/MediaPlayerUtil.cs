@@ -155,7 +155,7 @@ public class MediaPlayerUtil : MonoBehaviour
 		get 
 		{
 			// Whichever player is not loading counts as the playing one. Awake sets B as the
-			// loading player, so A plays first.
+			// loading player, so A counts as playing until the first video is swapped in.
 			if (LoadingPlayer == _mediaPlayer)
 				return mediaPlayerB;
 			return _mediaPlayer;

@@ -131,7 +131,7 @@ public class WebCamUtil : MonoBehaviour
     /// <param name="camera">截图渲染相机</param>
     /// <param name="photoFileName">相对文件名</param>
     /// <param name="photoRect">需要截取的大小(像素为单位)</param>
-    /// <param name="saveSize">图片实际保存的大小(像素为单位)</param>
+    /// <param name="photoSaveSize">图片实际保存的大小(像素为单位)</param>
     /// <param name="onFinish">图片保存完毕回调</param>
     /// <returns></returns>
     IEnumerator DoTakePhoto(Camera camera, string photoFileName, Rect photoRect, Vector2 photoSaveSize,
