@@ -86,8 +86,7 @@ public class KMeans : MonoBehaviour
         {
             float x = ((xmin + Random0_1() * (xmax - xmin)) / 100);
             float y = ((ymin + Random0_1() * (ymax - ymin)) / 100);
-            Vector3 tempv3 = new Vector3(x, y, 0);
-            o.transform.position = tempv3;
+            o.transform.position = new Vector3(x, y, 0);
         }
     }
 
@@ -124,7 +123,7 @@ public class KMeans : MonoBehaviour
         }
     }
 
-    private void ResetCerters()
+    private void ResetCenters()
     {
         foreach (GameObject center in kMeansCenters)
         {
@@ -145,7 +144,7 @@ public class KMeans : MonoBehaviour
         }
     }
 
-    private void DealCerters()
+    private void DealCenters()
     {
         Debug.Log("Do Step " + current_iteration_time);
         if (!isInitK)
@@ -181,7 +180,7 @@ public class KMeans : MonoBehaviour
             {
                 // Recentering must come before the next assignment so points are matched to the
                 // moved centers.
-                ResetCerters();
+                ResetCenters();
                 doStep();
             });
         }
@@ -189,7 +188,7 @@ public class KMeans : MonoBehaviour
 
     private void doStep()
     {
-        DealCerters();
+        DealCenters();
     }
 
     void Start()

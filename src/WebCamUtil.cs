@@ -74,7 +74,7 @@ public class WebCamUtil : MonoBehaviour
         m_CaptureHeight = Screen.height;
         // A 1920x1080 screen gives x = 1920 * 1.08 / 1080 = 1.92 and z = 1.08. This keeps the
         // screen aspect ratio and enlarges both axes by 8%.
-        transform.localScale = new Vector3((float)Screen.width * 1.08f / Screen.height, 1, 1.08f);
+        transform.localScale = new Vector3(Screen.width * 1.08f / Screen.height, 1, 1.08f);
         Debug.Log("Screen width = " + Screen.width + ", height = " + Screen.height);
         // m_Plane must be assigned and carry a MeshRenderer, or this throws.
         m_PlaneRenderer = m_Plane.GetComponent<MeshRenderer>();
@@ -131,7 +131,7 @@ public class WebCamUtil : MonoBehaviour
     /// <param name="camera">截图渲染相机</param>
     /// <param name="photoFileName">相对文件名</param>
     /// <param name="photoRect">需要截取的大小(像素为单位)</param>
-    /// <param name="saveSize">图片实际保存的大小(像素为单位)</param>
+    /// <param name="photoSaveSize">图片实际保存的大小(像素为单位)</param>
     /// <param name="onFinish">图片保存完毕回调</param>
     /// <returns></returns>
     IEnumerator DoTakePhoto(Camera camera, string photoFileName, Rect photoRect, Vector2 photoSaveSize,
@@ -258,25 +258,25 @@ public class WebCamUtil : MonoBehaviour
             {
                 // This initial value is always overwritten: iPhone uses -90, Android and every
                 // other platform use 90.
-                float h = -90.0f;
+                float xAngle = -90.0f;
                 if (Application.platform == RuntimePlatform.Android)
                 {
-                    h = 90.0f;
+                    xAngle = 90.0f;
                 }
                 else if (Application.platform == RuntimePlatform.IPhonePlayer)
                 {
-                    h = -90.0f;
+                    xAngle = -90.0f;
                 }
                 else
                 {
                     //默认还是90度
-                    h = 90.0f;
+                    xAngle = 90.0f;
                 }
                 m_DeviceName = devices[0].name;
                 m_WebCamTexture = new WebCamTexture(m_DeviceName, m_WebCamWidth, m_WebCamHeight, m_WebCamFPS);
                 m_PlaneRenderer.material.mainTexture = m_WebCamTexture;//设置材质
                 m_PlaneRenderer.enabled = true;//显示摄像头的面板
-                m_Plane.transform.rotation = Quaternion.Euler(h, 180, 360);
+                m_Plane.transform.rotation = Quaternion.Euler(xAngle, 180, 360);
             }
             m_WebCamTexture.Play();
             // Recorded only after authorization succeeds, so a denied flip leaves the previous
