@@ -29,9 +29,9 @@ namespace Zenlarel
             {
                 // versionUrl holds one entry per OS, keyed by PlatformUtil.GetOS2(); the current
                 // OS must have an entry.
-                var cakes = m_JsonObject.Value<JObject>("versionUrl");
-                var cake = cakes.GetValue(PlatformUtil.GetOS2());
-                return cake.Value<string>();
+                var versionUrls = m_JsonObject.Value<JObject>("versionUrl");
+                var osVersionUrl = versionUrls.GetValue(PlatformUtil.GetOS2());
+                return osVersionUrl.Value<string>();
             }
         }
 
