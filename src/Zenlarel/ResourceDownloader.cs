@@ -46,8 +46,8 @@ namespace Zenlarel
             // a shorter caller list is extended in place.
             if (resourcePaths.Count < manifestNames.Length)
             {
-                var num = manifestNames.Length - resourcePaths.Count;
-                for(var i = 0; i < num; ++i)
+                var missingCount = manifestNames.Length - resourcePaths.Count;
+                for(var i = 0; i < missingCount; ++i)
                 {
                     resourcePaths.Add(setting.resourcePath);
                 }
