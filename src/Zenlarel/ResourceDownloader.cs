@@ -208,7 +208,6 @@ namespace Zenlarel
             }
             foreach (var key in removeKeys)
             {
-                AssetFileDownloadOperation operation = m_DownloadingOperations[key];
                 m_DownloadingOperations.Remove(key);
             }
             //Check in progress operation
