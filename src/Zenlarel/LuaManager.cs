@@ -118,10 +118,10 @@ namespace Zenlarel
 
         // GetKeyUp makes the Ctrl+Enter combination fire once per release rather than every frame
         // it is held.
-        bool authorized = (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) && Input.GetKeyUp(KeyCode.Return);
+        bool reloadKeysPressed = (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)) && Input.GetKeyUp(KeyCode.Return);
 		// On TV builds the trigger is LeftShift+LeftAlt held down, which fires on every frame both
 		// keys are down.
-		if((!GameMain.Instance.tvVersion && authorized) || (GameMain.Instance.tvVersion && Input.GetKey(KeyCode.LeftShift) && Input.GetKey(KeyCode.LeftAlt)))
+		if((!GameMain.Instance.tvVersion && reloadKeysPressed) || (GameMain.Instance.tvVersion && Input.GetKey(KeyCode.LeftShift) && Input.GetKey(KeyCode.LeftAlt)))
         {
             LuaState lua = LuaClient.GetMainState();
 
