@@ -167,13 +167,13 @@ namespace Zenlarel {
             }
             // Dispatch runs over a snapshot, so callbacks may add or remove listeners for this
             // key. Listeners added during dispatch run from the next Notify.
-            List<T> _tempList = new List<T>();
+            List<T> _snapshot = new List<T>();
             for (var i = 0; i < _list.Count; i++) {
-                _tempList.Add(_list[i]);
+                _snapshot.Add(_list[i]);
             }
-            for (var i = 0; i < _tempList.Count; i++) {
-                var luaFunc = _tempList[i].luaFunc;
-                var luaTable = _tempList[i].luaTable;
+            for (var i = 0; i < _snapshot.Count; i++) {
+                var luaFunc = _snapshot[i].luaFunc;
+                var luaTable = _snapshot[i].luaTable;
                 // A listener removed by key or cleared during this dispatch has its fields nulled.
                 if (luaFunc == null) {
                     continue;
