@@ -77,17 +77,17 @@ namespace Zenlarel.Utilities
             // becomes 'O''Neil'. tableName and primaryKey must be plain identifiers; they are
             // placed between backticks as given.
             string sql = string.Format("SELECT * FROM `{0}` WHERE `{1}` = '{2}'", tableName, primaryKey, pkValue.ToString().Replace("'", "''"));
-            string e;
-            DynamicList dl = Query(sql, columns, out e);
+            string error;
+            DynamicList dataList = Query(sql, columns, out error);
             // Errors are only logged. A failed query yields an empty list, so the method returns
             // null as for a missing row.
-            if (!string.IsNullOrEmpty(e))
+            if (!string.IsNullOrEmpty(error))
             {
-                Debug.Log("[SQLiteAccess] GetItem: " + e);
+                Debug.Log("[SQLiteAccess] GetItem: " + error);
             }
 
             // Only the first matching row is returned.
-            return dl.Count > 0 ? dl.Get(0) as DynamicDictionary : null;
+            return dataList.Count > 0 ? dataList.Get(0) as DynamicDictionary : null;
         }
 
         /// <param name="tableName">Table name.</param>
@@ -102,8 +102,8 @@ namespace Zenlarel.Utilities
             }
             string[] columns = GetTableColumns(tableName);
             string column = null;
-            bool l_UpdateOrInset = false;
-            string l_String = null;
+            bool l_UpdateOrInsert = false;
+            string l_Sql = null;
             //Get old data
             DynamicDictionary oldItem = GetItem(tableName, item.get(primaryKey).ToString(), primaryKey);
             //Update
@@ -120,21 +120,21 @@ namespace Zenlarel.Utilities
                     if (item.get(column) != null && (oldItem.get(column) == null || item.get(column).ToString().CompareTo(oldItem.get(column).ToString()) != 0))
                     {
                         l_NewDD.set(column, item.get(column));
-                        l_UpdateOrInset = true;
+                        l_UpdateOrInsert = true;
                     }
                 }
                 //update data by item
-                if (l_UpdateOrInset)
+                if (l_UpdateOrInsert)
                 {
                     // The key is always added back because compileUpdateByIdSql builds its WHERE
                     // clause from it. It also appears in SET with the same value.
                     l_NewDD.set(primaryKey, item.get(primaryKey));
-                    l_String = compileUpdateByIdSql(l_NewDD, tableName, primaryKey);
+                    l_Sql = compileUpdateByIdSql(l_NewDD, tableName, primaryKey);
                     string error = null;
-                    int l_Result = Execute(l_String, out error);
+                    int l_Result = Execute(l_Sql, out error);
                     if (!string.IsNullOrEmpty(error))
                     {
-                        Debug.Log("[SqliteAccess] UpsertItemById: " + error + ", while execute " + l_String);
+                        Debug.Log("[SqliteAccess] UpsertItemById: " + error + ", while execute " + l_Sql);
                     }
                     // -1 when the statement failed, otherwise the number of rows changed.
                     return l_Result;
@@ -152,19 +152,19 @@ namespace Zenlarel.Utilities
                     if (item.get(column) != null)
                     {
                         l_NewDD.set(column, item.get(column));
-                        l_UpdateOrInset = true;
+                        l_UpdateOrInsert = true;
                     }
                 }
                 //If any column has a value, insert a new one
-                if (l_UpdateOrInset)
+                if (l_UpdateOrInsert)
                 {
                     //Insert Item
-                    l_String = compileInsertSql(l_NewDD, tableName);
+                    l_Sql = compileInsertSql(l_NewDD, tableName);
                     string error = null;
-                    int l_Result = Execute(l_String, out error);
+                    int l_Result = Execute(l_Sql, out error);
                     if (!string.IsNullOrEmpty(error))
                     {
-                        Debug.Log("[SqliteAccess] UpsertItemById: " + error + ", while execute " + l_String);
+                        Debug.Log("[SqliteAccess] UpsertItemById: " + error + ", while execute " + l_Sql);
                     }
                     return l_Result;
                 }
@@ -298,9 +298,9 @@ namespace Zenlarel.Utilities
                     {
                         // last_insert_rowid is per connection, so it must run on the same open
                         // connection. lastInsertRowId stays 0 when no row was written.
-                        SqliteCommand dbcmd_SC = new SqliteCommand("SELECT last_insert_rowid();", l_SqliteConnection);
-                        Int64 id = (Int64)dbcmd_SC.ExecuteScalar();
-                        dbcmd_SC.Dispose();
+                        SqliteCommand rowIdCmd = new SqliteCommand("SELECT last_insert_rowid();", l_SqliteConnection);
+                        Int64 id = (Int64)rowIdCmd.ExecuteScalar();
+                        rowIdCmd.Dispose();
                         // Convert.ToInt32 throws OverflowException for row ids above int.MaxValue.
                         lastInsertRowId = Convert.ToInt32(id);
                     }
@@ -434,8 +434,8 @@ namespace Zenlarel.Utilities
                 // quoted string, e.g. {id:3, name:"Tom's"} gives (`id`,`name`) VALUES
                 // ('3','Tom''s').
                 columnStr = columnStr == null ? string.Format("`{0}`", k) : string.Format("{0},`{1}`", columnStr, k);
-                string l_String = v != null ? string.Format("'{0}'", v.ToString().Replace("'", "''")) : "NULL";
-                valueStr = valueStr == null ? l_String : string.Format("{0},{1}", valueStr, l_String);
+                string l_Value = v != null ? string.Format("'{0}'", v.ToString().Replace("'", "''")) : "NULL";
+                valueStr = valueStr == null ? l_Value : string.Format("{0},{1}", valueStr, l_Value);
             });
 
             return string.Format("INSERT INTO `{0}` ({1}) VALUES ({2})", tableName, columnStr, valueStr);
@@ -474,8 +474,8 @@ namespace Zenlarel.Utilities
                 string id = itemIdsToDelete[i];
                 // Ids are quoted like other values. A null id becomes NULL, which IN never
                 // matches.
-                var l_String = id != null ? string.Format("'{0}'", id.Replace("'", "''")) : "NULL";
-                valueString = valueString == null ? l_String : valueString + "," + l_String;
+                var l_Value = id != null ? string.Format("'{0}'", id.Replace("'", "''")) : "NULL";
+                valueString = valueString == null ? l_Value : valueString + "," + l_Value;
             }
             return string.Format("DELETE FROM `{0}` WHERE `{1}` in ({2})", tableName, primaryKey, valueString);
         }
