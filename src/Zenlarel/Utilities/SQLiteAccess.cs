@@ -58,9 +58,8 @@ namespace Zenlarel.Utilities
                 FieldInfo l_FieldInfo = typeof(T).GetField(cols[i]);
                 l_DynamicDictionary.set(cols[i], l_FieldInfo.GetValue(item));
             }
-            int l_Result = this.UpsertItem(tableName, l_DynamicDictionary, primaryKey);
             // The count from the dictionary overload is passed on, -1 when the statement failed.
-            return l_Result;
+            return this.UpsertItem(tableName, l_DynamicDictionary, primaryKey);
         }
 
         /// <summary>
@@ -406,8 +405,7 @@ namespace Zenlarel.Utilities
                     try
                     {
                         l_sqlConnection.Open(); //open database
-                        int l_Result = l_SqliteCommand.ExecuteNonQuery();//execute sql statement
-                        return l_Result;
+                        return l_SqliteCommand.ExecuteNonQuery();//execute sql statement
                     }
                     catch (SqliteException e)
                     {
