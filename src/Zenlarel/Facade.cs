@@ -30,7 +30,7 @@ namespace Zenlarel
             {
                 return (T)module;
             }
-            module = (Module)m_Root.AddComponent<T>();
+            module = m_Root.AddComponent<T>();
             m_Modules.Add(name, module);
             if (!string.IsNullOrEmpty(module.Alias))
             {
