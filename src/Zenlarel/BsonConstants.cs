@@ -20,10 +20,10 @@ namespace Zenlarel
             __unixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
             // A tick is 100 ns, so dividing by 10000 gives whole milliseconds; for example, 25000
             // ticks give 2.
-            __dateTimeMaxValueMillisecondsSinceEpoch = (DateTime.MaxValue - __unixEpoch).Ticks / 10000;
+            __dateTimeMaxValueMillisecondsSinceEpoch = (DateTime.MaxValue - __unixEpoch).Ticks / TimeSpan.TicksPerMillisecond;
             // MinValue lies before the epoch, so this limit is negative; division truncates toward
             // zero, so -25000 ticks give -2.
-            __dateTimeMinValueMillisecondsSinceEpoch = (DateTime.MinValue - __unixEpoch).Ticks / 10000;
+            __dateTimeMinValueMillisecondsSinceEpoch = (DateTime.MinValue - __unixEpoch).Ticks / TimeSpan.TicksPerMillisecond;
         }
 
         // public properties
