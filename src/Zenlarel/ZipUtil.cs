@@ -40,15 +40,15 @@ namespace Zenlarel
 			// "a/b/pack.zip" unpacks into "a/b"; a path without '/' makes Substring throw.
 			string dirPath = path.Substring(0, path.LastIndexOf('/'));
 
-			ZipEntry zip = null;
+			ZipEntry entry = null;
 			ZipInputStream zipInStream = null;
 
 			zipInStream = new ZipInputStream(File.OpenRead(path));
 
 			using (zipInStream)
-			while ((zip = zipInStream.GetNextEntry()) != null)
+			while ((entry = zipInStream.GetNextEntry()) != null)
 			{
-				UnzipFile(zip, zipInStream, dirPath);
+				UnzipFile(entry, zipInStream, dirPath);
 				doneCount += 1;
 				if((doneCount % indicatorStep) == 0)
 				{
@@ -67,23 +67,23 @@ namespace Zenlarel
 
 			// The archive is deleted only after every entry is written and the stream is closed;
 			// finish runs last.
-			FileInfo fo = new FileInfo(path);
-			if(fo != null)
+			FileInfo fileInfo = new FileInfo(path);
+			if(fileInfo != null)
 			{
-				fo.Delete();
+				fileInfo.Delete();
 			}
 
 			finish.Call();
 		}
 
-		private static void UnzipFile(ZipEntry zip, ZipInputStream zipInStream, string dirPath)
+		private static void UnzipFile(ZipEntry entry, ZipInputStream zipInStream, string dirPath)
 		{
 			try
 			{
-				if(string.IsNullOrEmpty(zip.Name) == false)
+				if(string.IsNullOrEmpty(entry.Name) == false)
 				{
 					string fileName = dirPath;
-					fileName += "/" + zip.Name;
+					fileName += "/" + entry.Name;
 
 					// Entries whose resolved path leaves dirPath, such as "../x", are skipped.
 					if(!IsInsideDirectory(dirPath, fileName))
@@ -103,17 +103,17 @@ namespace Zenlarel
 						// Rebuilds the parent folder from '/' segments, e.g. "a/b/c.txt" gives
 						// "a/b/".
 						string[] slices = fileName.Split('/');
-						string direct = string.Empty;
+						string directory = string.Empty;
 						for(int i=0; i<slices.Length-1;i++)
 						{
-							direct += slices[i] + "/";
+							directory += slices[i] + "/";
 						}	
 
-						direct.Trim('/');
+						directory.Trim('/');
 						
-						if(!Directory.Exists(direct))
+						if(!Directory.Exists(directory))
 						{						
-							Directory.CreateDirectory(direct);
+							Directory.CreateDirectory(directory);
 						}
 						
 						FileStream fs = null;							
