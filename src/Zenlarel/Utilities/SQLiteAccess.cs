@@ -459,7 +459,7 @@ namespace Zenlarel.Utilities
         }
 
         /// <summary>
-        ///  Generate Delled sql sentence.
+        ///  Generate delete sql sentence.
         /// </summary>
         /// <returns>The delete by identifier sql.</returns>
         /// <param name="itemIdsToDelete">Item identifiers to delete.</param>
