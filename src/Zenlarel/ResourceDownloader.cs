@@ -46,8 +46,8 @@ namespace Zenlarel
             // a shorter caller list is extended in place.
             if (resourcePaths.Count < manifestNames.Length)
             {
-                var num = manifestNames.Length - resourcePaths.Count;
-                for(var i = 0; i < num; ++i)
+                var missingCount = manifestNames.Length - resourcePaths.Count;
+                for(var i = 0; i < missingCount; ++i)
                 {
                     resourcePaths.Add(setting.resourcePath);
                 }
@@ -208,7 +208,6 @@ namespace Zenlarel
             }
             foreach (var key in removeKeys)
             {
-                AssetFileDownloadOperation operation = m_DownloadingOperations[key];
                 m_DownloadingOperations.Remove(key);
             }
             //Check in progress operation
