@@ -29,10 +29,10 @@ namespace Zenlarel.Modules {
         }
 
         /// <summary>
-        /// jj collects lowercased names from AddSearchBundle, and the load methods below skip any
+        /// m_LoadedAssetBundleNames collects lowercased names from AddSearchBundle, and the load methods below skip any
         /// name found in it.
         /// </summary>
-        protected HashSet<string> jj = new HashSet<string>();
+        protected HashSet<string> m_LoadedAssetBundleNames = new HashSet<string>();
 
         protected List<Operation> m_InProgressOperations = new List<Operation>();
 
@@ -123,9 +123,9 @@ namespace Zenlarel.Modules {
         }
 
         public void LoadLuaBundle(string abName, LuaFunction luaFunc) {
-            // A name already in jj calls back at once with no argument. Otherwise the callback
+            // A name already in m_LoadedAssetBundleNames calls back at once with no argument. Otherwise the callback
             // receives the error, or null on success.
-            if (jj.Contains(("lua/" + abName).ToLower())) {
+            if (m_LoadedAssetBundleNames.Contains(("lua/" + abName).ToLower())) {
                 luaFunc.Call();
                 return;
             }
@@ -138,9 +138,9 @@ namespace Zenlarel.Modules {
             List<string> reallyLoadUrl = new List<string>();
             for (var i = 0; i < abNames.Length; i++) {
                 var url = abNames[i];
-                // Names already in jj are skipped. When all of them are, luaFunc is called at once
+                // Names already in m_LoadedAssetBundleNames are skipped. When all of them are, luaFunc is called at once
                 // with no argument.
-                if (jj.Contains(url)) {
+                if (m_LoadedAssetBundleNames.Contains(url)) {
                     continue;
                 }
                 reallyLoadUrl.Add(url);
@@ -204,9 +204,9 @@ namespace Zenlarel.Modules {
         /// <param name="manifestName">manifest name.</param>
         protected AssetLoadAssetBundlesWithManifestOperation LoadLuaBundlesWithManifest(string manifestName) {
             AssetLoadAssetBundlesWithManifestOperation operation = new AssetLoadAssetBundlesWithManifestOperation(manifestName, "lua");
-            // Lets the manifest operation skip bundles already recorded in jj.
+            // Lets the manifest operation skip bundles already recorded in m_LoadedAssetBundleNames.
             operation.willLoad = (abName)=>{
-                return !jj.Contains(abName);
+                return !m_LoadedAssetBundleNames.Contains(abName);
             };
             operation.Start();
             m_InProgressOperations.Add(operation);
@@ -239,10 +239,10 @@ namespace Zenlarel.Modules {
 
         private void AddSearchBundle(string abName, AssetBundle ab) {
             // Only ".unity3d" names are registered. For example, "lua/common.unity3d" adds
-            // "lua/common.unity3d" to jj and "common" to LuaFileUtils. Replace runs before
+            // "lua/common.unity3d" to m_LoadedAssetBundleNames and "common" to LuaFileUtils. Replace runs before
             // ToLower, so a prefix written as "Lua/" is kept.
             if (abName.EndsWith(".unity3d")) {
-                jj.Add(abName.ToLower());
+                m_LoadedAssetBundleNames.Add(abName.ToLower());
                 abName = abName.Replace("lua/", string.Empty);
                 abName = abName.Replace(".unity3d", string.Empty);
                 LuaFileUtils.Instance.AddSearchBundle(abName.ToLower(), ab);
