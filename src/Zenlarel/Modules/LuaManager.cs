@@ -135,19 +135,19 @@ namespace Zenlarel.Modules {
         }
 
         public void LoadMultiLuaBundles(string[] abNames, LuaFunction luaFunc) {
-            List<string> reallyLoadUrl = new List<string>();
+            List<string> abNamesToLoad = new List<string>();
             for (var i = 0; i < abNames.Length; i++) {
-                var url = abNames[i];
+                var abName = abNames[i];
                 // Names already in m_LoadedAssetBundleNames are skipped. When all of them are, luaFunc is called at once
                 // with no argument.
-                if (m_LoadedAssetBundleNames.Contains(url)) {
+                if (m_LoadedAssetBundleNames.Contains(abName)) {
                     continue;
                 }
-                reallyLoadUrl.Add(url);
+                abNamesToLoad.Add(abName);
             }
 
-            if (reallyLoadUrl.Count > 0) {
-                StartCoroutine(DoLoadMultiLuaBundles(reallyLoadUrl, (error) => {
+            if (abNamesToLoad.Count > 0) {
+                StartCoroutine(DoLoadMultiLuaBundles(abNamesToLoad, (error) => {
                     luaFunc.Call<string>(error);
                 }));
             }
