@@ -68,7 +68,7 @@ namespace Zenlarel.Modules
 
         public void UnloadUnusedAssetsAsync(System.Action onFinish = null)
         {
-            StartCoroutine(DoUnloadUnsedAssetsAsync(onFinish));
+            StartCoroutine(DoUnloadUnusedAssetsAsync(onFinish));
         }
 
         public void LoadTextureAsync(string path, System.Action<Texture2D> onFinish)
@@ -171,7 +171,7 @@ namespace Zenlarel.Modules
             onFinish(null);
         }
 
-        IEnumerator DoUnloadUnsedAssetsAsync(System.Action onFinish)
+        IEnumerator DoUnloadUnusedAssetsAsync(System.Action onFinish)
         {
             // Unloading is asynchronous; onFinish runs only after it completes and may be omitted.
             yield return Resources.UnloadUnusedAssets();
