@@ -113,25 +113,25 @@ namespace Zenlarel.Modules
         /// </summary>
         private bool AddLoadedAsset(string assetName, string assetBundleName, Object asset)
         {
-            Dictionary<string, LoadedAsset> loadedAsset = null;
-            if (!m_LoadedAssets.TryGetValue(assetBundleName, out loadedAsset))
+            Dictionary<string, LoadedAsset> loadedAssets = null;
+            if (!m_LoadedAssets.TryGetValue(assetBundleName, out loadedAssets))
             {
-                loadedAsset = new Dictionary<string, LoadedAsset>();
-                m_LoadedAssets.Add(assetBundleName, loadedAsset);
+                loadedAssets = new Dictionary<string, LoadedAsset>();
+                m_LoadedAssets.Add(assetBundleName, loadedAssets);
             }
 
-            LoadedAsset asset_node = null;
-            if (loadedAsset.TryGetValue(assetName, out asset_node))
+            LoadedAsset loadedAsset = null;
+            if (loadedAssets.TryGetValue(assetName, out loadedAsset))
                 return false;
 
-            asset_node = new LoadedAsset();
-            asset_node.m_Asset = asset;
+            loadedAsset = new LoadedAsset();
+            loadedAsset.m_Asset = asset;
             // The bundle's reference count rises only when its first asset is recorded, pairing
             // with the single release in UnloadAsset.
-            if (loadedAsset.Count <= 0)
+            if (loadedAssets.Count <= 0)
                 AssetBundleManager.Instance.IncReferenceCount(assetBundleName);
 
-            loadedAsset.Add(assetName, asset_node);
+            loadedAssets.Add(assetName, loadedAsset);
 
             return true;
         }
