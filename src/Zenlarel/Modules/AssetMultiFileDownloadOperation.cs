@@ -162,10 +162,9 @@ namespace Zenlarel.Modules
                 if (operation != null)
                 {
                     AssetFileDownloadInspectOperation o = operation as AssetFileDownloadInspectOperation;
-                    bool keepAlive = m_KeepAlive;
-                    // Starts the actual transfer for this file with the configured timeout and a
-                    // value of 3, passing on the KeepAlive setting.
-                    ResourceDownloader.Instance.DownloadFileInternal(o.AssetFileItem, m_Timeout, 3, keepAlive);
+                    // Starts the actual transfer for this file with the configured timeout and 3
+                    // tries, passing on the KeepAlive setting as clearError.
+                    ResourceDownloader.Instance.DownloadFileInternal(o.AssetFileItem, m_Timeout, 3, m_KeepAlive);
 
                     current.List.Remove(current);
                     mRunningList.AddLast(current);
