@@ -115,7 +115,7 @@ namespace Zenlarel.Modules
         public bool QueueLooper()
         {
             LinkedListNode<Operation> current = null;
-            //First checking is there any running operation raise a error(or done)?   eg. m_RunningList
+            //First checking is there any running operation raise a error(or done)?   eg. mRunningList
             current = mRunningList.First;
             LinkedListNode<Operation> next;
             while (current != null)
@@ -149,7 +149,7 @@ namespace Zenlarel.Modules
                 current = next;
             }
 
-            //Then check running queue, and start more new operation if there are. eg. m_PendingList
+            //Then check running queue, and start more new operation if there are. eg. mPendingList
             int runningCount = mRunningList.Count;
             current = mPendingList.First;
             // The running count goes up even for null entries, so those entries take up a start
