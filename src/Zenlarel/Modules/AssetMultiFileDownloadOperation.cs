@@ -115,7 +115,7 @@ namespace Zenlarel.Modules
         public bool QueueLooper()
         {
             LinkedListNode<Operation> current = null;
-            //First checking is there any running operation raise a error(or done)?   eg. m_RunningList
+            //First checking is there any running operation raise a error(or done)?   eg. mRunningList
             current = mRunningList.First;
             LinkedListNode<Operation> next;
             while (current != null)
@@ -149,7 +149,7 @@ namespace Zenlarel.Modules
                 current = next;
             }
 
-            //Then check running queue, and start more new operation if there are. eg. m_PendingList
+            //Then check running queue, and start more new operation if there are. eg. mPendingList
             int runningCount = mRunningList.Count;
             current = mPendingList.First;
             // The running count goes up even for null entries, so those entries take up a start
@@ -162,10 +162,9 @@ namespace Zenlarel.Modules
                 if (operation != null)
                 {
                     AssetFileDownloadInspectOperation o = operation as AssetFileDownloadInspectOperation;
-                    bool keepAlive = m_KeepAlive;
-                    // Starts the actual transfer for this file with the configured timeout and a
-                    // value of 3, passing on the KeepAlive setting.
-                    ResourceDownloader.Instance.DownloadFileInternal(o.AssetFileItem, m_Timeout, 3, keepAlive);
+                    // Starts the actual transfer for this file with the configured timeout and 3
+                    // tries, passing on the KeepAlive setting as clearError.
+                    ResourceDownloader.Instance.DownloadFileInternal(o.AssetFileItem, m_Timeout, 3, m_KeepAlive);
 
                     current.List.Remove(current);
                     mRunningList.AddLast(current);
