@@ -148,10 +148,10 @@ namespace Zenlarel.Old
             {
                 localAssetVersionList = null;
             }
-            string localVesion = localAssetVersionList != null ? localAssetVersionList.version : string.Empty;
+            string localVersion = localAssetVersionList != null ? localAssetVersionList.version : string.Empty;
             // A local version equal to or newer than the remote one ends the operation with only a
             // message and no error. skipVersionCompare forces the download anyway.
-            if (!m_SkipVersionCompare && MiscUtil.CompareVersion(localVesion, remoteAssetVersionList.version) >= 0)
+            if (!m_SkipVersionCompare && MiscUtil.CompareVersion(localVersion, remoteAssetVersionList.version) >= 0)
             {
                 m_Message = "The local module version is not lower than the version of remote module";
                 m_State = State.Done;

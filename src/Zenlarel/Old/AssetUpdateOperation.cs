@@ -169,8 +169,8 @@ namespace Zenlarel.Old
             }
             else if (m_State == State.Upgrade)
             {
-                var downladingProgress = m_UpgradeOp.DownloadSize * 1f / Mathf.Max(m_UpgradeOp.TotalFileSize, Mathf.Epsilon);
-                m_Progress = downladingProgress * (1f - m_ProgressRatioForUnzip);
+                var downloadingProgress = m_UpgradeOp.DownloadSize * 1f / Mathf.Max(m_UpgradeOp.TotalFileSize, Mathf.Epsilon);
+                m_Progress = downloadingProgress * (1f - m_ProgressRatioForUnzip);
                 Debug.Log("AssetUpdateOperation > upgrade: progress = " + m_Progress);
                 if (!String.IsNullOrEmpty(m_UpgradeOp.Error))
                 {
