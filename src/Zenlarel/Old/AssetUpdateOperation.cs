@@ -108,9 +108,9 @@ namespace Zenlarel.Old
             }
             NetworkManager.Instance.TestConnection();
             m_State = State.LoadAppVersion;
-            m_LoadLocalAppVersionOp = Zenlarel.FileHelper.Instance.LoadFile(m_AppVersionFileName, string.Empty) as AssetLoadFileOperation;
-            m_LoadTemporaryAppVersionOp = Zenlarel.FileHelper.Instance.LoadFile(m_AppVersionFileName, m_TemporaryPath) as AssetLoadFileOperation;
-            m_LoadRemoteAppVersionOp = Zenlarel.FileHelper.Instance.LoadRemoteFile(m_DownloadUrl + m_AppVersionFileName, 5f) as AssetLoadRemoteFileOperation;
+            m_LoadLocalAppVersionOp = Zenlarel.FileHelper.Instance.LoadFile(m_AppVersionFileName, string.Empty);
+            m_LoadTemporaryAppVersionOp = Zenlarel.FileHelper.Instance.LoadFile(m_AppVersionFileName, m_TemporaryPath);
+            m_LoadRemoteAppVersionOp = Zenlarel.FileHelper.Instance.LoadRemoteFile(m_DownloadUrl + m_AppVersionFileName, 5f);
         }
 
         /// <summary>
@@ -293,9 +293,9 @@ namespace Zenlarel.Old
                 }
                 m_State = State.LoadAssetVersion;
                 //后续的流程切换到资源升级
-                m_LoadLocalAssetVersionOp = FileHelper.Instance.LoadFile(m_AssetVersionFileName, string.Empty) as AssetLoadFileOperation;
-                m_LoadRemoteAssetVersionOp = FileHelper.Instance.LoadRemoteFile(m_DownloadUrl + m_AssetVersionFileName, 6f) as AssetLoadRemoteFileOperation;
-                m_LoadLocalDownloadedAssetVersionOp = FileHelper.Instance.LoadFile("assetDownloadedVersions.json", string.Empty) as AssetLoadFileOperation;
+                m_LoadLocalAssetVersionOp = FileHelper.Instance.LoadFile(m_AssetVersionFileName, string.Empty);
+                m_LoadRemoteAssetVersionOp = FileHelper.Instance.LoadRemoteFile(m_DownloadUrl + m_AssetVersionFileName, 6f);
+                m_LoadLocalDownloadedAssetVersionOp = FileHelper.Instance.LoadFile("assetDownloadedVersions.json", string.Empty);
             }
         }
 
