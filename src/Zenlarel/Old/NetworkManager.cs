@@ -33,7 +33,7 @@ namespace Zenlarel.Old {
 
         public const string ON_SEND_SMS = "On_Send_Sms";
         public const string ON_VALIDATE_CODE = "On_Validate_Code";
-        public const string ON_SUBMIT_USET_INFO = "On_Submit_User_Info";
+        public const string ON_SUBMIT_USER_INFO = "On_Submit_User_Info";
         public const string ON_CHECK_VERSION = "On_Check_Version";
         public const string ON_REQUEST_COMPLETED = "On_Request_Completed";
 
@@ -149,7 +149,7 @@ namespace Zenlarel.Old {
         }
 
         public void SubmitUserInfo(DynamicDictionary args) {
-            if (!CheckNetwork(ON_SUBMIT_USET_INFO)) {
+            if (!CheckNetwork(ON_SUBMIT_USER_INFO)) {
                 return;
             }
             StartCoroutine(
@@ -158,7 +158,7 @@ namespace Zenlarel.Old {
                     result.set("state", state);
                     result.set("error", error);
                     result.set("data", data);
-                    Notify(ON_SUBMIT_USET_INFO, result);
+                    Notify(ON_SUBMIT_USER_INFO, result);
                 })
             );
         }
