@@ -421,17 +421,17 @@ namespace Zenlarel.Old {
         IEnumerator PingConnect() {
             m_PingState = PingState.PingIng;
             Ping ping = new Ping(SettingManager.Instance.GetValue<string>("pingHost", string.Empty));
-            int frame = 0;
-            int requestCount = m_Timeout * 10;
+            int waitCount = 0;
+            int maxWaitCount = m_Timeout * 10;
             while (!ping.isDone) {
                 yield return new WaitForSeconds(0.1f);
-                if (frame > requestCount) {
-                    frame = 0;
+                if (waitCount > maxWaitCount) {
+                    waitCount = 0;
                     m_PingState = PingState.CanNotConnectServer;
                     ping.DestroyPing();
                     yield break;
                 }
-                frame++;
+                waitCount++;
             }
             if (ping.isDone) {
                 m_PingState = PingState.PingOk;
