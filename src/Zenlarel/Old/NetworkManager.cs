@@ -297,10 +297,9 @@ namespace Zenlarel.Old {
         private IEnumerator _Get(string uri, LuaTable headerData, int requestId) {
             var url = _WrapUrl(uri);
             var request = UnityEngine.Networking.UnityWebRequest.Get(url);
-            LuaDictTable headerData_ = headerData.ToDictTable();
             // The key "useHttpContinue" sets the request flag and needs a boolean value. Every
             // other key becomes a header and needs a string value, or the cast throws.
-            foreach (DictionaryEntry entry in headerData_) {
+            foreach (DictionaryEntry entry in headerData.ToDictTable()) {
                 string strKey = (string)entry.Key;
                 if (strKey == "useHttpContinue") {
                     request.useHttpContinue = (bool)entry.Value;
@@ -327,13 +326,11 @@ namespace Zenlarel.Old {
             var form = new WWWForm();
             // Keys and values must be strings; any other value, such as a number, makes the cast
             // throw.
-            LuaDictTable postData_ = postData.ToDictTable();
-            foreach (DictionaryEntry entry in postData_) {
+            foreach (DictionaryEntry entry in postData.ToDictTable()) {
                 form.AddField((string)entry.Key, (string)entry.Value);
             }
             var request = UnityEngine.Networking.UnityWebRequest.Post(url, form);
-            LuaDictTable headerData_ = headerData.ToDictTable();
-            foreach (DictionaryEntry entry in headerData_) {
+            foreach (DictionaryEntry entry in headerData.ToDictTable()) {
                 string strKey = (string)entry.Key;
                 if (strKey == "useHttpContinue") {
                     request.useHttpContinue = (bool)entry.Value;
