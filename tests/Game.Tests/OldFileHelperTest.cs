@@ -48,7 +48,7 @@ namespace Game.Tests
                 stream.Write(Encoding.UTF8.GetBytes("a"));
             }
 
-            FileListUnzipOperation op = m_Helper.MultiUnzipFile(new[] { new FileListUnzipOperation.FileItem { fileName = zip, unzipedFolder = TempDir + "/locked/", password = "secret" } }, true);
+            FileListUnzipOperation op = m_Helper.MultiUnzipFile(new[] { new FileListUnzipOperation.FileItem { fileName = zip, unzippedFolder = TempDir + "/locked/", password = "secret" } }, true);
             Settle(op.IsDone);
 
             Assert.Null(op.Error);

@@ -266,7 +266,7 @@ namespace Game.Tests
         {
             string zip = TempDir + "/z.zip";
             File.WriteAllBytes(zip, Zip("y.txt", "yankee"));
-            var item = new Zenlarel.OldEnglish.FileListUnzipOperation.FileItem { fileName = zip, fileSize = 1, unzipedFolder = TempDir + "/z/" };
+            var item = new Zenlarel.OldEnglish.FileListUnzipOperation.FileItem { fileName = zip, fileSize = 1, unzippedFolder = TempDir + "/z/" };
             var unzip = Zenlarel.OldEnglish.FileHelper.Instance.MultiUnzipFile(new[] { item }, false);
             Settle(unzip.IsDone);
 

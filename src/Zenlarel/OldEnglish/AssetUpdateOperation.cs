@@ -250,7 +250,7 @@ namespace Zenlarel.OldEnglish
             }
             else if (m_State == State.Unzip)
             {
-                float percent = m_FileListUnzipOp.UnzipedSize * 1.0f / Mathf.Max(m_FileListUnzipOp.TotalFileSize, Mathf.Epsilon);
+                float percent = m_FileListUnzipOp.UnzippedSize * 1.0f / Mathf.Max(m_FileListUnzipOp.TotalFileSize, Mathf.Epsilon);
                 m_Progress = (1 - m_ProgressRatioForUnzip) + m_ProgressRatioForUnzip * percent;
                 Debug.Log("[AssetUpdateOperation] unzip: progress = " + m_Progress);
                 if (!string.IsNullOrEmpty(m_FileListUnzipOp.Error))
@@ -273,9 +273,9 @@ namespace Zenlarel.OldEnglish
                         AssetFileItem fileItem = m_FileListToDownload[fileIndex];
                         if (fileItem.name.EndsWith(".zip"))
                         {
-                            string unzipedFolder = fileItem.name.Replace(".zip", string.Empty);
+                            string unzippedFolder = fileItem.name.Replace(".zip", string.Empty);
 
-                            PathUtil.MoveDirectory(m_InstallPath + unzipedFolder, m_ResourcePath + unzipedFolder);
+                            PathUtil.MoveDirectory(m_InstallPath + unzippedFolder, m_ResourcePath + unzippedFolder);
 
                             // remove zip file
                             string zipFile = Path.Combine(m_InstallPath, fileItem.name + '-' + fileItem.hash);
@@ -433,7 +433,7 @@ namespace Zenlarel.OldEnglish
                         {
                             fileName = m_InstallPath + fileItemRemote.name + "-" + fileItemRemote.hash,
                             fileSize = fileItemRemote.size,
-                            unzipedFolder = m_InstallPath + fileItemRemote.name.Replace(".zip", string.Empty),
+                            unzippedFolder = m_InstallPath + fileItemRemote.name.Replace(".zip", string.Empty),
                             password = string.Empty
                         });
                     }
@@ -570,7 +570,7 @@ namespace Zenlarel.OldEnglish
         {
             public string fileName;
             public int fileSize;
-            public string unzipedFolder;
+            public string unzippedFolder;
             public string password;
         }
 
@@ -600,7 +600,7 @@ namespace Zenlarel.OldEnglish
 
         public bool Debug { set { m_IsDebug = value; } }
 
-        public long UnzipedSize
+        public long UnzippedSize
         {
             get
             {
@@ -632,7 +632,7 @@ namespace Zenlarel.OldEnglish
             {
                 if (File.Exists(fileItem.fileName))
                 {
-                    var item = new FileUnzipOperation(fileItem.fileName, fileItem.unzipedFolder, fileItem.password, m_RemoveAfterUnzip);
+                    var item = new FileUnzipOperation(fileItem.fileName, fileItem.unzippedFolder, fileItem.password, m_RemoveAfterUnzip);
                     item.FileToUnzipSize = fileItem.fileSize;
                     m_TotalFileSize += fileItem.fileSize;
                     m_PendingList.AddLast(item);
@@ -714,7 +714,7 @@ namespace Zenlarel.OldEnglish
         private bool m_IsDone;
         protected string m_Error;
         protected string m_FileToUnzip;
-        protected string m_UnzipedFolder;
+        protected string m_UnzippedFolder;
         protected string m_Password;
         protected bool m_RemoveAfterUnzip;
         protected ICSharpCode.SharpZipLib.Zip.ZipInputStream m_ZipInputStream;
@@ -727,10 +727,10 @@ namespace Zenlarel.OldEnglish
         /// </summary>
         protected int m_MaxIntercurrentCount = 1;
 
-        public FileUnzipOperation(string fileToUnzip, string unzipedFolder, string password, bool removeAfterUnzip = false)
+        public FileUnzipOperation(string fileToUnzip, string unzippedFolder, string password, bool removeAfterUnzip = false)
         {
             m_FileToUnzip = fileToUnzip;
-            m_UnzipedFolder = unzipedFolder;
+            m_UnzippedFolder = unzippedFolder;
             m_Password = password;
             m_RemoveAfterUnzip = removeAfterUnzip;
         }
@@ -765,9 +765,9 @@ namespace Zenlarel.OldEnglish
                 return;
             }
 
-            if (!Directory.Exists(m_UnzipedFolder))
+            if (!Directory.Exists(m_UnzippedFolder))
             {
-                Directory.CreateDirectory(m_UnzipedFolder);
+                Directory.CreateDirectory(m_UnzippedFolder);
             }
             try
             {
@@ -800,7 +800,7 @@ namespace Zenlarel.OldEnglish
                 }
                 m_EntryIndex++;
 
-                bool isSucceed = UnZip(zipEntry, m_ZipInputStream, m_UnzipedFolder);
+                bool isSucceed = UnZip(zipEntry, m_ZipInputStream, m_UnzippedFolder);
                 if (!isSucceed)
                 {
                     m_IsDone = true;
@@ -833,7 +833,7 @@ namespace Zenlarel.OldEnglish
             return m_IsDone;
         }
 
-        private bool UnZip(ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry, ICSharpCode.SharpZipLib.Zip.ZipInputStream zipInputStream, string unzipedFolder)
+        private bool UnZip(ICSharpCode.SharpZipLib.Zip.ZipEntry zipEntry, ICSharpCode.SharpZipLib.Zip.ZipInputStream zipInputStream, string unzippedFolder)
         {
             bool isSucceed = true;
             FileStream fileUnzip = null;
@@ -841,8 +841,8 @@ namespace Zenlarel.OldEnglish
             {
                 if (!string.IsNullOrEmpty(zipEntry.Name))
                 {
-                    string unzipFile = Path.Combine(unzipedFolder, zipEntry.Name);
-                    if (!IsInsideFolder(unzipedFolder, unzipFile))
+                    string unzipFile = Path.Combine(unzippedFolder, zipEntry.Name);
+                    if (!IsInsideFolder(unzippedFolder, unzipFile))
                     {
                         throw new IOException("zip entry outside of target folder: " + zipEntry.Name);
                     }
