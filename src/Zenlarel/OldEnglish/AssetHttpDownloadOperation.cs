@@ -128,8 +128,8 @@ namespace Zenlarel.OldEnglish
       {
         if(m_Data != null && m_Data.Length > 0)
         {
-          System.Text.UTF8Encoding uTF8Encoding = new System.Text.UTF8Encoding();
-          return uTF8Encoding.GetString(m_Data, 0, m_Data.Length);
+          System.Text.UTF8Encoding utf8Encoding = new System.Text.UTF8Encoding();
+          return utf8Encoding.GetString(m_Data, 0, m_Data.Length);
         }
         return string.Empty;
       }
@@ -319,8 +319,8 @@ namespace Zenlarel.OldEnglish
         netStream = httpWebRequest.GetResponse().GetResponseStream();
 
         // 下载数据
-        Byte[] by = new Byte[MAX_PACKET_SIZE];
-        int osize = 0;
+        Byte[] buffer = new Byte[MAX_PACKET_SIZE];
+        int readSize = 0;
         while(true)
         {
           // Checked once per packet, so a stop only takes effect after the current Read returns.
@@ -330,8 +330,8 @@ namespace Zenlarel.OldEnglish
           }
 
           // 读取数据
-          osize = netStream.Read(by, 0, MAX_PACKET_SIZE);
-          if(osize <= 0)
+          readSize = netStream.Read(buffer, 0, MAX_PACKET_SIZE);
+          if(readSize <= 0)
           {
             break;
           }
@@ -340,22 +340,22 @@ namespace Zenlarel.OldEnglish
           if(m_RetainData)
           {
             // 创建更大的数组来存储
-            if(m_Data.Length < m_DownloadSize + osize)
+            if(m_Data.Length < m_DownloadSize + readSize)
             {
-              Array.Resize(ref m_Data, (int)m_DownloadSize + osize);
+              Array.Resize(ref m_Data, (int)m_DownloadSize + readSize);
             }
 
-            Array.Copy(by, 0, m_Data, m_DownloadSize, osize);
+            Array.Copy(buffer, 0, m_Data, m_DownloadSize, readSize);
           }
 
           // 写入文件
           if(localFileStream != null)
           {
-            localFileStream.Write(by, 0, osize);
+            localFileStream.Write(buffer, 0, readSize);
           }
 
           // 累积下载量
-          m_DownloadSize = m_DownloadSize + osize;
+          m_DownloadSize = m_DownloadSize + readSize;
         }
 
         // 释放网络资源
