@@ -454,7 +454,7 @@ namespace Zenlarel.OldEnglish
       HttpWebResponse response = null;
       try
       {
-        HttpWebRequest httpWebRequest = WebRequest.Create(m_DownloadUrl) as HttpWebRequest;;
+        HttpWebRequest httpWebRequest = WebRequest.Create(m_DownloadUrl) as HttpWebRequest;
         httpWebRequest.Method = "HEAD";
         // 若m_Timeout >= 0, 设置超时时间
         // 若m_Timeout < 0, 默认使用CLR超时时间（100秒）
@@ -462,7 +462,7 @@ namespace Zenlarel.OldEnglish
         {
           httpWebRequest.Timeout = m_Timeout;
         }
-        response = httpWebRequest.GetResponse() as HttpWebResponse;;
+        response = httpWebRequest.GetResponse() as HttpWebResponse;
         fileSize = response.ContentLength;
       }
       catch(Exception)
