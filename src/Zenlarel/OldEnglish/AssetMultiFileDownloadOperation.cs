@@ -140,8 +140,8 @@ namespace Zenlarel.OldEnglish{
 
             foreach (AssetFileItem file in m_FileList){
                 // The installed name is name-hash, so a changed hash forces a fresh download.
-                string finalLocalpath = m_InstallPath + "/" + file.name + "-" + file.hash;
-                if (File.Exists(finalLocalpath)){
+                string finalLocalPath = m_InstallPath + "/" + file.name + "-" + file.hash;
+                if (File.Exists(finalLocalPath)){
                     m_LastDownloadSize += file.size;
                 }else{
                     AssetFileDownloadInspectOperation task = new AssetFileDownloadInspectOperation(file.name,file.hash);
@@ -216,9 +216,9 @@ namespace Zenlarel.OldEnglish{
                 long curDownloadSize = DownloadSize;
                 // Example: 10240 bytes gained in 0.2 s gives 51200 B/s. A fall in size is clamped
                 // to 0.
-                float tempSpeed = Mathf.Max((curDownloadSize - m_LastCalcSpeedDownloadSize) / m_CalcSpeedPeriod, 0);
+                float sampleSpeed = Mathf.Max((curDownloadSize - m_LastCalcSpeedDownloadSize) / m_CalcSpeedPeriod, 0);
                 // Averages with the previous value, so each older sample counts half as much.
-                m_DownloadSpeed = m_DownloadSpeed * 0.5f + tempSpeed * 0.5f;
+                m_DownloadSpeed = m_DownloadSpeed * 0.5f + sampleSpeed * 0.5f;
                 m_LastCalcSpeedDownloadSize = curDownloadSize;
                 if (m_DownloadSpeed < m_LowSpeedThreshold){
                     // Adds the real elapsed time, which can be a little over the period.
@@ -269,14 +269,14 @@ namespace Zenlarel.OldEnglish{
         }
 
         private void RequestStopInternal(){
-            ResourceDownloader manger = ResourceDownloader.Instance;
+            ResourceDownloader downloader = ResourceDownloader.Instance;
             LinkedListNode<AssetFileDownloadInspectOperation> itNode = m_RunningList.First;
             LinkedListNode<AssetFileDownloadInspectOperation> itNext = null;
             while (itNode != null){
                 itNext = itNode.Next;
                 AssetFileDownloadInspectOperation task = itNode.Value;
                 if (task != null)
-                    manger.StopDownload(task.AssetFileItem.name);
+                    downloader.StopDownload(task.AssetFileItem.name);
                 itNode = itNext;
             }
         }
