@@ -203,7 +203,7 @@ namespace Zenlarel.OldEnglish{
                     string temporaryFile = m_TemporaryPath  + task.AssetFileItem.name + "-" + task.AssetFileItem.hash;
                     string final = m_InstallPath + task.AssetFileItem.name + "-" + task.AssetFileItem.hash;
                     // Resuming a partial file is used only when failed files are retried.
-                    bool resumeFromBreakPoint = m_KeepAlive?true:false;
+                    bool resumeFromBreakPoint = m_KeepAlive;
                     ResourceDownloader.Instance.DownloadFileInternal(task.AssetFileItem,src, temporaryFile, final, m_Timeout,resumeFromBreakPoint);
                     itNode.List.Remove(itNode);
                     m_RunningList.AddLast(itNode);
