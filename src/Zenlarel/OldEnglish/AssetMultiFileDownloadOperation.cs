@@ -287,7 +287,7 @@ namespace Zenlarel.OldEnglish{
             err.Append("Fail to download\n");
 
             var itNode = m_FailedList.First;
-            var itNext = null as LinkedListNode<AssetFileDownloadInspectOperation>;
+            LinkedListNode<AssetFileDownloadInspectOperation> itNext = null;
             AssetFileDownloadInspectOperation task = null;
             while (itNode != null){
                 itNext = itNode.Next;

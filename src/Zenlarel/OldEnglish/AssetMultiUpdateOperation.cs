@@ -197,7 +197,7 @@ namespace Zenlarel.OldEnglish{
 
             AssetUpdateOperation task = null;
             var itNode = m_FailedList.First;
-            var itNext = null as LinkedListNode<AssetUpdateOperation>;
+            LinkedListNode<AssetUpdateOperation> itNext = null;
             while (itNode != null){
                 itNext = itNode.Next;
                 task = itNode.Value;
