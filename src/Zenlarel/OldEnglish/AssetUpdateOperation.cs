@@ -342,8 +342,7 @@ namespace Zenlarel.OldEnglish
             string remoteManifestVersionContent = m_LoadRemoteManifestVersionOp.text;
             string localManifestVersionContent = string.IsNullOrEmpty(m_LoadLocalManifestVersionOp.Error) ? m_LoadLocalManifestVersionOp.WWW.text : string.Empty;
 
-            int ret = MiscUtil.CompareVersion(localManifestVersionContent, remoteManifestVersionContent);
-            if (ret >= 0)
+            if (MiscUtil.CompareVersion(localManifestVersionContent, remoteManifestVersionContent) >= 0)
             {
                 m_Message = "The local manifest version is not lower than that of remote manfest";
                 m_State = State.Done;
