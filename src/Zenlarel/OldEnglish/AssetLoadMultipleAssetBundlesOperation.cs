@@ -52,18 +52,18 @@ namespace Zenlarel.OldEnglish{
                 int totalCount = m_AssetBundleNames.Count;
 
                 int checkedCount = m_LoadedAssetBundles.Count;
-                float tempProgress = 0;
+                float loadingProgress = 0;
 
                 var itUpdating = m_LoadingList.First;
                 while (itUpdating != null){
                     var itNext = itUpdating.Next;
                     var item = itUpdating.Value;
-                    tempProgress += item.Progress;
+                    loadingProgress += item.Progress;
                     itUpdating = itNext;
                 }
 
                 // Failed bundles add nothing, so progress stops short of 1 once any load fails.
-                return (checkedCount + tempProgress) / totalCount;
+                return (checkedCount + loadingProgress) / totalCount;
             }
         }
 
