@@ -36,12 +36,12 @@ namespace Zenlarel.OldEnglish
         public void CreateFile(string path, string info)
         {
             StreamWriter sw;
-            FileInfo t = new FileInfo(path);
+            FileInfo fileInfo = new FileInfo(path);
             // An existing file is left untouched and info is ignored. WriteLine also appends a
             // newline.
-            if (!t.Exists)
+            if (!fileInfo.Exists)
             {
-                sw = t.CreateText();
+                sw = fileInfo.CreateText();
                 sw.WriteLine(info);
                 sw.Close();
                 sw.Dispose();
@@ -50,10 +50,10 @@ namespace Zenlarel.OldEnglish
 
         public void WriteToFile(string path, byte[] bytes)
         {
-            FileInfo t = new FileInfo(path);
+            FileInfo fileInfo = new FileInfo(path);
             // Like CreateFile, this never overwrites an existing file. WriteToFile2 is the variant
             // that truncates and overwrites.
-            if (!t.Exists)
+            if (!fileInfo.Exists)
             {
                 FileStream stream = new FileStream(path, FileMode.Create);
                 stream.Write(bytes, 0, bytes.Length);
@@ -214,8 +214,8 @@ namespace Zenlarel.OldEnglish
 
                 try
                 {
-                    FileInfo t = new FileInfo(file);
-                    using (StreamWriter sw = t.CreateText())
+                    FileInfo fileInfo = new FileInfo(file);
+                    using (StreamWriter sw = fileInfo.CreateText())
                     {
                         sw.WriteLine(data);
                         sw.Close();
@@ -284,9 +284,9 @@ namespace Zenlarel.OldEnglish
             // Only the cache references are dropped; the Texture2D itself is not destroyed here.
             // Clearing the error lets the next load retry. A load still in flight is not cancelled
             // and will cache its result later.
-            bool remove = m_LoadedTextures.Remove(fileName);
+            bool removed = m_LoadedTextures.Remove(fileName);
             m_LoadingTextureErrors.Remove(fileName);
-            return remove;
+            return removed;
         }
 
         /// <summary>
@@ -351,7 +351,7 @@ namespace Zenlarel.OldEnglish
         {
             // Keys are collected and removed after the loop, because removing from a Dictionary
             // during foreach invalidates the enumerator.
-            List<string> finishedOps = new List<string>();
+            List<string> finishedFileNames = new List<string>();
             foreach (KeyValuePair<string, AssetLoadFileOperation> kvp in m_LoadingTextureOps)
             {
                 AssetLoadFileOperation operation = kvp.Value;
@@ -364,7 +364,7 @@ namespace Zenlarel.OldEnglish
                     {
                         m_LoadingTextureErrors.Add(kvp.Key, string.Format("Failed loading texture {0}: {1}", kvp.Key, operation.Error));
                     }
-                    finishedOps.Add(kvp.Key);
+                    finishedFileNames.Add(kvp.Key);
                 }
                 else if (operation.IsDone())
                 {
@@ -375,20 +375,20 @@ namespace Zenlarel.OldEnglish
                         {
                             m_LoadingTextureErrors.Add(kvp.Key, string.Format("{0} is not a valid texture.", kvp.Key));
                         }
-                        finishedOps.Add(kvp.Key);
+                        finishedFileNames.Add(kvp.Key);
                         continue;
                     }
                     // The indexer, because a cached texture that was destroyed stays under its key
                     // while LoadTextureInternal starts a new load for it.
                     m_LoadedTextures[kvp.Key] = texture;
-                    finishedOps.Add(kvp.Key);
+                    finishedFileNames.Add(kvp.Key);
                 }
             }
 
-            foreach (var op in finishedOps)
+            foreach (var fileName in finishedFileNames)
             {
-                var operation = m_LoadingTextureOps[op];
-                m_LoadingTextureOps.Remove(op);
+                var operation = m_LoadingTextureOps[fileName];
+                m_LoadingTextureOps.Remove(fileName);
                 operation.Dispose();
             }
             // The index advances only when an item is kept, so RemoveAt does not skip the element
