@@ -33,7 +33,7 @@ namespace Zenlarel.Old {
 
         public const string ON_SEND_SMS = "On_Send_Sms";
         public const string ON_VALIDATE_CODE = "On_Validate_Code";
-        public const string ON_SUBMIT_USET_INFO = "On_Submit_User_Info";
+        public const string ON_SUBMIT_USER_INFO = "On_Submit_User_Info";
         public const string ON_CHECK_VERSION = "On_Check_Version";
         public const string ON_REQUEST_COMPLETED = "On_Request_Completed";
 
@@ -149,7 +149,7 @@ namespace Zenlarel.Old {
         }
 
         public void SubmitUserInfo(DynamicDictionary args) {
-            if (!CheckNetwork(ON_SUBMIT_USET_INFO)) {
+            if (!CheckNetwork(ON_SUBMIT_USER_INFO)) {
                 return;
             }
             StartCoroutine(
@@ -158,7 +158,7 @@ namespace Zenlarel.Old {
                     result.set("state", state);
                     result.set("error", error);
                     result.set("data", data);
-                    Notify(ON_SUBMIT_USET_INFO, result);
+                    Notify(ON_SUBMIT_USER_INFO, result);
                 })
             );
         }
@@ -297,10 +297,9 @@ namespace Zenlarel.Old {
         private IEnumerator _Get(string uri, LuaTable headerData, int requestId) {
             var url = _WrapUrl(uri);
             var request = UnityEngine.Networking.UnityWebRequest.Get(url);
-            LuaDictTable headerData_ = headerData.ToDictTable();
             // The key "useHttpContinue" sets the request flag and needs a boolean value. Every
             // other key becomes a header and needs a string value, or the cast throws.
-            foreach (DictionaryEntry entry in headerData_) {
+            foreach (DictionaryEntry entry in headerData.ToDictTable()) {
                 string strKey = (string)entry.Key;
                 if (strKey == "useHttpContinue") {
                     request.useHttpContinue = (bool)entry.Value;
@@ -327,13 +326,11 @@ namespace Zenlarel.Old {
             var form = new WWWForm();
             // Keys and values must be strings; any other value, such as a number, makes the cast
             // throw.
-            LuaDictTable postData_ = postData.ToDictTable();
-            foreach (DictionaryEntry entry in postData_) {
+            foreach (DictionaryEntry entry in postData.ToDictTable()) {
                 form.AddField((string)entry.Key, (string)entry.Value);
             }
             var request = UnityEngine.Networking.UnityWebRequest.Post(url, form);
-            LuaDictTable headerData_ = headerData.ToDictTable();
-            foreach (DictionaryEntry entry in headerData_) {
+            foreach (DictionaryEntry entry in headerData.ToDictTable()) {
                 string strKey = (string)entry.Key;
                 if (strKey == "useHttpContinue") {
                     request.useHttpContinue = (bool)entry.Value;
@@ -421,17 +418,17 @@ namespace Zenlarel.Old {
         IEnumerator PingConnect() {
             m_PingState = PingState.PingIng;
             Ping ping = new Ping(SettingManager.Instance.GetValue<string>("pingHost", string.Empty));
-            int frame = 0;
-            int requestCount = m_Timeout * 10;
+            int waitCount = 0;
+            int maxWaitCount = m_Timeout * 10;
             while (!ping.isDone) {
                 yield return new WaitForSeconds(0.1f);
-                if (frame > requestCount) {
-                    frame = 0;
+                if (waitCount > maxWaitCount) {
+                    waitCount = 0;
                     m_PingState = PingState.CanNotConnectServer;
                     ping.DestroyPing();
                     yield break;
                 }
-                frame++;
+                waitCount++;
             }
             if (ping.isDone) {
                 m_PingState = PingState.PingOk;
