@@ -167,9 +167,9 @@ namespace Zenlarel.Speech
             foreach (var s in m_Decoder.Seg())
             {
                 if (s.Word.StartsWith("<") || s.Word.StartsWith("[")) continue;
-                var str = m_Decoder.LookupWord(s.Word.Trim());
-                var tmpArrayOcc = str.Split(' ');
-                foreach (var item in tmpArrayOcc)
+                var pronunciation = m_Decoder.LookupWord(s.Word.Trim());
+                var phones = pronunciation.Split(' ');
+                foreach (var item in phones)
                 {
                     hypWords.Add(item);
                 }
@@ -178,18 +178,18 @@ namespace Zenlarel.Speech
             exemplar = exemplar.Trim();
 
             List<string> exemplarWords = new List<string>();
-            var tmpArray = exemplar.Split(' ');
-            foreach (var s in tmpArray)
+            var words = exemplar.Split(' ');
+            foreach (var s in words)
             {
                 var handledStr = s;
 
-                var str = m_Decoder.LookupWord(handledStr.Trim());
+                var pronunciation = m_Decoder.LookupWord(handledStr.Trim());
                 // Exemplar words missing from the dictionary are logged and dropped. They count
                 // neither in the reference nor in ExemplarPC.
-                if (!string.IsNullOrEmpty(str))
+                if (!string.IsNullOrEmpty(pronunciation))
                 {
-                    var tmpArrayOcc = str.Split(' ');
-                    foreach (var item in tmpArrayOcc)
+                    var phones = pronunciation.Split(' ');
+                    foreach (var item in phones)
                     {
                         exemplarWords.Add(item);
                     }
