@@ -179,11 +179,9 @@ namespace Zenlarel.Speech
 
             List<string> exemplarWords = new List<string>();
             var words = exemplar.Split(' ');
-            foreach (var s in words)
+            foreach (var word in words)
             {
-                var handledStr = s;
-
-                var pronunciation = m_Decoder.LookupWord(handledStr.Trim());
+                var pronunciation = m_Decoder.LookupWord(word.Trim());
                 // Exemplar words missing from the dictionary are logged and dropped. They count
                 // neither in the reference nor in ExemplarPC.
                 if (!string.IsNullOrEmpty(pronunciation))
@@ -196,7 +194,7 @@ namespace Zenlarel.Speech
                 }
                 else
                 {
-                    Debug.LogError("[PocketSphinxSpeechToTextOperation] Evaluate: lookup word failed - " + handledStr);
+                    Debug.LogError("[PocketSphinxSpeechToTextOperation] Evaluate: lookup word failed - " + word);
                 }
             }
 
