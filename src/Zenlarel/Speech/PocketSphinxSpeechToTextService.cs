@@ -92,11 +92,11 @@ namespace Zenlarel.Speech
             if (www.isDone)
             {
                 var target = DataPathV2 + path;
-                var path1 = Path.GetDirectoryName(target);
+                var directory = Path.GetDirectoryName(target);
 
-                if (!Directory.Exists(path1))
+                if (!Directory.Exists(directory))
                 {
-                    Directory.CreateDirectory(path1);
+                    Directory.CreateDirectory(directory);
                 }
 
                 File.WriteAllBytes(target, www.bytes);
