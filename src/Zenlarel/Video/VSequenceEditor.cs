@@ -130,7 +130,7 @@ namespace Zenlarel.Video
 
         public float GetCurrentTime()
         {
-            return (float)mediaPlayer.Control.GetCurrentTimeMs() / 1000;
+            return mediaPlayer.Control.GetCurrentTimeMs() / 1000;
         }
 
         //=================================
@@ -156,7 +156,7 @@ namespace Zenlarel.Video
             if (currentSequence != null)
             {
                 // Milliseconds to seconds, e.g. 90000 becomes 90.
-                currentSequence.Duration = (float)mediaPlayer.Info.GetDurationMs() / 1000;
+                currentSequence.Duration = mediaPlayer.Info.GetDurationMs() / 1000;
             }
         }
 
