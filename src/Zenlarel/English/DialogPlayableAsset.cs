@@ -17,12 +17,12 @@ namespace Zenlarel.English
         /// </summary>
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
-            var playable = new DialogPlayableBehaviour();
-            playable.dialogController = dialogController.Resolve(graph.GetResolver());
-            playable.avatar = avatar.Resolve(graph.GetResolver());
-            playable.text = text;
-            playable.dialog = dialog.Resolve(graph.GetResolver());
-            return ScriptPlayable<DialogPlayableBehaviour>.Create(graph, playable);
+            var behaviour = new DialogPlayableBehaviour();
+            behaviour.dialogController = dialogController.Resolve(graph.GetResolver());
+            behaviour.avatar = avatar.Resolve(graph.GetResolver());
+            behaviour.text = text;
+            behaviour.dialog = dialog.Resolve(graph.GetResolver());
+            return ScriptPlayable<DialogPlayableBehaviour>.Create(graph, behaviour);
         }
     }
 

@@ -10,11 +10,11 @@ namespace Zenlarel.English
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
-            var playable = new DrawSplinePlayableBehaviour();
+            var behaviour = new DrawSplinePlayableBehaviour();
             // Resolves the scene DrawSpline through the director's exposed references when the
             // graph is built.
-            playable.drawSpline = drawSpline.Resolve(graph.GetResolver());
-            return ScriptPlayable<DrawSplinePlayableBehaviour>.Create(graph, playable);
+            behaviour.drawSpline = drawSpline.Resolve(graph.GetResolver());
+            return ScriptPlayable<DrawSplinePlayableBehaviour>.Create(graph, behaviour);
         }
     }
 }

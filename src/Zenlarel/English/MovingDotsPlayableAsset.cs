@@ -11,11 +11,11 @@ namespace Zenlarel.English
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
-            var playable = new MovingDotsPlayableBehaviour();
+            var behaviour = new MovingDotsPlayableBehaviour();
             // Resolves the scene MovingDots, and the text gives each clip its own time list.
-            playable.movingDots = movingDots.Resolve(graph.GetResolver());
-            playable.text = text;
-            return ScriptPlayable<MovingDotsPlayableBehaviour>.Create(graph, playable);
+            behaviour.movingDots = movingDots.Resolve(graph.GetResolver());
+            behaviour.text = text;
+            return ScriptPlayable<MovingDotsPlayableBehaviour>.Create(graph, behaviour);
         }
     }
 }

@@ -15,10 +15,10 @@ namespace Zenlarel.English
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
-            var playable = new MovingTextPlayableBehaviour();
-            playable.movingText = movingText.Resolve(graph.GetResolver());
-            playable.text = text;
-            return ScriptPlayable<MovingTextPlayableBehaviour>.Create(graph, playable);
+            var behaviour = new MovingTextPlayableBehaviour();
+            behaviour.movingText = movingText.Resolve(graph.GetResolver());
+            behaviour.text = text;
+            return ScriptPlayable<MovingTextPlayableBehaviour>.Create(graph, behaviour);
         }
     }
 }

@@ -13,11 +13,11 @@ namespace Zenlarel.English
 
         public override Playable CreatePlayable(PlayableGraph graph, GameObject go)
         {
-            var playable = new SpinePlayableBehaviour();
-            playable.skeletonAnimation = skeletonAnimation.Resolve(graph.GetResolver());
-            playable.timeScale = timeScale;
-            playable.sortingLayerName = sortingLayerName;
-            return ScriptPlayable<SpinePlayableBehaviour>.Create(graph, playable);
+            var behaviour = new SpinePlayableBehaviour();
+            behaviour.skeletonAnimation = skeletonAnimation.Resolve(graph.GetResolver());
+            behaviour.timeScale = timeScale;
+            behaviour.sortingLayerName = sortingLayerName;
+            return ScriptPlayable<SpinePlayableBehaviour>.Create(graph, behaviour);
         }
     }
 
