@@ -88,7 +88,6 @@ namespace Zenlarel.English
 
             m_Line.rectTransform.anchorMax = new Vector2(0.5f, 0.5f);
             m_Line.rectTransform.anchorMin = new Vector2(0.5f, 0.5f);
-            Vector3 localPosition = m_Line.rectTransform.position;
             // Passing false keeps the local values; the world position is then copied from this
             // object.
             m_Line.rectTransform.SetParent(transform.parent, false);
