@@ -81,7 +81,7 @@ namespace Zenlarel.Speech
 
             m_Config.SetFloat("-vad_threshold", 3.0);
             // Sample rate must match the recorded chunks, defaulting to 16000.
-            m_Config.SetFloat("-samprate", options.Exists("-samprate") ? options.GetFloat("-samprate") : 16000);
+            m_Config.SetFloat("-samprate", options.Exists("-samprate") ? options.GetFloat("-samprate") : AudioRecordingManager.Frequency);
             m_Config.SetInt("-nfft", 1024);
 
             if (options.Exists("-logfn")) {
